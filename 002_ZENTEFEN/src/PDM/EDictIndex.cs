@@ -1,0 +1,11 @@
+namespace ZENTEFEN.PDM
+{
+    class EDictIndex<TKey> : IEContainerIndex
+    {
+        internal TKey idx;
+        internal EDictIndex(TKey i)
+        {
+            idx = i;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace DbModule
+{
+    public class DbWindow : DbObject
+    {
+        public string description = "";
+        public double uValue;
+    }
+}

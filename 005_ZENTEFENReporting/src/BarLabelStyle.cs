@@ -1,0 +1,11 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum BarLabelStyle
+  {
+    Outside,
+    Left,
+    Right,
+    Center,
+    Undefined
+  }
+}

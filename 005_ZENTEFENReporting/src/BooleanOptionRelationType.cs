@@ -1,0 +1,10 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum BooleanOptionRelationType
+  {
+    Independent,
+    Exclusive,
+    AtLeastOne,
+    AtMostOne,
+  }
+}

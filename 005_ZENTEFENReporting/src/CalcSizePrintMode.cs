@@ -1,0 +1,9 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum CalcSizePrintMode
+  {
+    Always,
+    Individually,
+    Never
+  }
+}

@@ -1,0 +1,9 @@
+using System;
+using ZENTEFEN.PDM;
+
+namespace ZENTEFEN.Reporting;
+
+[Serializable]
+public class DummyVariantType : EObject
+{
+}

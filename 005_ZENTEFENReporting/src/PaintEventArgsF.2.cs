@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+
+namespace ZENTEFEN.Reporting
+{
+  public delegate void dlgPaint(PaintEventArgsF e);
+}

@@ -1,0 +1,10 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum PieLabelStyle
+  {
+    Disabled,
+    Inside,
+    Outside,
+    Ellipse
+  }
+}

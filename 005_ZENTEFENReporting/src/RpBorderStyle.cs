@@ -1,0 +1,10 @@
+using System;
+
+namespace ZENTEFEN.Reporting
+{
+  public enum RpBorderStyle
+  {
+    Single,
+    None
+  }
+}

@@ -1,0 +1,11 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum RpChartType
+  {
+    Pie,
+    Bar,
+    Column,
+    StackedColumn,
+    GroupedBar,
+  }
+}

@@ -1,0 +1,7 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum RpImageSizeType
+  {
+    Width, Height, WidthAndHeight
+  }
+}

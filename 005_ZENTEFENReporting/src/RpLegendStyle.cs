@@ -1,0 +1,9 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum RpLegendStyle
+  {
+    Column,
+    Row,
+    Table
+  }
+}

@@ -1,0 +1,7 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum RpRowSizeType
+  {
+    Absolute, AutoSize
+  }
+}

@@ -1,0 +1,12 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum TableFieldContent
+  {
+    Text,
+    RTF,
+    PTF,
+    Image,
+    UserDraw,
+    ColorBar
+  }
+}

@@ -1,0 +1,7 @@
+namespace ZENTEFEN.Reporting
+{
+  public enum ZoomMode
+  {
+    ActualSize, FullPage, PageWidth, TwoPages, Custom
+  }
+}
