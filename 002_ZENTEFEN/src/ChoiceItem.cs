@@ -1,17 +1,15 @@
+using ZENTEFEN.UI;
+
 namespace ZENTEFEN
 {
     /// <summary>
-    /// A value with the text that stands for it in a file or a list.
+    /// A value with the text that stands for it in an XML file (XmlHelper.GetChoiceValue, GetStringFromValue).
     /// </summary>
-    public class ChoiceItem
+    public class ChoiceItem : ESelectChoice
     {
-        public object value;
-        public string text;
-
         public ChoiceItem(object value, string text)
+            : base(value, text)
         {
-            this.value = value;
-            this.text = text;
         }
     }
 }

@@ -54,10 +54,7 @@ namespace ZENTEFEN
         /// </summary>
         public static string GetStringFromValue(object value, ChoiceItem[] choices)
         {
-            foreach (ChoiceItem choice in choices)
-                if (Equals(choice.value, value))
-                    return choice.text;
-            throw new EBaseException("XmlHelper: no choice for value <" + value + ">");
+            return ZENTEFEN.UI.ESelectChoice.GetStringFromChoice(choices, value);
         }
 
         public static double ParseDouble(string text)
@@ -140,7 +137,7 @@ namespace ZENTEFEN
             string text = GetStringValue(node, name).Trim();
             foreach (ChoiceItem choice in choices)
                 if (string.Equals(choice.text, text, StringComparison.OrdinalIgnoreCase))
-                    return choice.value;
+                    return choice.id;
             throw new EBaseException("XML: unknown value <" + text + "> of node <" + name + ">");
         }
 
