@@ -6,7 +6,15 @@ namespace DbModule
         Constructions,
         Windows
     }
+}
 
+namespace EDBObjectEsther 
+{
+    public delegate void PropertyChangingEventHandler(object NewValue, out bool Cancel);
+}
+
+namespace ZENTEFEN.Database 
+{
     public enum Hatches
     {
         Plain,
@@ -22,21 +30,6 @@ namespace DbModule
         Brick,
         Plaster,
         None = -1
-    }
-}
-
-namespace EDBObjectEsther 
-{
-    public delegate void PropertyChangingEventHandler(object NewValue, out bool Cancel);
-}
-
-namespace ZENTEFEN.Database 
-{
-    public enum EstherGenerModeType
-    {
-        DETAILED,
-        GENERATED,
-        FALLBACK
     }
 
     public enum EPanelPrintMode

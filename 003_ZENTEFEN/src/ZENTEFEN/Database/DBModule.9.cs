@@ -68,7 +68,7 @@ namespace ZENTEFEN.Database
                     case Entities.Constructions:
                         edb = new EConstruction();
                         ((EConstruction)edb).isPartialConstruction =
-                            ConstructionMode == ConstructionMode.PartialConstruction;
+                            ConstructionMode == ConstructionMode.PartialConstructions;
                         break;
                     case Entities.Climates:
                         edb = new EClimateData();

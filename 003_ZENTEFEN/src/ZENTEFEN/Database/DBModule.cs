@@ -133,7 +133,7 @@ namespace ZENTEFEN.Database {
         private static bool use4108_3ForGlaserR = true;
         public static bool Use4108_3ForGlaserR {
             get {
-                return DBModuleSettings.GlaserNorm == GlaserNorm.DIN4108_3_2014 && DBModule.use4108_3ForGlaserR;
+                return DBModuleSettings.GlaserNorm == GlaserNorm.DIN_4108_3_2014 && DBModule.use4108_3ForGlaserR;
             }
             set {
                 DBModule.use4108_3ForGlaserR = value;

@@ -9,8 +9,8 @@ namespace ZENTEFEN.Database
         {
             var tx = x as TreeNode;
             var ty = y as TreeNode;
-            var cataTx = tx.Tag as EnergyCalculationsStructures.Catalog;
-            var cataTy = ty.Tag as EnergyCalculationsStructures.Catalog;
+            var cataTx = tx.Tag as Catalog;
+            var cataTy = ty.Tag as Catalog;
             if (cataTx != null && cataTy != null) // this is a DB catalog
             {
                 //if catalogs are parent, sort by id
