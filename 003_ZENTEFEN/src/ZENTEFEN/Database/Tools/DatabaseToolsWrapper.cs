@@ -11,6 +11,14 @@ namespace ZENTEFEN.Database.Tools
     public static class DatabaseToolsWrapper
     {
         /// <summary>
+        /// The newest version of the table DB_Version of a database file.
+        /// </summary>
+        public static DBVersionInfo GetDBVersion(string dbFileName)
+        {
+            return DatabaseTools.GetDBVersion(dbFileName);
+        }
+
+        /// <summary>
         /// Gives every user full access to a file (on Windows by its ACL; elsewhere the file mode of the OS applies).
         /// </summary>
         public static void PermitFileAccessForEveryone(object owner, string fileName)
