@@ -7,7 +7,6 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Runtime.Serialization;
-using ZENTEFEN.Base;
 using System.Linq;
 
 namespace ZENTEFEN.Reporting

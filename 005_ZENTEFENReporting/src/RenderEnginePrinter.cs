@@ -1,3 +1,5 @@
+using EGDIPreviewDialog = ZENTEFEN.Reporting.DlgPrintPreview;
+using EPrintPreviewDialog = ZENTEFEN.Reporting.DlgPrintPreview;
 using System;
 using System.ComponentModel;
 using System.Data;

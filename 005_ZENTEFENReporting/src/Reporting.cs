@@ -194,6 +194,8 @@ namespace ZENTEFEN.Reporting
             return repText;
         }
 
+        public RpItemTable AddTable(string tableName) => AddTable(tableName, RpTableType.Fixed);
+
         public RpItemTable AddTable(string tableName, RpTableType type)
         {
             return AddTable(tableName, false, type);

@@ -12,6 +12,7 @@ namespace ZENTEFEN.Reporting
     Right = 8,
     HorizontalInside = 16,
     VerticalInside = 32,
+    AllInner = HorizontalInside | VerticalInside,
     All = Top | Bottom | Left | Right | HorizontalInside | VerticalInside
   }
 }

@@ -5,6 +5,7 @@ namespace ZENTEFEN.Reporting
     Pie,
     Bar,
     Column,
+    Columns = Column,
     StackedColumn,
     GroupedBar,
   }

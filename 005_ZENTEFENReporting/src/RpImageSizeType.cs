@@ -2,6 +2,7 @@ namespace ZENTEFEN.Reporting
 {
   public enum RpImageSizeType
   {
-    Width, Height, WidthAndHeight
+    Width, Height, WidthAndHeight,
+    Fix = WidthAndHeight, AutoSize = Height, ShrinkToFit = Width
   }
 }

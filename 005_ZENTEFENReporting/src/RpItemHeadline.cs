@@ -1,4 +1,5 @@
 using System;
+using static ZENTEFEN.Reporting.Reporting;
 using ZENTEFEN.Reporting;
 using System.Drawing;
 

@@ -1,4 +1,5 @@
 using System;
+using static ZENTEFEN.Reporting.Reporting;
 
 #pragma warning disable 1591
 

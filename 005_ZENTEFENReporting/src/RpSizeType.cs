@@ -2,6 +2,7 @@ namespace ZENTEFEN.Reporting
 {
   public enum RpSizeType
   {
-    Absolute, Percent
+    Absolute, Percent,
+    Fix = Absolute, Mm = Absolute, Fixed = Absolute, Auto = Percent
   }
 }

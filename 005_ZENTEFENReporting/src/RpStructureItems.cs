@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using ZENTEFEN.Tools;
-using Excel = Microsoft.Office.Interop.Excel;
 using Font = System.Drawing.Font;
 using SizeF = System.Drawing.SizeF;
 

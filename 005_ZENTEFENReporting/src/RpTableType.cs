@@ -4,6 +4,7 @@ namespace ZENTEFEN.Reporting
   {
     Fixed,
     InputData,
-    Results
+    Results,
+    HeaderLeft = Results, NonFixed = InputData, PageFit = Fixed
   }
 }
