@@ -194,31 +194,37 @@ namespace ZENTEFEN.Reporting
 
             ChartArea area = new ChartArea("Default");
             area.BackColor = chart.BackColor;
-            if (rpChart.Show3D)
+            if (rpChart.Show3D && area.Area3DStyle != null) // Mono's MS Chart lacks parts
             {
                 area.Area3DStyle.Enable3D = true;
                 area.Area3DStyle.Inclination = rpChart.ColumnYAngle;
                 area.Area3DStyle.Rotation = rpChart.ColumnXAngle;
                 area.Area3DStyle.IsRightAngleAxes = rpChart.ColumnRightAngleAxes;
             }
-            area.AxisX.Title = rpChart.GetXAxisTitle();
-            area.AxisY.Title = rpChart.GetYAxisTitle();
-            area.AxisX.MajorGrid.Enabled = rpChart.xAxisMajorGridEnabledIsSet && rpChart.XAxisMajorGridEnabled;
-            area.AxisX.MajorGrid.LineColor = rpChart.XAxisMajorGridColor;
-            area.AxisY.MajorGrid.LineColor = rpChart.YAxisMajorGridColor;
-            if (rpChart.yAxisMajorGridEnabledIsSet) area.AxisY.MajorGrid.Enabled = rpChart.YAxisMajorGridEnabled;
-            if (rpChart.xAxisMaximumIsSet) area.AxisX.Maximum = rpChart.XAxisMaximum;
-            if (rpChart.xAxisMinimumIsSet) area.AxisX.Minimum = rpChart.XAxisMinimum;
-            if (rpChart.xAxisMarginIsSet) area.AxisX.IsMarginVisible = rpChart.XAxisMargin;
-            if (rpChart.xAxisMajorTickMarkIsSet) area.AxisX.Interval = rpChart.XAxisMajorTickMark;
-            if (rpChart.yAxisMaximumIsSet) area.AxisY.Maximum = rpChart.YAxisMaximum;
-            if (rpChart.yAxisMinimumIsSet) area.AxisY.Minimum = rpChart.YAxisMinimum;
-            if (rpChart.yAxisMarginIsSet) area.AxisY.IsMarginVisible = rpChart.YAxisMargin;
-            if (rpChart.yAxisMajorTickMarkIsSet) area.AxisY.Interval = rpChart.YAxisMajorTickMark;
+            if (area.AxisX != null && area.AxisY != null)
+            {
+                area.AxisX.Title = rpChart.GetXAxisTitle();
+                area.AxisY.Title = rpChart.GetYAxisTitle();
+                if (area.AxisX.MajorGrid != null && area.AxisY.MajorGrid != null)
+                {
+                    area.AxisX.MajorGrid.Enabled = rpChart.xAxisMajorGridEnabledIsSet && rpChart.XAxisMajorGridEnabled;
+                    area.AxisX.MajorGrid.LineColor = rpChart.XAxisMajorGridColor;
+                    area.AxisY.MajorGrid.LineColor = rpChart.YAxisMajorGridColor;
+                    if (rpChart.yAxisMajorGridEnabledIsSet) area.AxisY.MajorGrid.Enabled = rpChart.YAxisMajorGridEnabled;
+                }
+                if (rpChart.xAxisMaximumIsSet) area.AxisX.Maximum = rpChart.XAxisMaximum;
+                if (rpChart.xAxisMinimumIsSet) area.AxisX.Minimum = rpChart.XAxisMinimum;
+                if (rpChart.xAxisMarginIsSet) area.AxisX.IsMarginVisible = rpChart.XAxisMargin;
+                if (rpChart.xAxisMajorTickMarkIsSet) area.AxisX.Interval = rpChart.XAxisMajorTickMark;
+                if (rpChart.yAxisMaximumIsSet) area.AxisY.Maximum = rpChart.YAxisMaximum;
+                if (rpChart.yAxisMinimumIsSet) area.AxisY.Minimum = rpChart.YAxisMinimum;
+                if (rpChart.yAxisMarginIsSet) area.AxisY.IsMarginVisible = rpChart.YAxisMargin;
+                if (rpChart.yAxisMajorTickMarkIsSet) area.AxisY.Interval = rpChart.YAxisMajorTickMark;
+            }
             chart.ChartAreas.Add(area);
 
             if (!string.IsNullOrEmpty(rpChart.Title))
-                chart.Titles.Add(rpChart.Title);
+                chart.Titles.Add(new Title(rpChart.Title));
 
             if (rpChart.ShowLegend)
             {
