@@ -8,16 +8,8 @@ namespace ZENTEFEN.Database.Tools
     /// <summary>
     /// Database and file helpers that the framework (002) uses without depending on the database module.
     /// </summary>
-    public static class DatabaseToolsWrapper
+    public static partial class DatabaseToolsWrapper
     {
-        /// <summary>
-        /// The newest version of the table DB_Version of a database file.
-        /// </summary>
-        public static DBVersionInfo GetDBVersion(string dbFileName)
-        {
-            return DatabaseTools.GetDBVersion(dbFileName);
-        }
-
         /// <summary>
         /// Gives every user full access to a file (on Windows by its ACL; elsewhere the file mode of the OS applies).
         /// </summary>
