@@ -188,19 +188,6 @@ namespace ZENTEFEN.Database
             applicationsTable.PrimaryKey = new[] { applicationsTable.Columns["ApplicationsId"] }; 
         }
 
-        internal static Dictionary<string, DataTable> eSourcesTypesEpHTable
-        {
-            get
-            {
-                if (_eSourcesTypesEpHTable == null)
-                {
-                    DBTools.ReadESourcesTypesEpHTable();
-                }
-                return _eSourcesTypesEpHTable;
-            }
-            set { _eSourcesTypesEpHTable = value; }
-        }
-
         private void bgwPreload_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             initialized = true;

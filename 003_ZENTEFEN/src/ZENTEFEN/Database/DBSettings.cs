@@ -78,6 +78,12 @@ namespace ZENTEFEN.Database
         public static string strDatabaseKF;
         public static string strDatabaseGeo;
 
+        /// <summary>
+        /// Verzeichnis der Datenbankdateien relativ zu den Suchorten des DBModuls (aktuelles Verzeichnis,
+        /// FaD.DatabaseDir, Programmverzeichnis); leer: die Dateien liegen direkt dort.
+        /// </summary>
+        public static string PathToDBDirectory = "";
+
         // Wird in DBObjectListDataRow benutzt zum gehen in einen tiefer liegenden Ordner
         private static string applicationsName;
 
