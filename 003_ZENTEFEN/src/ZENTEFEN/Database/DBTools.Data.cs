@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
@@ -895,7 +896,20 @@ namespace ZENTEFEN.Database
         {
             if (edbObject.dbId < 0)
                 throw new ArgumentException("the object has no DataId (dbId < 0): " + edbObject.name);
+            CheckWritable(GetDBFileName(edbObject.GetEntity()));
             return edbObject.dbId;
+        }
+
+        /// <summary>
+        /// Eine schreibgeschützte Datenbank wird nicht geändert (wie beim Start des DBModuls, InitializeData).
+        /// </summary>
+        static void CheckWritable(string file)
+        {
+            if (string.IsNullOrEmpty(file))
+                return;
+            string fileName = DBAdapter.GetDefaultAdapter().ReplaceDBFileExtension(file);
+            if (File.Exists(fileName) && (File.GetAttributes(fileName) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly)
+                throw new DatabaseTools.DatabaseException(ELoc.Get("DBModule.DatabaseProtected", "Die Datenbank ist schreibgeschützt!") + "\n(" + fileName + ")", null);
         }
 
         static void AfterWrite(Entities entity, EDBObject edbObject)
@@ -1104,6 +1118,7 @@ namespace ZENTEFEN.Database
             DBAdapter adapter = DBAdapter.GetDefaultAdapter();
             string file = GetDBFileName(entity);
             string table = GetTableName(entity);
+            CheckWritable(file);
             List<KeyValuePair<string, object>> values = new List<KeyValuePair<string, object>> { new KeyValuePair<string, object>("DataId", dataId) };
             if (extraValue.HasValue)
                 values.Add(extraValue.Value);
@@ -1144,6 +1159,7 @@ namespace ZENTEFEN.Database
             string file = GetDBFileName(entity);
             string table = GetTableName(entity);
             string id = DatabaseTools.ConvertToDBString(dataId);
+            CheckWritable(file);
 
             // Tabelle -> Bedingung
             List<KeyValuePair<string, string>> tables = new List<KeyValuePair<string, string>>
@@ -1202,6 +1218,7 @@ namespace ZENTEFEN.Database
         {
             if (listCatalogs == null)
                 return;
+            CheckWritable(GetDBFileName(entity));
             List<string> statements = new List<string>
             {
                 "DELETE FROM Catalogs_Assignments WHERE EntitiesId = " + DatabaseTools.ConvertToDBString(DBSettings.GetEntity(entity).EntitiesId)

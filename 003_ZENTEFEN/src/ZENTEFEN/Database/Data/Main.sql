@@ -533,6 +533,21 @@ INSERT INTO Helena_EnergySources_Lang (DataId, LangId, Name, Unit, InfoText) VAL
     (701, 'de', 'Erdgas H', 'm³', 'Heizwert 10 kWh/m³, CO2 240 g/kWh (GEG Anlage 9); Preis Beispielwert'),
     (701, 'en', 'Natural gas H', 'm³', 'Net calorific value 10 kWh/m³, CO2 240 g/kWh; price is an example');
 INSERT INTO Catalogs_Assignments (CatalogsId, EntitiesId, DataId) VALUES (70, 7, 701);
+-- Energy-source types (Helena_EnergySources.TypeEpH): names per language for the type filter of the DBModule
+-- (DBTools.ReadESourcesTypesEpHTable -> DBModule.eSourcesTypesEpHTable). The type list is an example; the code
+-- names no types.
+CREATE TABLE Helena_EnergySources_TypesEpH (
+    TypeEpH INTEGER NOT NULL,
+    LangId  TEXT NOT NULL,
+    Name    TEXT NOT NULL,
+    PRIMARY KEY (TypeEpH, LangId)
+);
+INSERT INTO Helena_EnergySources_TypesEpH (TypeEpH, LangId, Name) VALUES
+    (1, 'de', 'Gas'),                  (1, 'en', 'Gas'),
+    (2, 'de', 'Heizöl'),               (2, 'en', 'Heating oil'),
+    (3, 'de', 'Strom'),                (3, 'en', 'Electricity'),
+    (4, 'de', 'Holz und Biomasse'),    (4, 'en', 'Wood and biomass'),
+    (5, 'de', 'Fern- und Nahwärme'),   (5, 'en', 'District heating');
 
 -- ---------------------------------------------------------------------------------------------------------
 -- Glazings (EGlazing). Grid columns GValue, UValueGlass (DBModule.3); the rest named after the fields:
