@@ -200,13 +200,16 @@ namespace ZENTEFEN.Database
         }
 
         /// <summary>
-        /// Leert den Zwischenspeicher der gelesenen Objekte einer Entität.
+        /// Leert den Zwischenspeicher der gelesenen Objekte einer Entität, dazu die gemerkten Spalten und Farben
+        /// (die Datenbank kann inzwischen gewechselt oder ersetzt worden sein).
         /// </summary>
         public static void EmptyCache(Entities entity)
         {
             lock (cacheLock)
             {
                 cache.Remove(entity);
+                columnsCache.Clear();
+                colorsCache.Clear();
             }
         }
 
@@ -989,12 +992,12 @@ namespace ZENTEFEN.Database
             HashSet<string> columns = GetColumns(file, langTable);
             foreach (KeyValuePair<string, Tuple<string, string>> text in texts)
             {
-                List<KeyValuePair<string, object>> values = new List<KeyValuePair<string, object>>
-                {
-                    new KeyValuePair<string, object>("Name", ShortenNameString(text.Value.Item1 ?? "", edbObject.GetEntity())),
-                };
-                if (columns.Contains("InfoText"))
-                    values.Add(new KeyValuePair<string, object>("InfoText", text.Value.Item2 ?? ""));
+                // ein Admin-Objekt ohne Text in einer Sprache läßt den vorhandenen Text stehen
+                List<KeyValuePair<string, object>> values = new List<KeyValuePair<string, object>>();
+                if (text.Value.Item1 != null)
+                    values.Add(new KeyValuePair<string, object>("Name", ShortenNameString(text.Value.Item1, edbObject.GetEntity())));
+                if (text.Value.Item2 != null && columns.Contains("InfoText"))
+                    values.Add(new KeyValuePair<string, object>("InfoText", text.Value.Item2));
                 for (int i = 0; i + 1 < extraColumnAndValue.Length; i += 2)
                     if (text.Key == edbObject.LangId && columns.Contains((string)extraColumnAndValue[i]))
                         values.Add(new KeyValuePair<string, object>((string)extraColumnAndValue[i], extraColumnAndValue[i + 1]));
@@ -1002,14 +1005,16 @@ namespace ZENTEFEN.Database
                 {
                     new KeyValuePair<string, object>("DataId", edbObject.dbId),
                     new KeyValuePair<string, object>("LangId", text.Key),
-                }, values, adapter);
+                }, values, adapter, new KeyValuePair<string, object>("Name", ""));
             }
         }
 
         /// <summary>
         /// UPDATE der Zeile mit den Schlüsselwerten; gibt es sie nicht, INSERT.
         /// </summary>
-        static void UpdateOrInsert(string file, string table, IList<KeyValuePair<string, object>> keys, IList<KeyValuePair<string, object>> values, DBAdapter adapter)
+        /// <param name="insertDefaults">Werte für Spalten, die beim INSERT nicht fehlen dürfen (wenn values sie nicht hat)</param>
+        static void UpdateOrInsert(string file, string table, IList<KeyValuePair<string, object>> keys, IList<KeyValuePair<string, object>> values, DBAdapter adapter,
+            params KeyValuePair<string, object>[] insertDefaults)
         {
             int count = 0;
             string where = string.Join(" AND ", keys.Select(k => "[" + k.Key + "] = " + ToDBString(k.Value, adapter)));
@@ -1023,7 +1028,8 @@ namespace ZENTEFEN.Database
                 count = DatabaseTools.GetDataTable(file, "SELECT * FROM " + table + " WHERE " + where, false).Rows.Count;
             }
             if (count == 0)
-                DatabaseTools.DBExecuteNonQuery(file, new[] { MakeInsert(table, keys.Concat(values), adapter) });
+                DatabaseTools.DBExecuteNonQuery(file, new[] { MakeInsert(table, keys.Concat(values)
+                    .Concat(insertDefaults.Where(d => !values.Any(v => v.Key == d.Key))), adapter) });
         }
 
         static string MakeInsert(string table, IEnumerable<KeyValuePair<string, object>> values, DBAdapter adapter)
