@@ -59,6 +59,11 @@ namespace ZENTEFEN.PDM
         {
         }
 
+        public EList(IEnumerable<T> collection)
+        {
+            items.AddRange(collection);
+        }
+
         public T this[int index]
         {
             get { return items[index]; }

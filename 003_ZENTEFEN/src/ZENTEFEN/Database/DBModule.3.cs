@@ -201,9 +201,9 @@ namespace ZENTEFEN.Database
                     if (!foundMainDB)
                     {
                         DBSettings.strDatabaseMain = Application.StartupPath;
-                        if (File.Exists(DBSettings.strDatabaseMain + "\\" + defaultDBName))
+                        if (File.Exists(Path.Combine(DBSettings.strDatabaseMain, defaultDBName)))
                         {
-                            DBSettings.strDatabaseMain = DBSettings.strDatabaseMain + "\\" + defaultDBName;
+                            DBSettings.strDatabaseMain = Path.Combine(DBSettings.strDatabaseMain, defaultDBName);
                         }
 
                         DBFilename = DBSettings.strDatabaseMain;
@@ -266,9 +266,9 @@ namespace ZENTEFEN.Database
                     if (!foundEPassDB)
                     {
                         DBSettings.strDatabaseEPass = Application.StartupPath;
-                        if (File.Exists(DBSettings.strDatabaseEPass + "\\" + defaultDBEPassName))
+                        if (File.Exists(Path.Combine(DBSettings.strDatabaseEPass, defaultDBEPassName)))
                         {
-                            DBSettings.strDatabaseEPass = DBSettings.strDatabaseEPass + "\\" + defaultDBEPassName;
+                            DBSettings.strDatabaseEPass = Path.Combine(DBSettings.strDatabaseEPass, defaultDBEPassName);
                         }
 
                         DBFilenameEPass = DBSettings.strDatabaseEPass;

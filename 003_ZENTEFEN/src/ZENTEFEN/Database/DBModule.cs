@@ -105,39 +105,9 @@ namespace ZENTEFEN.Database {
             get;
             set;
         }
-        //1.18
-        private static double rsi = -1;
-        private static double rse = -1;
-        private static HeatFluxDirection heatFluxDirection;
-        private static bool isRoof = false;
-        public static double Rsi {
-            get { return rsi < 0 ? 0.13 : rsi; }
-            set { rsi = value; }
-        }
-        public static double Rse {
-            get { return rse < 0 ? 0.04 : rse; }
-            set { rse = value; }
-        }
-        public static HeatFluxDirection HeatFluxDirection {
-            get { return heatFluxDirection; }
-            set { heatFluxDirection = value; }
-        }
-        public static bool IsRoof {
-            get { return isRoof; }
-            set { isRoof = value; }
-        }
         public static bool MaximizePrintPreview {
             get;
             set;
-        }
-        private static bool use4108_3ForGlaserR = true;
-        public static bool Use4108_3ForGlaserR {
-            get {
-                return DBModuleSettings.GlaserNorm == GlaserNorm.DIN_4108_3_2014 && DBModule.use4108_3ForGlaserR;
-            }
-            set {
-                DBModule.use4108_3ForGlaserR = value;
-            }
         }
         public static bool checkIfTauD65GT0 = true;
         private static bool showProductInfo = true;
@@ -227,8 +197,6 @@ namespace ZENTEFEN.Database {
 
         private Label lblHint;
 
-        public static bool showAllCatalogs = true;
-
         private static bool enablePrintFeuchteschutz;
         private static Image logoFeuchteschutz = null;
 
@@ -240,11 +208,11 @@ namespace ZENTEFEN.Database {
         ///<summary>
         ///Datei, die geöffnet wird, wenn das DBModule über die Funktion DBModule() gestartet wird.
         ///</summary>
-        public static string defaultDBName = Path.Combine(DBSettings.PathToDBDirectory, "Main.db");
+        public static string defaultDBName = Path.Combine(DBSettings.PathToDBDirectory, "Main." + DBAdapter.GetDefaultAdapter().GetDBFileExtension());
 
         public string DBFilenameEPass;
 
-        public static string defaultDBEPassName = Path.Combine(DBSettings.PathToDBDirectory, "EPass2.db");
+        public static string defaultDBEPassName = Path.Combine(DBSettings.PathToDBDirectory, "EPass2." + DBAdapter.GetDefaultAdapter().GetDBFileExtension());
 
         #region Fields
         public bool pickMode {
@@ -832,7 +800,6 @@ namespace ZENTEFEN.Database {
         private static bool showHeatCapacityInConstructionDetails;
         private ContextMenuStrip cmsSelectDB;
         private FormDBVersion formDBVersion;
-        public static float SavedAutoScaleFactor;
         private static bool startupInfoInitialised;
         public static string initialDetailsPageSubFormId;
         private static bool doPersistencyIOWithinDBModule;
@@ -854,7 +821,6 @@ namespace ZENTEFEN.Database {
         private static DataTable _colorTable;//1.18
         private static DataTable applicationsTable;
         internal static Dictionary<string, DataTable> materialsTypesTable;
-        static Dictionary<string, DataTable> _eSourcesTypesEpHTable;
         internal static DataTable fireProtectionTable;
 
         private static readonly Dictionary<int, DataTable> _selectionLists = new Dictionary<int, DataTable>();
