@@ -56,7 +56,7 @@ namespace ZENTEFEN.Database.Tools
         public string comment = "";
         public int dbId;
         /// <summary>the reason why no version could be read</summary>
-        public string error;
+        public Exception error;
 
         public DBVersionInfo()
         {
@@ -251,7 +251,7 @@ namespace ZENTEFEN.Database.Tools
             }
             catch (DatabaseException ex)
             {
-                newest.error = ex.Message;
+                newest.error = ex;
             }
             return newest;
         }
