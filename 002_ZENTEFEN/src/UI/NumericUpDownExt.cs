@@ -1,4 +1,3 @@
-using ZENTEFEN.Grid;
 using ZENTEFEN.Setting;
 using System;
 using System.Drawing;

@@ -74,7 +74,7 @@ namespace ZENTEFEN.UI.Frontend
         /// </summary>
         public int DaysInKey { get; internal set; }
 
-        public enum VirtualMachines { None, VMWare, VirtualPC, VirtualBox, Wine, Parallels }
+        public enum VirtualMachines { None, VMWare, VirtualPC, VirtualBox, Wine, Parallels, zVMWARE = VMWare }
         public readonly List<VirtualMachines> allowedVirtualMachines = new List<VirtualMachines>();
 
         /// <summary>
