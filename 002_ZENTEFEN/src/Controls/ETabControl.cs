@@ -247,11 +247,9 @@ namespace ZENTEFEN.Controls
 					myQueue.Enqueue(this.TabPages[i]);					
 				}
 
-				// replace all pages
-				for(int i=newIndex; i<this.TabPages.Count; i++)
-				{
-					this.TabPages[i] = (TabPage) myQueue.Dequeue();
-				}
+				// move the page (replacing TabPages[i] one by one loses pages on Mono)
+				this.TabPages.Remove(tp);
+				this.TabPages.Insert(newIndex, tp);
 
 				// force selection of Source page
 				this.SelectedTab = tp;
@@ -275,11 +273,9 @@ namespace ZENTEFEN.Controls
 					myQueue.Enqueue(this.TabPages[i]);					
 				}
 
-				// replace all pages
-				for(int i=newIndex; i>=0; i--)
-				{
-					this.TabPages[i] = (TabPage) myQueue.Dequeue();
-				}
+				// move the page (replacing TabPages[i] one by one loses pages on Mono)
+				this.TabPages.Remove(tp);
+				this.TabPages.Insert(newIndex, tp);
 
 				// force selection of Source page
 				this.SelectedTab = tp;

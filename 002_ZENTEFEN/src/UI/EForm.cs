@@ -297,7 +297,9 @@ namespace ZENTEFEN.UI
             }
 
             bool wasInitializing = isInitializingForm;
+            bool wasSuppressed = suppressCallBindingObjectModified;
             isInitializingForm = true;
+            suppressCallBindingObjectModified = true;
             try
             {
                 foreach (EBaseCtrl ctrl in controls.ToArray())
@@ -315,6 +317,7 @@ namespace ZENTEFEN.UI
             finally
             {
                 isInitializingForm = wasInitializing;
+                suppressCallBindingObjectModified = wasSuppressed;
             }
         }
 
@@ -331,7 +334,8 @@ namespace ZENTEFEN.UI
 
         protected internal virtual void OnEObjectModified(EObjectModifiedEventArgs e)
         {
-            EObjectModified?.Invoke(this, e);
+            if (!GetParentForm().isInitializingForm)
+                EObjectModified?.Invoke(this, e);
         }
 
         #region detail objects
@@ -368,7 +372,9 @@ namespace ZENTEFEN.UI
             mdd.enabled = enable && detailObject != null;
 
             bool wasInitializing = isInitializingForm;
+            bool wasSuppressed = suppressCallBindingObjectModified;
             isInitializingForm = true;
+            suppressCallBindingObjectModified = true;
             try
             {
                 foreach (EBaseCtrl ctrl in controls)
@@ -389,6 +395,7 @@ namespace ZENTEFEN.UI
             finally
             {
                 isInitializingForm = wasInitializing;
+                suppressCallBindingObjectModified = wasSuppressed;
             }
 
             (this as IEMasterDetail)?.OnEnableDetailObject(prefix, mdd.enabled);
