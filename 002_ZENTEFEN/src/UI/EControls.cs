@@ -375,6 +375,14 @@ namespace ZENTEFEN.UI
             return i >= 0 && i < choices.Length ? choices[i].id : null;
         }
 
+        /// <summary>
+        /// selects the choice with this id (and writes it to the binding object)
+        /// </summary>
+        public void SetSelectedChoice(object id)
+        {
+            SetValue(id);
+        }
+
         protected internal override object GetValue()
         {
             return GetSelectedChoice();
