@@ -1094,8 +1094,8 @@ namespace DBApp
             ZENTEFEN.Reporting.Reporting reporting = new ZENTEFEN.Reporting.Reporting();
             if (FVIDReport)
             {
-                PrintDB.PrintConstructionFVID(reporting, constr, Rsi, Rse);
-                PrintDB.PrintDisclaimerFVID(reporting);
+                PrintDB.PrintConstructionWELMEDEX(reporting, constr, Rsi, Rse);
+                PrintDB.PrintDisclaimerWELMEDEX(reporting);
             }
             else
             {

@@ -1,5 +1,4 @@
 using ZENTEFEN.UI;
-using ZENTEFEN.UI.Reports;
 using ZENTEFEN.Database;
 using ZENTEFEN.UI.Tools;
 
