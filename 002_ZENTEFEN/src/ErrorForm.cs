@@ -125,25 +125,7 @@ namespace ZENTEFEN
             else
             {
                 // Anfang alte Methode mit Email-Programm
-                int w = Helpers.GetAddressWidth();
-                string osVersion =     "System Info: " + Environment.OSVersion.VersionString + " (" +
-                                       ((w > 0) ? w.ToString() : "??") + " bit)";
-                string body = osVersion + "%0A%0AComments:%0A" + textBoxComment.Text.Replace("\n", "%0A") + "%0A%0A" + textBoxStacktrace.Text.Replace("\n", "%0A");
-
-                string url = "mailto:bugreports@support-desk.example";
-                url += String.Format("{0} {1} {2} {3}",
-                                 _sendLog ? "?subject=Logfile" : "?subject=Bug-Report",
-                                 ZENTEFENApplicationBase.ApplicationDisplayName,
-                                 ZENTEFENApplicationBase.ApplicationNameSuffix,
-                                 ZENTEFENApplicationBase.ApplicationVersion);
-
-                url += "&body=" + body;
-
-                int maxSize = 2047; // Max. Größe einer mailto-Anfrage
-                if (url.Length > maxSize)
-                {
-                    url = url.Substring(0, maxSize);
-                }
+                string url = BuildMailLink();
 
                 try
                 {
@@ -166,6 +148,35 @@ namespace ZENTEFEN
                 }
             }
             }
+
+        /// <summary>
+        /// mailto link of the error report (subject, system info, comment and error text)
+        /// </summary>
+        public string BuildMailLink()
+        {
+            int w = Helpers.GetAddressWidth();
+            string osVersion =     "System Info: " + Environment.OSVersion.VersionString + " (" +
+                                   ((w > 0) ? w.ToString() : "??") + " bit)";
+            string body = osVersion + "%0A%0AComments:%0A" + textBoxComment.Text.Replace("\n", "%0A") + "%0A%0A" + textBoxStacktrace.Text.Replace("\n", "%0A");
+
+            string url = "mailto:bugreports@support-desk.example";
+            url += String.Format("{0} {1} {2} {3}",
+                             _sendLog ? "?subject=Logfile" : "?subject=Bug-Report",
+                             ZENTEFENApplicationBase.ApplicationDisplayName,
+                             ZENTEFENApplicationBase.ApplicationNameSuffix,
+                             ZENTEFENApplicationBase.ApplicationVersion);
+
+            url += "&body=" + body;
+
+            int maxSize = 2047; // Max. Größe einer mailto-Anfrage
+            if (url.Length > maxSize)
+            {
+                url = url.Substring(0, maxSize);
+            }
+
+            return url;
+        }
+
         void ButtonNotSendClick(object sender, EventArgs e)
         {
             if (doApplicationExit)
