@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.Globalization;
 using Excel = Microsoft.Office.Interop.Excel;
-using ZENTEFEN.EWinControls;
 
 /*******************************************************************************************************
  * Types of inline formatting inside text:

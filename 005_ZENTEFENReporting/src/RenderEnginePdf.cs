@@ -131,7 +131,7 @@ namespace ZENTEFEN.Reporting
                 }
                 writer = PdfWriter.GetInstance(doc, new System.IO.FileStream(filename, System.IO.FileMode.Create));
                 pdfWriter.StrictImageSequence = true;
-                pdfWriter.SetPdfVersion(PdfWriter.PDF_VERSION_1_5);
+                pdfWriter.SetPdfVersion(PdfWriter.PdfVersion15);
                 PdfPageEventClass pdfPageEvent = new PdfPageEventClass(report);
                 pdfWriter.PageEvent = pdfPageEvent;
 
@@ -681,10 +681,10 @@ namespace ZENTEFEN.Reporting
                     else
                         cell = new PdfPCell(new Phrase("xxx"));
 
-                    if (row.RowSizeType == RpSizeType.Absolute)
+                    if (row.RowSizeType == RpRowSizeType.Absolute)
                         cell.FixedHeight = ConvertMillimetersToPoints(row.Height);
                     if (cStyle.BackgroundColor != System.Drawing.Color.Empty)
-                        cell.BackgroundColor = new iTextSharp.text.Color(cStyle.BackgroundColor);
+                        cell.BackgroundColor = new BaseColor(cStyle.BackgroundColor);
                     cell.Border = (int)Rectangle.NO_BORDER;
                     if (cStyle.BottomBorder.BorderStyle != RpBorderStyle.None)
                         cell.Border += Rectangle.BOTTOM_BORDER;
@@ -807,12 +807,12 @@ namespace ZENTEFEN.Reporting
                         cell = new Cell(phr);
                     }
                     else if (c.Content is RpContentUserdraw)
-                        cell = new Cell(Image.GetInstance(MakeContentImageFromUserdraw(c.Content as RpContentUserdraw, false).Image, System.Drawing.Imaging.ImageFormat.Bmp));
+                        cell = new Cell(GetImageInstance(MakeContentImageFromUserdraw(c.Content as RpContentUserdraw, false).Image));
                     else
                         cell = new Cell(new Phrase("xxx"));
 
                     if (cStyle.BackgroundColor != System.Drawing.Color.Empty)
-                        cell.BackgroundColor = new iTextSharp.text.Color(cStyle.BackgroundColor);
+                        cell.BackgroundColor = new BaseColor(cStyle.BackgroundColor);
                     cell.Border = (int)Rectangle.NO_BORDER;
                     if (cStyle.BottomBorder.BorderStyle != RpBorderStyle.None) 
                         cell.Border += Rectangle.BOTTOM_BORDER;
@@ -933,7 +933,7 @@ namespace ZENTEFEN.Reporting
             {
                 if (item.Image.Image == null)
                     item.Image.Image = System.Drawing.Image.FromFile(item.Image.FileName);
-                ret = Image.GetInstance(item.Image.Image, new iTextSharp.text.Color(System.Drawing.Color.Black));
+                ret = GetImageInstance(item.Image.Image);
 
                 //image dimensions in mm
                 double width = item.Image.Width;
@@ -955,6 +955,18 @@ namespace ZENTEFEN.Reporting
                 ret = null;
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Returns the iTextSharp image of a System.Drawing image (iTextSharp.LGPLv2.Core reads image bytes, here PNG).
+        /// </summary>
+        private static Image GetImageInstance(System.Drawing.Image image)
+        {
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+            {
+                image.Save(ms, ImageFormat.Png);
+                return Image.GetInstance(ms.ToArray());
+            }
         }
 
         /// <summary>
@@ -1063,7 +1075,7 @@ namespace ZENTEFEN.Reporting
 
             // Set the font color
             if (style.ForegroundColor != System.Drawing.Color.Empty)
-                ret.Color = new iTextSharp.text.Color(style.ForegroundColor);
+                ret.Color = new BaseColor(style.ForegroundColor);
             return ret;
         }
 
@@ -1112,7 +1124,7 @@ namespace ZENTEFEN.Reporting
             else if (!useStandardFonts)
             {
                 if (!string.IsNullOrEmpty(encoding))
-                    return FontFactory.GetFont(f.Name, encoding, true, f.SizeInPoints, i, iTextSharp.text.Color.BLACK);
+                    return FontFactory.GetFont(f.Name, encoding, true, f.SizeInPoints, i, BaseColor.Black);
                 else
                     return FontFactory.GetFont(f.Name, (float)f.SizeInPoints, i);
             }
@@ -1143,9 +1155,9 @@ namespace ZENTEFEN.Reporting
         {
             Chunk ret = new Chunk(ptfItem.Text.Replace("\n", "\r\n").Replace("\r\r\n", "\r\n"), GetFontFromPtfItem(ptfItem));
             if (style.BackgroundColor != System.Drawing.Color.Empty)
-                ret.SetBackground(new iTextSharp.text.Color(style.BackgroundColor));
+                ret.SetBackground(new BaseColor(style.BackgroundColor));
             if (style.ForegroundColor != System.Drawing.Color.Empty)
-                ret.Font.Color = new iTextSharp.text.Color(style.ForegroundColor);
+                ret.Font.Color = new BaseColor(style.ForegroundColor);
             if (ptfItem.IsSuperscript)
             {
                 ret.Font.Size /= 1.5f;

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml.Packaging;
+using Word = Microsoft.Office.Interop.Word;
 
 namespace ZENTEFEN.Reporting
 {
