@@ -589,10 +589,13 @@ namespace Microsoft.Office.Interop.Word
     }
 
     // Find.Execute as RenderEngineWord calls it: searches the range (a collapsed range: up to the end of the story),
-    // and, when found, the range becomes the match. Replace 1 replaces the first match, 2 all matches.
+    // and, when found, the range becomes the match. Replace 1 replaces the first match, 2 all matches. As in Word, calling
+    // Execute again while the range still is the last match searches on from there (up to the end of the story, or back
+    // to its start), so a loop of Execute calls visits every match once.
     public class Find
     {
         private readonly Range range;
+        private int[] lastMatch;
 
         internal Find(Range range)
         {
@@ -619,6 +622,12 @@ namespace Microsoft.Office.Interop.Word
             string text = range.Story.Get(0, range.Story.Length);
             int start = range.Start;
             int end = range.End > start ? range.End : text.Length;
+            if (lastMatch != null && lastMatch[0] == range.Start && lastMatch[1] == range.End)
+            {
+                start = Util.Flag(Forward, true) ? range.End : 0;
+                end = Util.Flag(Forward, true) ? text.Length : range.Start;
+            }
+            lastMatch = null;
             Match match = FindIn(regex, text, start, end, Util.Flag(Forward, true));
             if (match == null && Util.Int(Wrap, 0) == (int)WdFindWrap.wdFindContinue)
             {
@@ -630,6 +639,10 @@ namespace Microsoft.Office.Interop.Word
             }
             range.SetSpan(match.Index, match.Index + match.Length);
             int replace = Util.Int(Replace, 0);
+            if (replace != 1 && replace != 2)
+            {
+                lastMatch = new[] { range.Start, range.End };
+            }
             if (replace == 1 || replace == 2)
             {
                 string with = Util.Str(ReplaceWith) ?? "";

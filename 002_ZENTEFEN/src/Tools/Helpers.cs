@@ -56,10 +56,12 @@ namespace ZENTEFEN.Tools
         }
 
         /// <summary>
-        /// Black or white, whichever is readable on the given background.
+        /// Black or white, whichever is readable on the given background (no background, Color.Empty or transparent: the white page).
         /// </summary>
         public static Color GetContrastColor(Color background)
         {
+            if (background.A == 0)
+                return Color.Black;
             double luminance = (0.299 * background.R + 0.587 * background.G + 0.114 * background.B) / 255.0;
             return luminance > 0.5 ? Color.Black : Color.White;
         }
