@@ -67,7 +67,8 @@ namespace ZENTEFEN.Reporting
 		private void RenderTextItem(RpItemBase rpItem, RpContentText text, object styleName, RpBaseStyle rpStyle, bool newPage)
 		{
 			int start			= currRange.Start;
-			currRange.set_Style(ref styleName);
+			if (!"".Equals(styleName))		// RenderHeadline names no style for HeadlineSection
+				currRange.set_Style(ref styleName);
 
 			Word.Range range	= currRange.Duplicate;
 			if (rpStyle != null)
