@@ -258,7 +258,8 @@ namespace ZENTEFEN.Database
 		public enum Plains
 		{
 			XY,
-			XZ
+			XZ,
+			three = XZ
 		}
 		Plains _draw2DConstructionPlain = Plains.XY;
 		public Plains draw2DConstructionPlain
