@@ -151,6 +151,11 @@ namespace ZENTEFEN.UI
             get { return (TextBox)control; }
         }
 
+        public void SetString(string value)
+        {
+            Text = value;
+        }
+
         public string Text
         {
             get { return TextBox.Text; }
@@ -383,6 +388,14 @@ namespace ZENTEFEN.UI
             SetValue(id);
         }
 
+        /// <summary>
+        /// takes the choice just read from the binding object as the value before editing (the old-value buffer)
+        /// </summary>
+        public void UnbufferChoices()
+        {
+            oldValue = GetValue();
+        }
+
         protected internal override object GetValue()
         {
             return GetSelectedChoice();
@@ -535,6 +548,11 @@ namespace ZENTEFEN.UI
         public void SetDouble(double value)
         {
             ENumericUpDown.ValueDouble = value;
+        }
+
+        public void SetInt(int value)
+        {
+            SetDouble(value);
         }
 
         public override bool ReadOnly

@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using ZENTEFEN.Database;
 using System.IO;
-using ZENTEFEN.FilesAndDirectories;
+using static ZENTEFEN.FilesAndDirectories;
 using ZENTEFEN.Persistency;
 using ZENTEFEN.UI.Frontend;
-using ZENTEFEN.UI.Controls;
 using ZENTEFEN;
 
 namespace DbModule
@@ -46,7 +45,7 @@ namespace DbModule
         public DbObject SelectDbObject(Entities wrapperEntity, string initialDataID)
         {
             DBModule.UsePersistency = true;
-            DBModule dbMod = new DBModule(visibleDBRadiobuttons: true);
+            DBModule dbMod = new DBModule(pickMode: true);
             dbMod.DBFilename = databasePath;
             dbMod.initialEntity = ConvertEntity(wrapperEntity);
             dbMod.initialDataId = ConvertDbId(initialDataID);

@@ -1,5 +1,3 @@
-using ZENTEFENBase;
-using Reporting;
 
 namespace DbModule
 {

@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 using ZENTEFEN.Database;
-using ZENTEFEN.FilesAndDirectories;
+using ZENTEFEN;
+using static ZENTEFEN.FilesAndDirectories;
 using ZENTEFEN.Persistency;
 using ZENTEFEN.UI.Frontend;
 
@@ -76,7 +77,7 @@ namespace EDBObjectEsther
         private static EDBObject SelectObjectFromDB(Entities entity)
         {
             EDBObject result = null;
-            DBModule dbMod = new DBModule(visibleDBRadiobuttons: true);
+            DBModule dbMod = new DBModule(pickMode: true);
             dbMod.DBFilename = DBSettings.strDatabaseMain;
             dbMod.initialEntity = entity;
             DialogResult dlgRes = dbMod.ShowDialog(null);

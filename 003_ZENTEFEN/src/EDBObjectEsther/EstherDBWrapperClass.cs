@@ -59,7 +59,7 @@ namespace EDBObjectEsther
             string dbVersion = null;
             try
             {
-                dbVersion = DatabaseTools.GetDBVersion(DBSettings.strDatabaseMain).Version;
+                dbVersion = DatabaseTools.GetDBVersion(DBSettings.strDatabaseMain).Version.ToString();
             }
             catch (Exception e)
             {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SQLite;
 using System.Windows.Forms;
 using System.Xml.XPath;
-using EnergyCalculationsStructures;
 using Newtonsoft.Json;
 
 namespace ZENTEFEN.Database
@@ -21,7 +20,8 @@ namespace ZENTEFEN.Database
     {
         public enum DBModuleButtons
         {
-            EditEntry
+            EditEntry,
+            Properties
         }
 
         public class PrintConstructionEventArgs : EventArgs

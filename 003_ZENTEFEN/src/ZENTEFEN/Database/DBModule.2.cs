@@ -11,14 +11,11 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using ZENTEFEN.Base;
 using ZENTEFEN.Database;
 using ZENTEFEN.Database.Tools;
-using ZENTEFEN.Enums;
 using ZENTEFEN.Persistency;
 using ZENTEFEN.UI;
 using ZENTEFEN.UI.Frontend;
-using ZENTEFEN.UI.Util;
 using Newtonsoft.Json;
 using JsonFormatting = Newtonsoft.Json.Formatting;
 

@@ -1,4 +1,3 @@
-using ZENTEFEN.Database.Forms;
 using ZENTEFEN.Database.Tools;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,7 @@ using System.Diagnostics.Contracts;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Windows.Forms;
-using static ZENTEFEN.UI.Frontend;
+using ZENTEFEN.UI.Frontend;
 
 namespace ZENTEFEN.Database
 {

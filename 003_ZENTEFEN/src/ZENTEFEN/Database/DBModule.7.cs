@@ -272,7 +272,7 @@ namespace ZENTEFEN.Database
                 column.HeaderText = columns[i].HeaderText;
                 column.DefaultCellStyle.Alignment = columns[i].alignment;
                 column.DefaultCellStyle.Format = columns[i].format;
-                column.FillWeight = columns[i].width;
+                column.FillWeight = (float)columns[i].width;
                 // Special handling for first column: use font for lock symbol
                 if (i == 0)
                 {

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing.Printing;
 using System.Linq;
-using ZENTEFEN.Database.UI_DBObjects;
 using ZENTEFEN.UI;
 using ZENTEFEN.Controls;
 using ZENTEFEN.Database.Tools;

@@ -43,7 +43,7 @@ namespace ZENTEFEN.Database
 
         public static bool showAllCatalogs = true;
 
-        public static float SavedAutoScaleFactor;
+        public static float SavedAutoScaleFactor = 1f;
 
         static Dictionary<string, DataTable> _eSourcesTypesEpHTable;
 

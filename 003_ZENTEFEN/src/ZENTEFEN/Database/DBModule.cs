@@ -4,13 +4,7 @@ using ZENTEFEN.Persistency;
 using ZENTEFEN.Tools;
 using ZENTEFEN.UI;
 using ZENTEFEN.UI.Frontend;
-using ZENTEFEN.UI.Forms;
-using ZENTEFEN.UI.Remote;
-using ZENTEFEN.UI.Utils;
 using EnEV;
-using EnEV.Properties;
-using EnEV.Tools;
-using EnEV.Utils;
 using Newtonsoft.Json;
 
 using System;
@@ -23,9 +17,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using ZENTEFEN.Database.Base;
-using ZENTEFEN.Database.EPass;
-using ZENTEFEN.UI.Base;
 using Constants = EnEV.Constants;
 
 namespace ZENTEFEN.Database {
@@ -541,8 +532,8 @@ namespace ZENTEFEN.Database {
         /// <summary>
         /// Evaluation of DataGridView row changes.
         /// </summary>
-        internal static Stack<Command> commandStack;
-        internal static Stack<Command> redoCommandStack;
+        internal static Stack<Command> commandStack = new Stack<Command>();
+        internal static Stack<Command> redoCommandStack = new Stack<Command>();
 
         #endregion
 
@@ -789,8 +780,8 @@ namespace ZENTEFEN.Database {
             = new ESelectChoice[] {
                         new ESelectChoice(DBModule.InstComponentType.HeatingSystem, DBModule.GetString("Installations")),
                         new ESelectChoice(DBModule.InstComponentType.HeatGenerator, DBModule.GetString("HeatGenerator")),
-                        new ESelectChoice(DBModule.InstComponentType.HeatStorage, DBModule.GetString("HeatStorage")),
-                        new ESelectChoice(DBModule.InstComponentType.AirSystem, DBModule.GetString("AirSystem"))
+                        new ESelectChoice(DBModule.InstComponentType.Storage, DBModule.GetString("HeatStorage")),
+                        new ESelectChoice(DBModule.InstComponentType.Airing, DBModule.GetString("AirSystem"))
                     };
 
         private System.Windows.Forms.Timer tmrSearch;

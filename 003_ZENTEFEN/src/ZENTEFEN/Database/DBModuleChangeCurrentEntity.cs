@@ -7,17 +7,8 @@ using System.Windows.Forms;
 
 // Meine Bibliotheken
 using ZENTEFEN.Database.Tools;
-using ZENTEFEN.Filter;
 using ZENTEFEN.Output;
 using ZENTEFEN.UI;
-using ZENTEFEN.WpfControls;
-using Eclipse.Localization;
-using EnEV2014;
-using ErrorHandling;
-using EnEV2014.DBEntities;
-using NLib.Tools;
-using NLib.UI;
-using Material = EnEV2014.DBEntities.EMaterial;
 
 namespace ZENTEFEN.Database
 {

@@ -260,7 +260,7 @@ namespace ZENTEFEN.Database
         /// Die Datei der Entität: Anlagenkomponenten in der EPass-Datenbank, alles andere in der Hauptdatenbank
         /// (wie DBModule.GetDBFilename).
         /// </summary>
-        static string GetDBFileName(Entities entity)
+        internal static string GetDBFileName(Entities entity)
         {
             return entity == Entities.InstallationComponents ? DBSettings.strDatabaseEPass : DBSettings.strDatabaseMain;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using ZENTEFEN.Persistency;
-using BaseModule;
 using ZENTEFEN.UI;
 using ZENTEFEN.EHelp;
 using ZENTEFEN.Update;

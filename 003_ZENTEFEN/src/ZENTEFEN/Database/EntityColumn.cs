@@ -20,6 +20,11 @@ namespace ZENTEFEN.Database
 			this._data = data;
 		}
 
+		public EntityColumn(string nameInTable, string header, bool visible, DataGridViewContentAlignment alignment = DataGridViewContentAlignment.MiddleLeft)
+			: this(header, nameInTable, "", alignment, visible, 0, false, true)
+		{
+		}
+
 		/// <summary>
 		/// Erzeugt eine neue Instanz der EntityColumn-Klasse ohne Parameter.
 		/// </summary>

@@ -91,13 +91,13 @@ namespace ZENTEFEN.Database {
 				// Zeile 5
 				tblLayout.AddRow(null);
 				{
-					tblLayout.AddLabel(null);
+					tblLayout.AddLabel(null, "Autor");
 					tblLayout.AddTextBox(null, "detailObject.author");
 				}
 				// Zeile 6
 				tblLayout.AddRow(null);
 				{
-					tblLayout.AddLabel(null);
+					tblLayout.AddLabel(null, "Kommentar");
 					tblLayout.AddTextBox(ERenderHints.RestOfRowHints, "detailObject.comment");
 				}
 			}

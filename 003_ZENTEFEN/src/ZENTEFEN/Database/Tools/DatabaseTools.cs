@@ -172,6 +172,49 @@ namespace ZENTEFEN.Database.Tools
         }
 
         /// <summary>
+        /// The result of a SELECT; a database error gives a DatabaseException.
+        /// </summary>
+        public static DataTable GetDataTable(string dbFileName, string sql)
+        {
+            return GetDataTable(dbFileName, sql, false);
+        }
+
+        /// <summary>
+        /// Executes one statement.
+        /// </summary>
+        public static int DBExecuteNonQuery(string dbFileName, string statement)
+        {
+            return DBExecuteNonQuery(dbFileName, new[] { statement });
+        }
+
+        /// <summary>
+        /// Executes the statements in one transaction.
+        /// </summary>
+        public static int DBExecuteNonQuery(string dbFileName, List<string> statements)
+        {
+            return DBExecuteNonQuery(dbFileName, statements.ToArray());
+        }
+
+        /// <summary>
+        /// Executes one statement.
+        /// </summary>
+        /// <param name="showErrorMessage">true: an error is shown and 0 returned, false: a DatabaseException</param>
+        public static int DBExecuteNonQuery(string dbFileName, bool showErrorMessage, string statement)
+        {
+            try
+            {
+                return DBExecuteNonQuery(dbFileName, statement);
+            }
+            catch (DatabaseException ex)
+            {
+                if (!showErrorMessage)
+                    throw;
+                System.Windows.Forms.MessageBox.Show(ex.Message);
+                return 0;
+            }
+        }
+
+        /// <summary>
         /// Executes the statements in one transaction.
         /// </summary>
         /// <returns>the number of rows changed</returns>
