@@ -248,7 +248,8 @@ namespace ZENTEFEN.Database
                 {
                     font = new Font("Microsoft Sans Serif", 12);
                 }
-                if (CheckIfFontSupportsChar(font, characterToCheck))
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT // WPF (PresentationCore) only on Windows
+                    && CheckIfFontSupportsChar(font, characterToCheck))
                     return font;
 
                 font = new Font("Microsoft Sans Serif", 12);
