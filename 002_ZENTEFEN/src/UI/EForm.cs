@@ -116,7 +116,7 @@ namespace ZENTEFEN.UI
             get { return tabControl; }
         }
 
-        public bool Visible
+        public virtual bool Visible
         {
             get { return rootPanel.Visible; }
             set { rootPanel.Visible = value; }
@@ -275,13 +275,31 @@ namespace ZENTEFEN.UI
                 return;
             }
 
-            PreSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
-            bindingObject = eobj;
-            bindingObjectModifiedTag = tag;
-            bindingObjectModifiedHandler = handler;
-            if (refresh)
-                RefreshBindingData();
-            AfterSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+            // the handlers of the events see IsInitializingForm: they show values, they do not modify the object
+            bool wasInitializing = isInitializingForm;
+            isInitializingForm = true;
+            try
+            {
+                PreSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+                bindingObject = eobj;
+                bindingObjectModifiedTag = tag;
+                bindingObjectModifiedHandler = handler;
+                if (refresh)
+                    RefreshBindingData();
+                AfterSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+            }
+            finally
+            {
+                isInitializingForm = wasInitializing;
+            }
+        }
+
+        /// <summary>
+        /// lays out the table layout again (after controls were shown or hidden)
+        /// </summary>
+        public void PerformLayout(ETableLayout layout)
+        {
+            layout?.PerformLayoutEForm();
         }
 
         /// <summary>
@@ -462,6 +480,32 @@ namespace ZENTEFEN.UI
         {
             get { return tabPage.BackColor; }
             set { tabPage.BackColor = contentPanel.BackColor = value; }
+        }
+
+        private int hiddenTabIndex = -1;
+
+        /// <summary>
+        /// a hidden sub form has no tab: the tab is removed from the tab control and put back at its place
+        /// </summary>
+        public override bool Visible
+        {
+            get { return hiddenTabIndex < 0; }
+            set
+            {
+                TabControl tc = parent.GetParentForm().TabControl;
+                if (tc == null || value == Visible)
+                    return;
+                if (!value)
+                {
+                    hiddenTabIndex = tc.TabPages.IndexOf(tabPage);
+                    tc.TabPages.Remove(tabPage);
+                }
+                else
+                {
+                    tc.TabPages.Insert(Math.Min(hiddenTabIndex, tc.TabPages.Count), tabPage);
+                    hiddenTabIndex = -1;
+                }
+            }
         }
 
         /// <summary>

@@ -400,6 +400,11 @@ namespace ZENTEFEN.UI
             return Add(rh, new ERadioButtonGroup(this, title, choices, false), bindingName, true);
         }
 
+        public ERadioButtonGroup AddRadioButtonGroup(ERenderHints rh, string bindingName, string title, ESelectChoice[] choices, bool horizontal, bool unused)
+        {
+            return Add(rh, new ERadioButtonGroup(this, title, choices, horizontal), bindingName, true);
+        }
+
         /// <summary>
         /// radio buttons for true and false
         /// </summary>

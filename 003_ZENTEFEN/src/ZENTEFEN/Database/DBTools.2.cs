@@ -209,7 +209,7 @@ namespace ZENTEFEN.Database
 
       private void InitEcad()
       {
-        subFormEcad = eform.AddSubForm(idSubformLca, "E-CAD");
+        subFormEcad = eform.AddSubForm(idSubformEcad, "E-CAD");
         layoutEcad = subFormEcad.AddTableLayout(new(2, 1));
         layoutEcad.AddRow();
         layoutEcad.AddLabel(null, "Kurzbezeichnung", false);

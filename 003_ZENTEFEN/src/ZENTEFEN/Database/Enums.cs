@@ -123,6 +123,15 @@ namespace ZENTEFEN.Database
 
     public enum ConstructionsPageTabPages
     {
+        GeneralData,
+        Catalogs,
+        AdditionalData,
+        CraftComponent,
+        Feuchteschutz,
+        FeuchteschutzChecks,
+        WTA64,
+        Lca,
+        Admin,
         Ecad,
         RATionalization
     }

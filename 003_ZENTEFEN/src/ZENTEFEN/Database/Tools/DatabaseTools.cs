@@ -175,7 +175,7 @@ namespace ZENTEFEN.Database.Tools
         /// Executes the statements in one transaction.
         /// </summary>
         /// <returns>the number of rows changed</returns>
-        public static int DBExecuteNonQuery(string dbFileName, string[] statements)
+        public static int DBExecuteNonQuery(string dbFileName, IEnumerable<string> statements)
         {
             DBAdapter adapter = DBAdapter.GetDefaultAdapter();
             DbConnection connection = Open(adapter, dbFileName);
