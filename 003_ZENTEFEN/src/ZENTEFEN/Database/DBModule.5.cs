@@ -96,7 +96,9 @@ namespace ZENTEFEN.Database
     {
       StartupInfoLog($"DBModule - Startup Parameters: langId: {DBSettings.langId}, localeId: {DBSettings.localeId}, ProgramId: {DBSettings.ProgramId}, ApplicationsName: {DBSettings.ApplicationsName}");
 
+      tvwCatalogs.AfterSelect -= tvwCatalogs_AfterSelect; // Mono selects (AfterSelect) a node of the old tree while clearing it
       DBTools.FillTreeViewFromDB(catalogsInfo, currentEntity);
+      tvwCatalogs.AfterSelect += tvwCatalogs_AfterSelect;
       if (tvw.Nodes.Count == 0)
       {
         DBTools.Error("Es wurden keine Kataloge gefunden.");

@@ -771,10 +771,10 @@ namespace ZENTEFEN.Database {
 
         bool menuItemSetMaterialCategoryDropDownItemsInitialized = false;
 
-        private static List<ESelectChoice> choicesHeatGenerators = new List<ESelectChoice>();
-        private static List<ESelectChoice> choicesStorages = new List<ESelectChoice>();
-        private static List<ESelectChoice> choicesAirings = new List<ESelectChoice>();
-        private static List<ESelectChoice> choicesHeatingSystem = new List<ESelectChoice>();
+        private static List<ESelectChoice> choicesHeatGenerators;
+        private static List<ESelectChoice> choicesStorages;
+        private static List<ESelectChoice> choicesAirings;
+        private static List<ESelectChoice> choicesHeatingSystem;
 
         static ESelectChoice[] instComponentTypeChoices
             = new ESelectChoice[] {

@@ -18,6 +18,7 @@ namespace ZENTEFEN.Database
         private readonly Button btnOk = new Button();
         private readonly Button btnCancel = new Button();
         private TreeNode newNode;
+        private TreeNode selectedNode;
 
         public FormSelectCatalog(Entities entity, string infoText)
         {
@@ -64,6 +65,7 @@ namespace ZENTEFEN.Database
             btnOk.Name = "btnOk";
             btnOk.Text = ELoc.Get("DBModule.FormDBModule.btnPick", "Auswählen");
             btnOk.DialogResult = DialogResult.OK;
+            btnOk.Click += (s, e) => selectedNode = tvwCatalogs.SelectedNode; // the tree may lose its selection when the dialog closes
             buttons.Controls.Add(btnCancel);
             buttons.Controls.Add(btnOk);
             layout.Controls.Add(buttons, 0, 3);
@@ -83,7 +85,11 @@ namespace ZENTEFEN.Database
         /// </summary>
         public Catalog Catalog
         {
-            get { return tvwCatalogs.SelectedNode == null ? null : tvwCatalogs.SelectedNode.Tag as Catalog; }
+            get
+            {
+                TreeNode node = selectedNode ?? tvwCatalogs.SelectedNode;
+                return node == null ? null : node.Tag as Catalog;
+            }
         }
 
         /// <summary>
@@ -93,7 +99,7 @@ namespace ZENTEFEN.Database
         {
             get
             {
-                TreeNode node = tvwCatalogs.SelectedNode;
+                TreeNode node = selectedNode ?? tvwCatalogs.SelectedNode;
                 if (node == null)
                     return -1;
                 while (node.Parent != null)
