@@ -107,6 +107,7 @@ namespace ZENTEFEN.Database
                         dt.Columns["DataId"]
                     };
                 // Bind new content
+                if (isMono) dt.DefaultView.Sort = "Name"; // Mono's DataGridView shows no cell text after sorting a bound table
                 dgvMain.DataSource = dt;
 
                 UpdateEntryCount();
@@ -118,7 +119,7 @@ namespace ZENTEFEN.Database
                     entityChanged = false;
                 }
 
-                if (columnIndex >= 0)
+                if (columnIndex >= 0 && !isMono)
                 {
                     dgvMain.Sort(dgvMain.Columns[columnIndex], direction);
                 }
@@ -262,6 +263,8 @@ namespace ZENTEFEN.Database
             }
         }
 
+        static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
+
         private void InitDataGridViewHeader(params EntityColumn[] columns)
         {
             var font = GetLockFont();
@@ -289,7 +292,7 @@ namespace ZENTEFEN.Database
                     }
                 }
             }
-            dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
+            if (!isMono) dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
         }
 
         /// <summary>

@@ -199,6 +199,8 @@ namespace ZENTEFEN.Database
                 this.btnNewCatalog, this.btnCatalogProperties, this.btnDeleteCatalog, this.btnCopyCatalog, this.btnInsertIntoCatalog });
             this.toolStrip1.Dock = DockStyle.Top;
             this.toolStrip1.GripStyle = ToolStripGripStyle.Hidden;
+            this.toolStrip1.LayoutStyle = ToolStripLayoutStyle.Flow; // wraps instead of hiding buttons in the overflow
+            this.toolStrip1.MaximumSize = new Size(0, 36); // one row: Initialize() puts the catalogue tabs at y = 36
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.TabIndex = 0;
             this.toolStrip1.Resize += new System.EventHandler(this.toolStrip1_Resize);
@@ -363,6 +365,7 @@ namespace ZENTEFEN.Database
                 this.btnInsertEntryAsCopy, this.btnImportWufiMaterial });
             this.toolStrip2.Dock = DockStyle.Top;
             this.toolStrip2.GripStyle = ToolStripGripStyle.Hidden;
+            this.toolStrip2.LayoutStyle = ToolStripLayoutStyle.Flow;
             this.toolStrip2.Name = "toolStrip2";
             this.toolStrip2.TabIndex = 0;
             this.toolStrip2.Resize += new System.EventHandler(this.toolStrip2_Resize);
@@ -371,7 +374,7 @@ namespace ZENTEFEN.Database
             // 
             this.toolStripLabel1.AutoSize = false;
             this.toolStripLabel1.Name = "toolStripLabel1";
-            this.toolStripLabel1.Size = new Size(80, 22);
+            this.toolStripLabel1.Size = new Size(90, 22);
             this.toolStripLabel1.Text = "Suchbegriff:";
             this.toolStripLabel1.TextAlign = ContentAlignment.MiddleLeft;
             this.tbSearch.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
@@ -545,7 +548,7 @@ namespace ZENTEFEN.Database
             this.splitContainerLR.Name = "splitContainerLR";
             this.splitContainerLR.Panel2.Controls.Add(this.splitContainerOU);
             this.splitContainerLR.Size = new Size(1016, 700);
-            this.splitContainerLR.SplitterDistance = 330;
+            this.splitContainerLR.SplitterDistance = 370;
             this.splitContainerLR.TabIndex = 0;
             // 
             // btnPick, btnCancel: Auswahlmodus (pickMode)
