@@ -188,14 +188,6 @@ namespace ZENTEFEN.Database.Tools
         }
 
         /// <summary>
-        /// Executes the statements in one transaction.
-        /// </summary>
-        public static int DBExecuteNonQuery(string dbFileName, List<string> statements)
-        {
-            return DBExecuteNonQuery(dbFileName, statements.ToArray());
-        }
-
-        /// <summary>
         /// Executes one statement.
         /// </summary>
         /// <param name="showErrorMessage">true: an error is shown and 0 returned, false: a DatabaseException</param>
