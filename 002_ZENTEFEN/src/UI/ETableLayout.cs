@@ -268,7 +268,8 @@ namespace ZENTEFEN.UI
             if (rh.font != null)
                 control.Font = rh.font;
 
-            control.Anchor = GetAnchor(rh.HasAlignment ? rh.Alignment : (Alignment?)null, stretch);
+            if (control.Dock != DockStyle.Fill) // an anchor would undock a control that fills its cell
+                control.Anchor = GetAnchor(rh.HasAlignment ? rh.Alignment : (Alignment?)null, stretch);
             panel.Controls.Add(control, col, row);
             panel.SetColumnSpan(control, colSpan);
             panel.SetRowSpan(control, rowSpan);
@@ -301,7 +302,11 @@ namespace ZENTEFEN.UI
 
         internal static ContentAlignment GetContentAlignment(Alignment alignment)
         {
-            return (ContentAlignment)Enum.Parse(typeof(ContentAlignment), alignment.ToString());
+            // by value: the aliases (TOP_LEFT ...) make ToString() ambiguous (Mono returns the alias)
+            ContentAlignment[] byValue = { ContentAlignment.TopLeft, ContentAlignment.TopCenter, ContentAlignment.TopRight,
+                ContentAlignment.MiddleLeft, ContentAlignment.MiddleCenter, ContentAlignment.MiddleRight,
+                ContentAlignment.BottomLeft, ContentAlignment.BottomCenter, ContentAlignment.BottomRight };
+            return byValue[(int)alignment];
         }
 
         private T Add<T>(ERenderHints rh, T ectrl, string bindingName, bool stretch) where T : EBaseCtrl
@@ -469,6 +474,15 @@ namespace ZENTEFEN.UI
         /// </summary>
         public void EndTableLayout()
         {
+            // an empty last row takes the free height, so that the rows keep their sizes at the top
+            bool hasPercentRow = false;
+            foreach (RowStyle style in panel.RowStyles)
+                hasPercentRow |= style.SizeType == SizeType.Percent;
+            if (!hasPercentRow && panel.RowCount > 0 && panel.Dock == DockStyle.Fill)
+            {
+                panel.RowCount++;
+                panel.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            }
             panel.ResumeLayout(true);
         }
 

@@ -539,6 +539,9 @@ namespace ZENTEFEN.Database
         dbRValueInsulation.ReadOnly = true;
         layout.AddRow();
         lblSdValueInsulation = layout.AddRichLabel(null, ELoc.Get("ConstructionsPage.WTA.SdValueInsulation", "sd-Wert [m]"));
+        lblSdValueInsulation.RichTextBox.Multiline = false;
+        lblSdValueInsulation.RichTextBox.Height = lblSdValueInsulation.RichTextBox.Font.Height + 4;
+        lblSdValueInsulation.RichTextBox.BackColor = SystemColors.Control;
         dbSdValueInsulation = layout.AddDecimalBox(null, "SdValueOfInsulationLayers", new EDecimalFormat(0, 100000, 0.01, 2));
         dbSdValueInsulation.ReadOnly = true;
 
@@ -571,8 +574,10 @@ namespace ZENTEFEN.Database
         out ELabel label, out ERadioButtonGroup rbg)
       {
         layout.AddRow();
-        label = layout.AddLabel(new ERenderHints(ERenderHints.flags.NextColumn, ERenderHints.flags.CurrentRow, 1, 1, Alignment.TopLeft), text, true);
-        label.Label.Height = 45;
+        label = layout.AddLabel(ERenderHints.RestOfRowHints, text, false);
+        label.Label.MaximumSize = new Size(900, 0);
+        layout.AddRow();
+        layout.AddEmptyCell();
         rbg = layout.AddRadioButtonGroup(ERenderHints.RestOfRowHints, bindingName, null, choices, true, false);
         rbg.ReadOnly = readOnly;
         rbg.ModifiedHandler += WTA_ModifiedHandler;

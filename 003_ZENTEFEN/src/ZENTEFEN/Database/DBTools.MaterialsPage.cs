@@ -179,11 +179,13 @@ namespace ZENTEFEN.Database
         lblVentilation = layoutGeneralData.AddLabel(null, ELoc.Get("MaterialsPage.Ventilation", "Belüftung der Luftschicht"), false);
         cmbVentilation = layoutGeneralData.AddComboBox(null, "ventilation", VentilationChoices);
         cmbVentilation.ReadOnly = readOnlyBuffered;
+        cmbVentilation.Control.Name = "ventilation";
 
         layoutGeneralData.AddRow();
         lblLambda = layoutGeneralData.AddLabel(null, ELoc.Get("MaterialsPage.Lambda", "Wärmeleitfähigkeit λ"), false);
         dbLambda = layoutGeneralData.AddDecimalBox(null, "lambda", new EDecimalFormat(0, 1000, 0.001, 3));
         dbLambda.ReadOnly = readOnlyBuffered;
+        dbLambda.Control.Name = "lambda";
         lblLambdaUnit = layoutGeneralData.AddLabel(null, "W/(mK)", false);
 
         if (DBSettings.CanLambda10 && (DBSettings.AdminMode || DBModuleSettings.WithEstherData))
@@ -200,14 +202,19 @@ namespace ZENTEFEN.Database
         lblMue = layoutGeneralData.AddLabel(null, ELoc.Get("MaterialsPage.Mue", "Wasserdampf-Diffusionswiderstandszahl µ"), false);
         dbMueMin = layoutGeneralData.AddDecimalBox(null, "mueMin", new EDecimalFormat(0, 10000000, 1, 1, true));
         dbMueMin.ReadOnly = readOnlyBuffered;
+        dbMueMin.Control.Name = "mueMin";
         lblMueTo = layoutGeneralData.AddLabel(null, ELoc.Get("MaterialsPage.MueTo", "bis"), false);
         dbMueMax = layoutGeneralData.AddDecimalBox(null, "mueMax", new EDecimalFormat(0, 10000000, 1, 1, true));
         dbMueMax.ReadOnly = readOnlyBuffered;
+        dbMueMax.Control.Name = "mueMax";
+        dbMueMax.Control.Anchor = AnchorStyles.Left;
+        dbMueMax.Control.Width = 150;
 
         layoutGeneralData.AddRow();
         lblSd = layoutGeneralData.AddLabel(null, ELoc.Get("MaterialsPage.Sd", "Diffusionsäquivalente Luftschichtdicke sd"), false);
         dbSd = layoutGeneralData.AddDecimalBox(null, "sd_Wert", new EDecimalFormat(0, 100000, 0.01, 3, true));
         dbSd.ReadOnly = readOnlyBuffered;
+        dbSd.Control.Name = "sd_Wert";
         lblSdUnit = layoutGeneralData.AddLabel(null, "m", false);
 
         if (DBSettings.CanMaterialCategory)

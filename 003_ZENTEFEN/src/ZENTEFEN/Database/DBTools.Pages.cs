@@ -436,6 +436,7 @@ namespace ZENTEFEN.Database
         {
           eform.SetBindingObject(eDBObject, null, null, true);
           FillAdminLanguages();
+          RefreshTreeView();
           eform.Visible = true;
           OnTitleChanged(new DetailsPageChangeTitleEventArgs(eDBObject.name));
         }
@@ -473,6 +474,7 @@ namespace ZENTEFEN.Database
         layout.AddLabel(null, ELoc.Get("DetailsPage.Name", "Bezeichnung"), false);
         ETextBox tb = layout.AddTextBox(ERenderHints.RestOfRowHints, "name");
         tb.ReadOnly = readOnlyBuffered;
+        tb.Control.Name = "name";
         return tb;
       }
 
@@ -485,6 +487,7 @@ namespace ZENTEFEN.Database
         layout.AddLabel(null, label, false);
         EDecimalBox db = layout.AddDecimalBox(null, bindingName, format);
         db.ReadOnly = readOnlyBuffered;
+        db.Control.Name = bindingName;
         layout.AddLabel(null, unit ?? "", false);
         return db;
       }
@@ -498,6 +501,7 @@ namespace ZENTEFEN.Database
         layout.AddLabel(null, label, false);
         ETextBox tb = layout.AddTextBox(ERenderHints.RestOfRowHints, bindingName);
         tb.ReadOnly = readOnlyBuffered;
+        tb.Control.Name = bindingName;
         return tb;
       }
 
@@ -510,6 +514,7 @@ namespace ZENTEFEN.Database
         layout.AddLabel(null, label ?? "", false);
         ECheckBox cb = layout.AddCheckBox(ERenderHints.RestOfRowHints, bindingName, text);
         cb.ReadOnly = readOnlyBuffered;
+        cb.Control.Name = bindingName;
         return cb;
       }
 
@@ -728,9 +733,5 @@ namespace ZENTEFEN.Database
 }
 
 namespace ZENTEFEN.Export.IFC
-{
-}
-
-namespace BaseModule
 {
 }
