@@ -3,6 +3,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 
 using NUnit.Framework;
 
@@ -246,24 +247,34 @@ namespace ZENTEFEN.Tests.Database
             material.name = "Eigene Mineralwolle";
             DBTools.WriteMaterialToDB(material);
 
-            using (FormMat formMat = new FormMat(DetailsPageShowMode.EditInPanel, EditPageButtons.OkCancel))
+            // "Eigenschaften" of the DB module: the material opens in FormMat; λ and ρ are changed on the page, OK saves
+            string pageName = null;
+            bool nameReadOnly = true;
+            Timer user = new Timer { Interval = 300 };
+            user.Tick += (s, e) =>
             {
-                formMat.EDBObject = DBTools.GetMaterialFromDB(dataId, false);
-                DBTools.GetTreeNodesCatalogs(out var nodes, out var catalogIds, dataId, Entities.Materials);
-                formMat.nodesCatalogs = nodes;
-                formMat.listCatalogs = catalogIds;
-                formMat.Show();
-                Application.DoEvents();
-
+                FormMat formMat = Application.OpenForms.OfType<FormMat>().FirstOrDefault();
+                if (formMat == null)
+                    return;
+                user.Stop();
+                pageName = Find<TextBox>(formMat, "name").Text;
+                nameReadOnly = Find<TextBox>(formMat, "name").ReadOnly;
                 Find<ZENTEFEN.Controls.ENumericUpDown>(formMat, "lambda").ValueDouble = 0.032;
                 Find<ZENTEFEN.Controls.ENumericUpDown>(formMat, "rho").ValueDouble = 45;
-                TextBox name = Find<TextBox>(formMat, "name");
-                Assert.IsFalse(name.ReadOnly);
                 formMat.Controls.Find("btnSelect", true).OfType<Button>().Single().PerformClick();
-                Application.DoEvents();
-                Assert.AreEqual(DialogResult.OK, formMat.DialogResult);
-            }
+            };
+            Timer safety = new Timer { Interval = 20000 };
+            safety.Tick += (s, e) => { safety.Stop(); foreach (Form f in Application.OpenForms.OfType<DetailsFormBase>().ToList()) f.Close(); };
+            user.Start();
+            safety.Start();
+            bool modified = DBTools.OpenEntryProperties(dataId, Entities.Materials);
+            user.Stop();
+            safety.Stop();
 
+            Assert.IsTrue(modified);
+            Assert.AreEqual("Eigene Mineralwolle", pageName);
+            Assert.IsFalse(nameReadOnly, "a user material is editable");
+            Assert.AreEqual(0.035, ((EMaterial)DBTools.eDBObjectClone).lambda, 1e-9, "the state before, for undo");
             EMaterial saved = DBTools.GetMaterialFromDB(dataId, false);
             Assert.AreEqual(0.032, saved.lambda, 1e-9);
             Assert.AreEqual(45, saved.rho, 1e-9);

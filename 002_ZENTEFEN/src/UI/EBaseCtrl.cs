@@ -472,6 +472,10 @@ namespace ZENTEFEN.UI
 
         private void SetValueFromMemberInfo(object targetObj, object valueObj, int i)
         {
+            // a number box gives a double also for an int member (e.g. a count)
+            Type memberType = (bindingParams[i].memberInfo as FieldInfo)?.FieldType ?? (bindingParams[i].memberInfo as PropertyInfo)?.PropertyType;
+            if (valueObj is double d && memberType != null && memberType != typeof(double) && memberType.IsPrimitive)
+                valueObj = Convert.ChangeType(memberType == typeof(float) ? d : Math.Round(d), memberType, System.Globalization.CultureInfo.InvariantCulture);
             if (bindingParams[i].memberInfo is FieldInfo)
             {
                 (bindingParams[i].memberInfo as FieldInfo).SetValue(targetObj, valueObj);
