@@ -354,7 +354,7 @@ namespace ZENTEFEN.Tests.Database
         }
 
         [Test]
-        public void SearchReplaceAndTranslateChangeTheNamesInTheDatabase()
+        public void SearchReplaceTranslateAndCopyToANewLanguageChangeTheNamesInTheDatabase()
         {
             using (DBModule module = Open(Entities.Materials))
             {
@@ -377,8 +377,7 @@ namespace ZENTEFEN.Tests.Database
                 Assert.AreEqual("EPS-Hartschaum WLG 035", Scalar(mainDB, "SELECT Name FROM Materials_Lang WHERE LangId = 'de' AND DataId = 105"));
                 Assert.AreEqual("Kalksandstein 1800 kg/m³", Scalar(mainDB, "SELECT Name FROM Materials_Lang WHERE LangId = 'de' AND DataId = 103"));
 
-                // translate the catalogue: a new French name
-                DBSettings.adminLang.Add(new DBSettings.LanguageInfo("fr", "französisch"));
+                // translate the catalogue: a new French name (the languages of DBSettings.adminLang: de, en, fr)
                 Call(module, "tvwCatalogs_NodeMouseClick", Tree(module), new TreeNodeMouseClickEventArgs(Node(module, 13), MouseButtons.Right, 1, 0, 0));
                 WhenShown<FormTranslate>(f =>
                 {
@@ -390,6 +389,19 @@ namespace ZENTEFEN.Tests.Database
                 Call(module, "ctxMenuStripTreeViewNode_ItemClicked", ctx, new ToolStripItemClickedEventArgs(Field<ToolStripMenuItem>(module, "menuItemTranslate")));
                 Assert.AreEqual("Isolants", Scalar(mainDB, "SELECT Name FROM Catalogs_Lang WHERE LangId = 'fr' AND CatalogsId = 13"));
                 Assert.AreEqual("Dämmstoffe", Scalar(mainDB, "SELECT Name FROM Catalogs_Lang WHERE LangId = 'de' AND CatalogsId = 13"));
+
+                // copy the texts of the catalogue's entries into the new language
+                Call(module, "tvwCatalogs_NodeMouseClick", Tree(module), new TreeNodeMouseClickEventArgs(Node(module, 13), MouseButtons.Right, 1, 0, 0));
+                WhenShown<FormCopyNewLang>(f =>
+                {
+                    Control<ComboBox>(f, "cmbTarget").Text = "fr";
+                    Control<Button>(f, "btnCopy").PerformClick();
+                    Assert.AreEqual("2 Texte kopiert.", Control<Label>(f, "lblResult").Text);
+                    f.Close();
+                });
+                Call(module, "ctxMenuStripTreeViewNode_ItemClicked", ctx, new ToolStripItemClickedEventArgs(Field<ToolStripMenuItem>(module, "menuItemCopyNewLang")));
+                Assert.AreEqual("Mineralwolle WLG 035", Scalar(mainDB, "SELECT Name FROM Materials_Lang WHERE LangId = 'fr' AND DataId = 104"));
+                Assert.IsNull(Scalar(mainDB, "SELECT Name FROM Materials_Lang WHERE LangId = 'fr' AND DataId = 101"));
                 module.Close();
             }
         }
