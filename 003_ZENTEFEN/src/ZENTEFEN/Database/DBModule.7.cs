@@ -107,6 +107,7 @@ namespace ZENTEFEN.Database
                         dt.Columns["DataId"]
                     };
                 // Bind new content
+                if (isMono) dt.DefaultView.Sort = "Name"; // Mono's DataGridView shows no cell text after sorting a bound table
                 dgvMain.DataSource = dt;
 
                 UpdateEntryCount();
@@ -118,7 +119,7 @@ namespace ZENTEFEN.Database
                     entityChanged = false;
                 }
 
-                if (columnIndex >= 0)
+                if (columnIndex >= 0 && !isMono)
                 {
                     dgvMain.Sort(dgvMain.Columns[columnIndex], direction);
                 }
@@ -248,7 +249,8 @@ namespace ZENTEFEN.Database
                 {
                     font = new Font("Microsoft Sans Serif", 12);
                 }
-                if (CheckIfFontSupportsChar(font, characterToCheck))
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT // WPF (PresentationCore) only on Windows
+                    && CheckIfFontSupportsChar(font, characterToCheck))
                     return font;
 
                 font = new Font("Microsoft Sans Serif", 12);
@@ -261,6 +263,8 @@ namespace ZENTEFEN.Database
             }
         }
 
+        static readonly bool isMono = Type.GetType("Mono.Runtime") != null;
+
         private void InitDataGridViewHeader(params EntityColumn[] columns)
         {
             var font = GetLockFont();
@@ -272,7 +276,7 @@ namespace ZENTEFEN.Database
                 column.HeaderText = columns[i].HeaderText;
                 column.DefaultCellStyle.Alignment = columns[i].alignment;
                 column.DefaultCellStyle.Format = columns[i].format;
-                column.FillWeight = columns[i].width;
+                column.FillWeight = (float)columns[i].width;
                 // Special handling for first column: use font for lock symbol
                 if (i == 0)
                 {
@@ -288,7 +292,7 @@ namespace ZENTEFEN.Database
                     }
                 }
             }
-            dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
+            if (!isMono) dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
         }
 
         /// <summary>
