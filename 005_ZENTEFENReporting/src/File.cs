@@ -5,13 +5,11 @@ using System.Windows.Forms.DataVisualization.Charting;
 using Microsoft.Win32;
 
 using Ew = ZENTEFEN;
-using Ps = ZENTEFEN.PDM.PersistentSerialisation;
 using ZENTEFEN.Tools;
 using ZENTEFEN.PDM;
 using ZENTEFEN.UI;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
-using ZENTEFEN.PluginAPI;
 
 namespace ZENTEFEN.Reporting
 {
@@ -352,7 +350,7 @@ namespace ZENTEFEN.Reporting
 
         private void btnPrintHeaderFromSettings_Click(object sender, System.EventArgs e)
         {
-            reportingSettings.CopyPersistencySettingsToProjectSettings();
+            reportingSettings.CopyPersistencySettingsToProjectSettings(false);
             layoutHeader.EForm.RefreshBindingData();
             DisplayPicture(pbHeader, reportingSettings.headerLogo);
         }
@@ -455,7 +453,7 @@ namespace ZENTEFEN.Reporting
             this.bindingNameTextBox = bindingNameTextBox;
             layout.AddRow(null);
             layout.AddLabel(null, textTextBox, false);
-            eTextBox = layout.AddTextBox(ReportingSettingsDlgHelper<ReportType, VariantType>.threeColumnHints);
+            eTextBox = layout.AddTextBox(ReportingSettingsDlgHelper<ReportType, VariantType>.threeColumnHints, null);
             eTextBox.ReadOnly = true;
             eTextBox.CallValueChangedHandlerWhenReadOnly = true;
             eTextBox.ModifiedHandler +=

@@ -701,7 +701,7 @@ namespace ZENTEFEN.Reporting
                 };
 
                 body2 = "";
-                ReportMergerDocX<ReportType, VariantType>.FindTokens(doc.MainDocumentPart.Document.Body, tokenFound, -1, null, null, ref body2, null);
+                ReportMergerDocX<ReportType, VariantType>.FindTokens(doc.MainDocumentPart.Document.Body, tokenFound, -1, null, null, ref body2, null, false, null, null, 0, null);
             }
 
             numTokens = result.Count;

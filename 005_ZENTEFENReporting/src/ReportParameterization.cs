@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Printing;
-using ZENTEFEN.Base;
 using ZENTEFEN.UI;
-using Psz;
-using Base;
 using ZENTEFEN.PDM;
-using TreeList;
 using System.Reflection;
-using SyberiaPrintProfileCreator;
+using SyberiaConsultingReport = ZENTEFEN.Reporting.EpassConsultingReport;
 
 namespace ZENTEFEN.Reporting
 {

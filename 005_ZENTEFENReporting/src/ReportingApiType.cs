@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SyberiaConsultingReport;
+using static ZENTEFEN.Reporting.EpassConsultingReport;
 using ZENTEFEN.Reporting;
 using System.Windows.Forms;
 using ZENTEFEN.UI;

@@ -94,5 +94,13 @@ namespace ZENTEFEN.Tools
                 throw new EBaseException("Helpers.SetValue: no member <" + name + "> in " + obj.GetType().Name);
             pi.SetValue(obj, value, null);
         }
+
+        /// <summary>
+        /// The text as a file name: characters not allowed in file names (and blanks) become '_'.
+        /// </summary>
+        public static string MakeCleanFileName(this string name)
+        {
+            return ZENTEFEN.Persistency.Persistency.MakeCleanName(name);
+        }
     }
 }

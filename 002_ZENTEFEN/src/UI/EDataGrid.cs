@@ -147,7 +147,7 @@ namespace ZENTEFEN.UI
             set { DataGridView[col, row].Value = value; }
         }
 
-        public void SetGridColumnHints(EGridColHints[] hints)
+        public void SetGridColumnHints(params EGridColHints[] hints)
         {
             DataGridView.Columns.Clear();
             foreach (EGridColHints h in hints)
@@ -215,6 +215,49 @@ namespace ZENTEFEN.UI
         public int SelectedRowIndex
         {
             get { return DataGridView.CurrentRow != null && DataGridView.CurrentRow.Index < list.Count ? DataGridView.CurrentRow.Index : -1; }
+            set
+            {
+                if (value >= 0 && value < list.Count && DataGridView.ColumnCount > 0)
+                    DataGridView.CurrentCell = DataGridView[0, value];
+            }
+        }
+
+        /// <summary>
+        /// the choices of one combo box cell (the cell's value is the id of a choice)
+        /// </summary>
+        public void SetCellChoices(int row, int col, IEnumerable<ESelectChoice> choices)
+        {
+            DataGridViewComboBoxCell cell = DataGridView[col, row] as DataGridViewComboBoxCell;
+            if (cell == null)
+                return;
+            List<KeyValuePair<object, string>> items = new List<KeyValuePair<object, string>>();
+            foreach (ESelectChoice choice in choices)
+                items.Add(new KeyValuePair<object, string>(choice.id, choice.text));
+            cell.DataSource = items;
+            cell.ValueMember = "Key";
+            cell.DisplayMember = "Value";
+        }
+
+        /// <summary>
+        /// shows a cell of a combo box column as combo box, or as an empty read-only cell
+        /// </summary>
+        public void SetCellComboBoxVisible(int row, int col, bool visible)
+        {
+            DataGridViewCell cell = DataGridView[col, row];
+            if (visible == cell is DataGridViewComboBoxCell)
+                return;
+            bool wasFilling = filling;
+            filling = true;
+            try
+            {
+                DataGridViewCell newCell = visible ? new DataGridViewComboBoxCell() : (DataGridViewCell)new DataGridViewTextBoxCell();
+                DataGridView.Rows[row].Cells[col] = newCell;
+                newCell.ReadOnly = !visible || DataGridView.Columns[col].ReadOnly;
+            }
+            finally
+            {
+                filling = wasFilling;
+            }
         }
 
         public T SelectedValue

@@ -281,7 +281,20 @@ namespace ZENTEFEN.UI
             bindingObjectModifiedHandler = handler;
             if (refresh)
                 RefreshBindingData();
+            OnAfterSetBindingObject(eobj, tag);
+        }
+
+        /// <summary>
+        /// called after a new binding object was set; raises AfterSetBindingObject
+        /// </summary>
+        public virtual void OnAfterSetBindingObject(EObject eobj, object tag)
+        {
             AfterSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+        }
+
+        public EObject GetBindingObject()
+        {
+            return BindingObject;
         }
 
         /// <summary>
