@@ -23,7 +23,7 @@ namespace ZENTEFEN.Reporting
         /// <param name="reportingPrintFlags">reportingPrintFlags</param>
         public ReportTypeBase(ReportingPrintFlags reportingPrintFlags)
         {
-            this.reportingPrintFlags = reportingPrintFlags;
+            this.reportingPrintFlags = reportingPrintFlags ?? new ReportingPrintFlags();
         }
 
         /// <summary>

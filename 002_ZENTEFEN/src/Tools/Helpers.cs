@@ -60,6 +60,8 @@ namespace ZENTEFEN.Tools
         /// </summary>
         public static Color GetContrastColor(Color background)
         {
+            if (background.A == 0)
+                return Color.Black; // no background: the white paper
             double luminance = (0.299 * background.R + 0.587 * background.G + 0.114 * background.B) / 255.0;
             return luminance > 0.5 ? Color.Black : Color.White;
         }
