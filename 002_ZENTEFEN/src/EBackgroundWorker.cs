@@ -18,6 +18,7 @@ namespace ZENTEFEN
 
 		private Form statusWindow;
 		private ProgressBar progressBar;
+		private bool completed;
 
 		/// <summary>
 		/// Startet die Arbeit und kehrt erst zurück, wenn sie beendet ist (modales Statusfenster oder Nachrichtenschleife).
@@ -39,6 +40,7 @@ namespace ZENTEFEN
 				}
 				return;
 			}
+			completed = false;
 			using (statusWindow = CreateStatusWindow())
 			{
 				statusWindow.Shown += (sender, e) => RunWorkerAsync(argument);
@@ -79,7 +81,7 @@ namespace ZENTEFEN
 				};
 				form.Controls.Add(cancel);
 			}
-			form.FormClosing += (sender, e) => { if (IsBusy) e.Cancel = true; };
+			form.FormClosing += (sender, e) => { if (IsBusy && !completed) e.Cancel = true; };
 			return form;
 		}
 
@@ -92,9 +94,13 @@ namespace ZENTEFEN
 
 		protected override void OnRunWorkerCompleted(RunWorkerCompletedEventArgs e)
 		{
-			if (statusWindow != null && !statusWindow.IsDisposed)
-				statusWindow.BeginInvoke((MethodInvoker)(() => statusWindow.Close()));
+			// the handlers run first (a message box of theirs stands above the status window), then the window closes:
+			// Mono ignores closing a modal window from inside another modal loop, and IsBusy is still true here
+			completed = true;
 			base.OnRunWorkerCompleted(e);
+			Form window = statusWindow;
+			if (window != null && !window.IsDisposed)
+				window.BeginInvoke((MethodInvoker)(() => window.Close()));
 		}
 	}
 }

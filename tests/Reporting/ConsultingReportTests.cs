@@ -272,7 +272,15 @@ namespace Tests.Reporting
             using (WordprocessingDocument doc = WordprocessingDocument.Create(file, WordprocessingDocumentType.Document))
             {
                 MainDocumentPart main = doc.AddMainDocumentPart();
-                main.AddNewPart<StyleDefinitionsPart>().Styles = MakeStyles(null);
+                // the styles the report engine's tables and texts refer to come from the template
+                W.Styles styles = MakeStyles(null);
+                styles.Append(new W.Style(new W.StyleName { Val = "ZHText" }, new W.BasedOn { Val = "Standard" }) { Type = W.StyleValues.Paragraph, StyleId = "ZHText", CustomStyle = true });
+                styles.Append(new W.Style(new W.StyleName { Val = "Table Grid" }, new W.StyleTableProperties(new W.TableBorders(
+                    new W.TopBorder { Val = W.BorderValues.Single, Size = 4 }, new W.BottomBorder { Val = W.BorderValues.Single, Size = 4 },
+                    new W.LeftBorder { Val = W.BorderValues.Single, Size = 4 }, new W.RightBorder { Val = W.BorderValues.Single, Size = 4 },
+                    new W.InsideHorizontalBorder { Val = W.BorderValues.Single, Size = 4 }, new W.InsideVerticalBorder { Val = W.BorderValues.Single, Size = 4 })))
+                { Type = W.StyleValues.Table, StyleId = "Tabellengitternetz" });
+                main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
                 HeaderPart header = main.AddNewPart<HeaderPart>();
                 header.Header = new W.Header(Para(null, "Energieberatung – Projekt {ept:projekt}"));
                 main.Document = new W.Document(new W.Body(
@@ -380,6 +388,66 @@ namespace Tests.Reporting
                 OutputFilename = output, WordReportSupplier = host, WordReportModules = swapped
             }, done, output);
             StringAssert.Contains("Die Aktualisierung des Berichts kann nicht durchgeführt werden", result.MessageToShow);
+        }
+
+        [Test]
+        public void FormConsultingReport2ListsModulesAndParametersAndGeneratesAndUpdatesTheReport()
+        {
+            var host = new HostReport();
+            var messages = new List<string>();
+            var persistency = new ZENTEFEN.Persistency.PersistencyNonStatic(false) { dontWriteSettingsToFile = true };
+            var settings = new ReportingSettings<DummyVariantType>
+            {
+                name = "Musterhaus", projectsDir = dir,
+                reportGeneratorDir = new PersistentDirectoryName(dir, "test.report_generator_dir", persistency, ""),
+                WordvorlagenDir = new PersistentDirectoryName(dir, "test.wordvorlagen_dir", persistency, "")
+            };
+            var report = new EpassConsultingReport { LockTokensForUpdate = true };
+            report.templateFile.origFilePath = Path.Combine(dir, "vorlage.docx");
+            foreach (string name in new[] { "modul1.docx", "modul2.docx" })
+            {
+                var module = new EpassConsultingReport.Module();
+                module.fileBuffer.origFilePath = Path.Combine(dir, name);
+                report.modules.Add(module);
+            }
+            string output = Path.Combine(dir, "bericht-dialog.docx");
+
+            using (var dlg = new DlgConsultingReport2<HostReport, DummyVariantType>(settings, Functions(host, messages), report))
+            {
+                dlg.Eform.SetBindingObject(report, null, null, true);
+                dlg.Show();
+                Application.DoEvents();
+
+                // the modules, and the parameters read from their tokens ({eps:bauteile:Wand} in module 1)
+                DataGridView[] grids = UiScript.All(dlg).OfType<DataGridView>().ToArray();
+                Assert.AreEqual(new[] { "modul1.docx", "modul2.docx" }, grids[0].Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value).ToArray());
+                Assert.AreEqual(5, report.modules[0].numTokens);
+                Assert.AreEqual(1, report.modules[0].parameters.Count);
+                Assert.AreEqual("Bauteil", report.modules[0].parameters[0].typeName);
+                Assert.AreEqual("Wand", report.modules[0].parameters[0].name);
+                CollectionAssert.IsEmpty(report.modules[1].parameters);
+                grids[0].CurrentCell = grids[0][0, 0];
+                Assert.AreEqual("Bauteil (Wand)", grids[1][0, 0].Value);
+                Assert.IsTrue(UiScript.All(dlg).OfType<Label>().Any(l => l.Text == "Parameter für Textmodul: modul1.docx"));
+
+                // generate: the save dialog gets the file name; opening it in Word fails here (no Word) with a message box
+                using (UiScript script = new UiScript().AnswerFileDialog("Beratungsbericht erzeugen", output))
+                {
+                    UiScript.Click(dlg, "&Beratungsbericht erstellen");
+                    Assert.IsTrue(script.Done);
+                }
+                StringAssert.Contains("Beratungsbericht für Musterhaus", BodyText(output));
+                StringAssert.Contains("Außenwand", BodyText(output));
+
+                host.Project = "Musterhaus (saniert)";
+                using (UiScript script = new UiScript().AnswerFileDialog("Beratungsbericht aktualisieren", output))
+                {
+                    UiScript.Click(dlg, "Beratungsbericht aktualisieren");
+                    Assert.IsTrue(script.Done);
+                }
+                StringAssert.Contains("Beratungsbericht für Musterhaus (saniert)", BodyText(output));
+                CollectionAssert.IsEmpty(messages);
+            }
         }
 
         [Test]
