@@ -286,7 +286,7 @@ namespace ZENTEFEN.UI
                 bindingObjectModifiedHandler = handler;
                 if (refresh)
                     RefreshBindingData();
-                AfterSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+                OnAfterSetBindingObject(eobj, tag);
             }
             finally
             {
@@ -295,11 +295,24 @@ namespace ZENTEFEN.UI
         }
 
         /// <summary>
+        /// called after a new binding object was set; raises AfterSetBindingObject
+        /// </summary>
+        public virtual void OnAfterSetBindingObject(EObject eobj, object tag)
+        {
+            AfterSetBindingObject?.Invoke(this, new BindingObjectEventArgs(eobj, tag));
+        }
+
+        /// <summary>
         /// lays out the table layout again (after controls were shown or hidden)
         /// </summary>
         public void PerformLayout(ETableLayout layout)
         {
             layout?.PerformLayoutEForm();
+        }
+
+        public EObject GetBindingObject()
+        {
+            return BindingObject;
         }
 
         /// <summary>
