@@ -70,7 +70,7 @@ namespace DBApp
         private readonly List<TabPagePanel> tabPagePanels = new List<TabPagePanel>();
         private List<Installation> installations;
 
-        /// <summary>without the extended economy there is no loan: the investment less subsidies is own capital</summary>
+        /// <summary>loan and depreciation are offered (DBApplication.ExtendedEconomy); see SyncEquity</summary>
         private bool extendedEconomy = true;
         private bool filling;
         private readonly List<Action> inputRefreshers = new List<Action>();
@@ -325,8 +325,6 @@ namespace DBApp
                 installations[index] = installation;
             else
                 installations.Add(installation);
-            if (!installation.Source.Contains(projectFile.installationData.energySource))
-                installation.Source.Add(projectFile.installationData.energySource);
 
             SetProject(projectFile.crafts ?? new List<TabPagePanelData>(), projectFile.installationData, projectFile.economicsData, projectFile.contactData ?? new EContactData());
             OnProjectFileChanged(fileName);
@@ -347,7 +345,19 @@ namespace DBApp
                 economicsData.invest = new CalcSize<ZENTEFEN.PDM.EObject>();
             economicsData.invest.CalculateSafe();
             eContactData = contactData;
+            filling = false;
+            ShowData();
+        }
 
+        /// <summary>
+        /// Shows the heating system, the economic and the contact data in the inputs, and the results.
+        /// </summary>
+        private void ShowData()
+        {
+            SyncEquity();
+            filling = true;
+            if (!installations.Contains(installationData.installation))
+                installations.Add(installationData.installation);
             cmbInstallation.Items.Clear();
             cmbInstallation.Items.AddRange(installations.ToArray());
             cmbInstallation.SelectedItem = installationData.installation;
@@ -380,14 +390,15 @@ namespace DBApp
 
         /// <summary>
         /// Takes over the pending inputs of the page that is left (an area or investment cell still being edited) and
-        /// shows the results anew; called with e == null before the project is printed.
+        /// shows the data and results anew (a number that could not be read shows its last value again); called with
+        /// e == null before the project is printed.
         /// </summary>
         public void tabControl1_Selecting(object sender, TabControlCancelEventArgs e)
         {
             foreach (TabPagePanel tabPagePanel in tabPagePanels)
                 tabPagePanel.EndEdit();
             gridInvest.EndEdit();
-            RefreshResults();
+            ShowData();
         }
 
         /// <summary>connection to the program window (EEM.Program.cs): the modified flag</summary>
@@ -409,10 +420,18 @@ namespace DBApp
         {
             if (filling)
                 return;
-            if (!extendedEconomy)
-                economicsData.equity = Math.Max(0.0, economicsData.invest.result - economicsData.subsidy);
+            SyncEquity();
             RefreshResults();
             OnProjectModified();
+        }
+
+        /// <summary>
+        /// Without the extended economy there is no loan: the investment less subsidies is own capital.
+        /// </summary>
+        private void SyncEquity()
+        {
+            if (!extendedEconomy)
+                economicsData.equity = Math.Max(0.0, economicsData.invest.result - economicsData.subsidy);
         }
 
         private void tabPagePanel_DataChanged(object sender, EventArgs e)
@@ -451,6 +470,8 @@ namespace DBApp
         {
             cmbEnergySource.Items.Clear();
             cmbEnergySource.Items.AddRange(installationData.installation.Source.ToArray());
+            if (!installationData.installation.Source.Contains(installationData.energySource))
+                cmbEnergySource.Items.Add(installationData.energySource);
             cmbEnergySource.SelectedItem = installationData.energySource;
         }
 
