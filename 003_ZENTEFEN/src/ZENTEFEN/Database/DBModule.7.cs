@@ -248,7 +248,8 @@ namespace ZENTEFEN.Database
                 {
                     font = new Font("Microsoft Sans Serif", 12);
                 }
-                if (CheckIfFontSupportsChar(font, characterToCheck))
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT // WPF (PresentationCore) only on Windows
+                    && CheckIfFontSupportsChar(font, characterToCheck))
                     return font;
 
                 font = new Font("Microsoft Sans Serif", 12);
@@ -272,7 +273,7 @@ namespace ZENTEFEN.Database
                 column.HeaderText = columns[i].HeaderText;
                 column.DefaultCellStyle.Alignment = columns[i].alignment;
                 column.DefaultCellStyle.Format = columns[i].format;
-                column.FillWeight = columns[i].width;
+                column.FillWeight = (float)columns[i].width;
                 // Special handling for first column: use font for lock symbol
                 if (i == 0)
                 {
