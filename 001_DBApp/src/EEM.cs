@@ -154,7 +154,7 @@ namespace DBApp
         /// </summary>
         internal double AnnualCostSaving
         {
-            get { return TotalSaving * economicsData.energySourceCost / energyYield; }
+            get { return energyYield > 0.0 ? TotalSaving * economicsData.energySourceCost / energyYield : 0.0; }
         }
 
         /// <summary>

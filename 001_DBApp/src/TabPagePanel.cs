@@ -24,7 +24,7 @@ namespace DBApp
     public partial class TabPagePanel : UserControl
     {
         /// <summary>F_Gt [kKh/a]: heating degree hours of the EnEV's heating period balance</summary>
-        public const double HeatingDegreeHours = 66.0;
+        private const double HeatingDegreeHours = 66.0;
 
         public EPanel ePanelConstruction1;
         public EPanel ePanelConstruction2;
