@@ -279,8 +279,7 @@ namespace ZENTEFEN.Database
       switch (entity)
       {
         case Entities.Materials: return new MaterialsPage(mode);
-        case Entities.Constructions:
-        case Entities.FeuchteschutzTwo: return new ConstructionsPage(mode);
+        case Entities.Constructions: return new ConstructionsPage(mode);
         case Entities.Windows: return new WindowsPage(mode);
         case Entities.Climates: return new ClimatesPage(mode);
         case Entities.EnergySources: return new EnergySourcesPage(mode);

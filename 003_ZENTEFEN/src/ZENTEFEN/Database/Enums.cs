@@ -14,8 +14,8 @@ namespace ZENTEFEN.Database
         InstallationComponents = 8,
         Glazings = 9,
         Component,
-        /// <summary>constructions with the moisture protection (Feuchteschutz) as the program's main view</summary>
-        FeuchteschutzTwo
+        /// <summary>the constructions, opened as the program's main view with the moisture protection (Feuchteschutz)</summary>
+        FeuchteschutzTwo = Constructions
     }
 
     public enum DBAdapterType
@@ -50,15 +50,16 @@ namespace ZENTEFEN.Database
     }
 
     /// <summary>
-    /// The standard of the Glaser moisture check.
+    /// The standard of the Glaser moisture check. The two names with ISO 13788 (used by DBApp) are the
+    /// calculation of DIN 4108-3:2001.
     /// </summary>
     public enum GlaserNorm
     {
         DIN_4108_3_2001,
         DIN_4108_3_2014,
         DIN_4108_3_2018,
-        DIN_4108_3_2001_08_with_ISO13788_2000_05,
-        DIN_4108_3_2001_08_with_ISO13788_2001_07_A1
+        DIN_4108_3_2001_08_with_ISO13788_2000_05 = DIN_4108_3_2001,
+        DIN_4108_3_2001_08_with_ISO13788_2001_07_A1 = DIN_4108_3_2001
     }
 
     public enum GlaserResultTypes
