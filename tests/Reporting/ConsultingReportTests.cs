@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using NUnit.Framework;
@@ -448,6 +449,50 @@ namespace Tests.Reporting
                 StringAssert.Contains("Beratungsbericht für Musterhaus (saniert)", BodyText(output));
                 CollectionAssert.IsEmpty(messages);
             }
+        }
+
+        [Test]
+        public void ReportingApiReadmeExample()
+        {
+            string module = Path.Combine(dir, "modul1.docx");
+            string template = Path.Combine(dir, "vorlage.docx");
+            string xmlOfOutputDlg = null;
+            // the user: unticks "Feuchteschutz (Glaser)" and closes the output dialog; in the generator adds a module, picks the template, closes
+            UiScript user = new UiScript();
+            user.On<DlgOutput<ReportingApiType, DummyVariantType>>(dlg =>
+                {
+                    TreeView tree = UiScript.All(dlg).OfType<TreeView>().First();
+                    tree.Nodes.Cast<TreeNode>().First(n => n.Text == "Feuchteschutz (Glaser)").Checked = false;
+                    dlg.Close();
+                })
+                .On<DlgConsultingReport2<ReportingApiType, DummyVariantType>>(dlg => dlg.BeginInvoke((Action)(() => UiScript.Click(dlg, "Hinzufügen ..."))))
+                .AnswerFileDialog("Word-Datei wählen", module)
+                .On<DlgConsultingReport2<ReportingApiType, DummyVariantType>>(dlg => dlg.BeginInvoke((Action)(() => UiScript.Click(dlg, "Wählen ..."))))
+                .AnswerFileDialog("Vorlagendatei wählen", template)
+                .On<DlgConsultingReport2<ReportingApiType, DummyVariantType>>(dlg => UiScript.Click(dlg, "          Schließen          "));
+
+            // README example (/work/notes/consulting.md): the host program calls the API with its project data as XML
+            ReportingApi api = new ReportingApi();
+            string xml = api.OpenOutputDlg(new HostReport(), "");      // no project data yet: the defaults
+            xmlOfOutputDlg = xml;
+            xml = api.OpenGeneratorDlg(new HostReport(), xml);         // the project data go in again, come back with the module
+            api.Close();
+            XDocument project = XDocument.Parse(xml);
+            foreach (var flag in project.Descendants("values").Elements("element"))
+                Console.WriteLine(flag.Element("key").Value + " = " + flag.Element("value").Element("value").Value);
+            Console.WriteLine("Textmodul: " + project.Descendants("origFilePath").First().Value);
+            // end of the README example
+
+            Assert.IsTrue(user.Done);
+            user.Dispose();
+            StringAssert.Contains("ReportingApiProjectData", xmlOfOutputDlg);
+            ReportingApiProjectData data = ReportingApiProjectData.FromXml(xml);
+            Assert.IsFalse(data.printFlags.GetBool("glaser"));
+            Assert.IsTrue(data.printFlags.GetBool("aufbau"));
+            Assert.AreEqual(1, data.consultingReport.modules.Count);
+            Assert.AreEqual(module, data.consultingReport.modules[0].fileBuffer.origFilePath);
+            Assert.AreEqual("Wand", data.consultingReport.modules[0].parameters.Single().name);
+            Assert.AreEqual(template, data.consultingReport.templateFile.origFilePath);
         }
 
         [Test]

@@ -505,11 +505,12 @@ namespace ZENTEFEN.Controls
 			{
 				try
 				{
-					Value = Convert.ToDecimal(value);
+					// a value outside the box's range is shown as the nearest limit (NumericUpDown would throw)
+					Value = Math.Min(numericUpDown.Maximum, Math.Max(numericUpDown.Minimum, Convert.ToDecimal(value)));
 				}
 				catch
 				{
-					Value = decimal.Zero;
+					Value = Math.Min(numericUpDown.Maximum, Math.Max(numericUpDown.Minimum, decimal.Zero));
 				}
 			}
 		}

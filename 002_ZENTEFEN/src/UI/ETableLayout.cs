@@ -301,7 +301,8 @@ namespace ZENTEFEN.UI
 
         internal static ContentAlignment GetContentAlignment(Alignment alignment)
         {
-            return (ContentAlignment)Enum.Parse(typeof(ContentAlignment), alignment.ToString());
+            // by value: ToString() of an aliased value may give the upper case name (Mono does), which ContentAlignment lacks
+            return (ContentAlignment)(1 << ((int)alignment / 3 * 4 + (int)alignment % 3));
         }
 
         private T Add<T>(ERenderHints rh, T ectrl, string bindingName, bool stretch) where T : EBaseCtrl
