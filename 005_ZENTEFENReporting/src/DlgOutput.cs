@@ -105,6 +105,7 @@ namespace ZENTEFEN.Reporting
             buttonSelectFormatvorlage = AddButton(buttons, ELoc.Get("DlgOutput.select_template", "Formatvorlage ..."), (s, e) => SelectTemplate());
             AddButton(buttons, ELoc.Get("DlgOutput.preview", "&Vorschau"), (s, e) => Preview());
             AddButton(buttons, ELoc.Get("DlgOutput.word", "&Word-Datei ..."), (s, e) => WordOutput()).Visible = reportingSettings.canDocx;
+            AddButton(buttons, ELoc.Get("DlgOutput.excel", "&Excel-Datei ..."), (s, e) => ExcelOutput()).Visible = reportingSettings.canExcel;
             Button close = AddButton(buttons, ELoc.Get("DlgOutput.close", "Schließen"), (s, e) => Close());
             CancelButton = close;
 
@@ -492,6 +493,18 @@ namespace ZENTEFEN.Reporting
             else
             {
                 WordHelper.OpenWordDocument(Text, fileName);
+            }
+        }
+
+        private void ExcelOutput()
+        {
+            string fileName = (string.IsNullOrEmpty(reportingSettings.documentName) ? "export" : reportingSettings.documentName).MakeCleanFileName() + ".xlsx";
+            if (FileDialogTools.ChooseSaveFile(ELoc.Get("DlgOutput.excel_title", "Excel-Datei erzeugen"), "output_settings.excel_output_dir",
+                reportingSettings.projectsDir, "Excel-Arbeitsmappe (*.xlsx)|*.xlsx", "xlsx", ref fileName))
+            {
+                Reporting reporting = MakeReport(reportingSettings.printPageMarginLeft, reportingSettings.printPageMarginRight,
+                    reportingSettings.printPageMarginTop, reportingSettings.printPageMarginBottom);
+                new RenderEngineExcel().RenderExcelReport(reporting, fileName, true, true);
             }
         }
 

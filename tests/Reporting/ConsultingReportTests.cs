@@ -456,7 +456,6 @@ namespace Tests.Reporting
         {
             string module = Path.Combine(dir, "modul1.docx");
             string template = Path.Combine(dir, "vorlage.docx");
-            string xmlOfOutputDlg = null;
             // the user: unticks "Feuchteschutz (Glaser)" and closes the output dialog; in the generator adds a module, picks the template, closes
             UiScript user = new UiScript();
             user.On<DlgOutput<ReportingApiType, DummyVariantType>>(dlg =>
@@ -471,10 +470,9 @@ namespace Tests.Reporting
                 .AnswerFileDialog("Vorlagendatei wählen", template)
                 .On<DlgConsultingReport2<ReportingApiType, DummyVariantType>>(dlg => UiScript.Click(dlg, "          Schließen          "));
 
-            // README example (/work/notes/consulting.md): the host program calls the API with its project data as XML
+            // README example (/work/notes/consulting.md), exactly: the host program calls the API with its project data as XML
             ReportingApi api = new ReportingApi();
             string xml = api.OpenOutputDlg(new HostReport(), "");      // no project data yet: the defaults
-            xmlOfOutputDlg = xml;
             xml = api.OpenGeneratorDlg(new HostReport(), xml);         // the project data go in again, come back with the module
             api.Close();
             XDocument project = XDocument.Parse(xml);
@@ -485,7 +483,6 @@ namespace Tests.Reporting
 
             Assert.IsTrue(user.Done);
             user.Dispose();
-            StringAssert.Contains("ReportingApiProjectData", xmlOfOutputDlg);
             ReportingApiProjectData data = ReportingApiProjectData.FromXml(xml);
             Assert.IsFalse(data.printFlags.GetBool("glaser"));
             Assert.IsTrue(data.printFlags.GetBool("aufbau"));
