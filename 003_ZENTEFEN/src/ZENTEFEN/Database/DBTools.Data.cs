@@ -400,6 +400,7 @@ namespace ZENTEFEN.Database
                     if (function != null)
                         function[GetDouble(r, "XValue")] = GetDouble(r, "YValue");
                 }
+                m.isWufi = dt.Rows.Count > 0;   // no column: a material with WUFI functions is a WUFI material
             }
             return m;
         }

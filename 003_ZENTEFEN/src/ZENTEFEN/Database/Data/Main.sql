@@ -186,7 +186,8 @@ CREATE TABLE Compound_Material_Layers (
     Thickness  REAL NOT NULL,
     PRIMARY KEY (DataId, LayerId)
 );
--- Esther (WUFI) material functions (DBModule.8, read only with DBModuleSettings.WithEstherData), empty
+-- Esther (WUFI) material functions (DBModule.8, read only with DBModuleSettings.WithEstherData): a material
+-- with functions is a WUFI material (EMaterial.isWufi; the Esther API reads only those)
 CREATE TABLE Esther_Material_Materialfunction (
     MaterialId INTEGER NOT NULL,
     FunctionId INTEGER NOT NULL,
@@ -255,6 +256,13 @@ INSERT INTO Catalogs_Assignments (CatalogsId, EntitiesId, DataId) VALUES
     (14, 1, 106), (14, 1, 107),
     (15, 1, 108), (15, 1, 109),
     (16, 1, 110), (16, 1, 111), (16, 1, 112);
+
+-- Kalkzementputz as WUFI material, example values: 1 moisture storage (RH [-] -> w [kg/m3]),
+-- 2 liquid transport, suction (w -> Dws [m2/s]), 4 thermal conductivity (w -> lambda [W/(mK)])
+INSERT INTO Esther_Material_Materialfunction (MaterialId, FunctionId, XValue, YValue) VALUES
+    (107, 1, 0, 0), (107, 1, 0.8, 45), (107, 1, 0.95, 80), (107, 1, 1.0, 210),
+    (107, 2, 0, 0), (107, 2, 45, 1.0E-10), (107, 2, 210, 1.7E-8),
+    (107, 4, 0, 1.0), (107, 4, 210, 1.6);
 
 -- ---------------------------------------------------------------------------------------------------------
 -- Constructions (EConstruction). Grid columns k_Wert (U [W/(m2K)]) and R_Wert (R_T [m2K/W]) (DBModule.3),
