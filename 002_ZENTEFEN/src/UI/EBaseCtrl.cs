@@ -482,7 +482,9 @@ namespace ZENTEFEN.UI
             }
             else if (bindingParams[i].memberInfo is PropertyInfo)
             {
-                (bindingParams[i].memberInfo as PropertyInfo).SetValue(targetObj, valueObj, null);
+                // a get-only property (FormDBVersion binds DBVersionInfo.Version) is shown, not written
+                if ((bindingParams[i].memberInfo as PropertyInfo).CanWrite)
+                    (bindingParams[i].memberInfo as PropertyInfo).SetValue(targetObj, valueObj, null);
             }
             else
             {

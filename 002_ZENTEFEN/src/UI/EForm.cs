@@ -240,10 +240,13 @@ namespace ZENTEFEN.UI
                 ctrl.bindingName = bindingName;
                 ctrl.origBindingName = bindingName;
                 int dot = bindingName.IndexOf('.');
-                if (dot > 0 && detailObjects.ContainsKey(bindingName.Substring(0, dot)))
+                // the prefix is defined as "name" or, as FormDBVersion does, "name."
+                string prefix = dot <= 0 ? null : detailObjects.ContainsKey(bindingName.Substring(0, dot)) ? bindingName.Substring(0, dot)
+                    : detailObjects.ContainsKey(bindingName.Substring(0, dot + 1)) ? bindingName.Substring(0, dot + 1) : null;
+                if (prefix != null)
                 {
                     ctrl.bindsToDetailObject = true;
-                    ctrl.detailObjectPrefix = bindingName.Substring(0, dot);
+                    ctrl.detailObjectPrefix = prefix;
                 }
             }
         }
@@ -358,7 +361,7 @@ namespace ZENTEFEN.UI
             if (ctrl.bindingParams != null && resolvedTypes.TryGetValue(ctrl, out resolved) && resolved == type)
                 return;
 
-            string path = ctrl.bindsToDetailObject ? ctrl.bindingName.Substring(ctrl.detailObjectPrefix.Length + 1) : ctrl.bindingName;
+            string path = ctrl.bindsToDetailObject ? ctrl.bindingName.Substring(ctrl.detailObjectPrefix.TrimEnd('.').Length + 1) : ctrl.bindingName;
             ctrl.bindingParams = BindingParams.Parse(path, type);
             resolvedTypes[ctrl] = type;
         }
