@@ -281,5 +281,242 @@ namespace ZENTEFEN.Tests.Database
             Assert.AreEqual(DateTime.Today, ((DateTime)row["Date"]).ToLocalTime().Date);
             Assert.AreEqual(new Version(1, 0, 0, 69), DatabaseTools.GetDBVersion(mainDB).version);
         }
+
+        #region LCA sample files (';'-separated, German numbers, as FormLcaImport reads them)
+        const string uuidMineralWool = "6a0f6e6b-6f2c-4c1e-9d3b-0d7d3f6f1a01";
+        const string uuidBrick = "2b7c1d9e-3a4f-4b8e-8c21-5e9a7b6c4d02";
+
+        // LcaCategories: Kategorie;Name;Ebene
+        const string categoriesCsv =
+            "Kategorie;Name;Ebene\n" +
+            "1;Mineralische Baustoffe;1\n" +
+            "1.3;Steine und Elemente;2\n" +
+            "1.3.01;Ziegel;3\n" +
+            "2;Dämmstoffe;1\n" +
+            "2.1;Mineralwolle;2\n" +
+            "2.1.01;Fassaden-Dämmung;3\n";
+
+        // LcaParameter, ÖKOBAUDAT format (OBD2020II): one line per module, the lines of one UUID are summed up
+        const string obdHeader = "UUID;Name (de);Kategorie (original);Typ;Referenzjahr;Gueltig bis;Declaration owner;Bezugsgroesse;Bezugseinheit;"
+            + "Schuettdichte (kg/m3);Flaechengewicht (kg/m2);Rohdichte (kg/m3);Schichtdicke (m);Ergiebigkeit (m2);Laengengewicht (kg/m);"
+            + "Umrechungsfaktor auf 1kg;Modul;GWP;PENRT\n";
+        static string ObdLine(string uuid, string name, string category, string rho, string factor, string module, string gwp, string penrt)
+            => string.Join(";", uuid, name, category, "generic dataset", "2020", "2024", "", "1", "m3", "", "", rho, "", "", "", factor, module, gwp, penrt) + "\n";
+        static readonly string obdCsv = obdHeader
+            + ObdLine(uuidMineralWool, "Mineralwolle (Fassaden-Dämmung)", "'Dämmstoffe' / 'Mineralwolle' / 'Fassaden-Dämmung'", "30", "0,0333", "A1-A3", "38,5", "560,2")
+            + ObdLine(uuidMineralWool, "Mineralwolle (Fassaden-Dämmung)", "'Dämmstoffe' / 'Mineralwolle' / 'Fassaden-Dämmung'", "30", "0,0333", "C3", "1,25", "3,5")
+            + ObdLine(uuidMineralWool, "Mineralwolle (Fassaden-Dämmung)", "'Dämmstoffe' / 'Mineralwolle' / 'Fassaden-Dämmung'", "30", "0,0333", "D", "-0,75", "-12")
+            + ObdLine(uuidBrick, "Hochlochziegel", "'Mineralische Baustoffe' / 'Steine und Elemente' / 'Ziegel'", "650", "0,00154", "A1-A3", "120", "1010")
+            + ObdLine(uuidBrick, "Hochlochziegel", "'Mineralische Baustoffe' / 'Steine und Elemente' / 'Ziegel'", "650", "0,00154", "C4", "2,5", "30");
+
+        // LcaParameter, format of the catalogue RW2023: a line without UUID names the main category of the lines below
+        const string rwCsv =
+            "UUID;Bezeichnung;Gewicht;Einheit;Flächengewicht;Rohdichte;Längengewicht;Umrechnungsfaktor;PENRT A1-A3;PENRT C3;PENRT C4;PENRT D1;"
+            + "GWP A1-A3;GWP C3;GWP C4;GWP D1;Suchwort 1;Suchwort 2;Suchwort 3\n"
+            + ";Dämmstoffe;;;;;;;;;;;;;;;;;\n"
+            + uuidMineralWool + ";Mineralwolle (Fassaden-Dämmung);1;m3;;30;;0,0333;555;3,4;0;-11,5;37,9;1,2;0;-0,7;Mineralwolle;Dämmung;Fassade\n";
+
+        // LcaParameter_UsagePeriods: UUID;Baustoffe Datensatz;Nutzungsdauer (eLCA )
+        const string usagePeriodsCsv =
+            "UUID;Baustoffe Datensatz;Nutzungsdauer (eLCA )\n" +
+            uuidMineralWool + ";Mineralwolle (Fassaden-Dämmung);40\n" +
+            uuidBrick + ";Hochlochziegel;80\n";
+        #endregion
+
+        string WriteCsv(string name, string text)
+        {
+            string file = Path.Combine(dir, name);
+            File.WriteAllText(file, text, Encoding.Default); // FormLcaImport reads Encoding.Default
+            return file;
+        }
+
+        [Test]
+        public void TheLcaImportReadsTheCategoriesParametersAndUsagePeriodsIntoTheDatabase()
+        {
+            string categories = WriteCsv("LcaCategories.csv", categoriesCsv);
+            string obd = WriteCsv("OBD2020II.csv", obdCsv);
+            string broken = WriteCsv("kaputt.csv", obdHeader + ObdLine(uuidBrick, "Hochlochziegel", "'Mineralische Baustoffe' / 'Steine und Elemente' / 'Ziegel'", "650", "0,00154", "A1-A3", "viel", "1010"));
+            string rw = WriteCsv("RW2023.csv", rwCsv);
+            string usagePeriods = WriteCsv("Nutzungsdauern.csv", usagePeriodsCsv);
+
+            // the admins work with German settings (the import reads numbers in the current culture)
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var labels = new List<string>();
+            var boxes = new MessageBoxes();
+            try
+            {
+                using (DBModule module = Open(Entities.Materials))
+                {
+                    WhenShown<FormLcaImport>(form =>
+                    {
+                        // categories
+                        Control<TextBox>(form, "textBoxCatFileName").Text = categories;
+                        Control<Button>(form, "btnReadCatCsv").PerformClick();
+                        labels.Add(Control<Label>(form, "lblCategoriesInfo").Text);
+                        Control<Button>(form, "btnWriteCatToDB").PerformClick();
+
+                        // a malformed line: the file is refused with the parser's message
+                        form.CatalogName = "OBD2020II";
+                        form.CsvFileName = broken;
+                        Control<Button>(form, "btnReadCsv").PerformClick();
+                        labels.Add(Control<Label>(form, "lblItemInfo").Text + "|" + Control<Button>(form, "btnWriteToDB").Enabled);
+
+                        // the ÖKOBAUDAT data sets, their categories from the categories just read
+                        form.CsvFileName = obd;
+                        Control<Button>(form, "btnReadCsv").PerformClick();
+                        labels.Add(Control<Label>(form, "lblItemInfo").Text + "|" + Control<Button>(form, "btnWriteToDB").Enabled);
+                        Control<Button>(form, "btnWriteToDB").PerformClick();
+
+                        // the catalogue RW2023 takes the categories of the same UUIDs in OBD2020II
+                        form.CatalogName = "RW2023";
+                        form.CsvFileName = rw;
+                        Control<Button>(form, "btnReadCsv").PerformClick();
+                        labels.Add(Control<Label>(form, "lblItemInfo").Text);
+                        Control<CheckBox>(form, "cbImportCatalog").Checked = true;
+                        Control<TextBox>(form, "tbImportCatalog").Text = "OBD2020II";
+                        Control<Button>(form, "btnWriteToDB").PerformClick();
+
+                        // usage periods
+                        form.UsagePeriodsCsvFileName = usagePeriods;
+                        form.UsagePeriodsCatalogName = "RW2023";
+                        Control<Button>(form, "btnReadCsvUsagePeriods").PerformClick();
+                        labels.Add(Control<Label>(form, "lblUsagePeriodsInfo").Text);
+                        Control<Button>(form, "btnWriteUsagePeriodsToDB").PerformClick();
+                        form.Close();
+                    });
+                    Field<ToolStripButton>(module, "btnLcaImport").PerformClick();
+                }
+            }
+            finally
+            {
+                boxes.Dispose();
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            CollectionAssert.AreEqual(new[] {
+                "Die Datei wurde erfolgreich eingelesen.",
+                "6 Kategorien wurde erfolgreich in die Datenbank geschrieben. Es traten keine Fehler auf.",
+                "could not parse double: viel",
+                "Die Datei wurde erfolgreich eingelesen.",
+                "2 Einträge wurde erfolgreich in die Datenbank geschrieben. Es traten keine Fehler auf.",
+                "Die Datei wurde erfolgreich eingelesen.",
+                "1 Einträge wurde erfolgreich in die Datenbank geschrieben. Es traten keine Fehler auf.",
+                "Die Datei wurde erfolgreich eingelesen.",
+                "2 Nutzungsdauern wurde erfolgreich in die Datenbank geschrieben. Es traten keine Fehler auf." }, boxes.Texts);
+            CollectionAssert.AreEqual(new[] { "6 Einträge", "|False", "2 Einträge aus 5 CSV-Zeilen|True", "1 Einträge aus 1 CSV-Zeilen", "2 Nutzungsdauern" }, labels);
+
+            // the tables
+            Assert.AreEqual("Fassaden-Dämmung", Scalar(mainDB, "SELECT Name FROM LcaCategories WHERE CategoryId = '2.1.01' AND Level = 3"));
+            Assert.AreEqual(6L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM LcaCategories")));
+            DataTable obdRows = DatabaseTools.GetDataTable(mainDB, "SELECT * FROM LcaParameter WHERE DataSource = 'OBD2020II' ORDER BY Name");
+            Assert.AreEqual(2, obdRows.Rows.Count);
+            DataRow brick = obdRows.Rows[0], wool = obdRows.Rows[1];
+            Assert.AreEqual(uuidBrick, brick["UUID"]);
+            Assert.AreEqual("1.3.01", brick["CategoryId"]);
+            Assert.AreEqual("G", brick["TypeId"]);
+            Assert.AreEqual(120.0, Convert.ToDouble(brick["GWP_A1_3"]), 1e-9);
+            Assert.AreEqual(2.5, Convert.ToDouble(brick["GWP_C4"]), 1e-9);
+            Assert.AreEqual("2.1.01", wool["CategoryId"]);
+            Assert.AreEqual(38.5, Convert.ToDouble(wool["GWP_A1_3"]), 1e-9);
+            Assert.AreEqual(560.2, Convert.ToDouble(wool["PENRT_A1_3"]), 1e-9);
+            Assert.AreEqual(-0.75, Convert.ToDouble(wool["GWP_D"]), 1e-9);
+            Assert.AreEqual(0.0333, Convert.ToDouble(wool["Umrechungsfaktor"]), 1e-9);
+            Assert.AreEqual(2020L, Convert.ToInt64(wool["Referenzjahr"]));
+            Assert.AreEqual(2L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM LcaParameter_UsagePeriods WHERE DataSource = 'RW2023'")));
+
+            // LcaDbHelper reads the RW2023 data set (the default LCA catalogue) with its category and usage period
+            Assert.AreEqual("RW2023", DBSettings.LcaCatalog);
+            LcaParameter parameter = LcaDbHelper.GetLcaParameter(uuidMineralWool, "RW2023");
+            Assert.AreEqual("Mineralwolle (Fassaden-Dämmung)", parameter.name);
+            Assert.AreEqual("2.1.01", parameter.categoryId);
+            Assert.AreEqual("G", parameter.typeId);
+            Assert.AreEqual(2024, parameter.gueltigBis);
+            Assert.AreEqual("m3", parameter.bezugseinheit);
+            Assert.AreEqual(37.9, parameter.GWP_A1_A2_A3, 1e-9);
+            Assert.AreEqual(555.0, parameter.PENRT_A1_A2_A3, 1e-9);
+            Assert.AreEqual(-0.7, parameter.GWP_D, 1e-9);
+            Assert.AreEqual(40.0, parameter.usagePeriod, 1e-9);
+            Assert.AreEqual("Mineralwolle (Fassaden-Dämmung)", parameter.usagePeriodComment);
+            Assert.AreEqual("Dämmstoffe", Scalar(mainDB, "SELECT Hauptkategorie FROM LcaParameter WHERE DataSource = 'RW2023'"));
+            Assert.AreEqual("Fassade", Scalar(mainDB, "SELECT Suchwort3 FROM LcaParameter WHERE DataSource = 'RW2023'"));
+        }
+
+        /// <summary>
+        /// Ends the label edit of a tree node as a user does: types the text into the edit box and presses Enter.
+        /// </summary>
+        static void TypeNodeLabel(TreeView tree, string text)
+        {
+            Application.DoEvents();
+            Field<TextBox>(tree, "edit_text_box").Text = text;
+            tree.SelectedNode.EndEdit(false);
+            Application.DoEvents();
+        }
+
+        [Test]
+        public void CraftsAndComponentsAreAddedAndRenamedFromTheConstructionPage()
+        {
+            var crafts = new List<string>();
+            var craftsAfter = new List<string>();
+            using (DBModule module = Open(Entities.Constructions))
+            {
+                // admin mode: the tab "Bauteilzuweisung" of the construction page has the button for the editor
+                var page = Field<DBTools.ConstructionsPage>(module, "constructionsPage");
+                for (int i = 0; i < 100 && Field<EButton>(page, "btnEdit") == null; i++)
+                {
+                    Thread.Sleep(50);
+                    Application.DoEvents();
+                }
+                EButton btnEdit = Field<EButton>(page, "btnEdit");
+                Assert.IsNotNull(btnEdit);
+                Assert.AreEqual("Gewerk-Bauteil-Katalog bearbeiten", btnEdit.Text);
+                TabPage tab = page.subFormCraftComponent.TabPage;
+                ((TabControl)tab.Parent).SelectedTab = tab;
+                DoEvents();
+
+                WhenShown<FormEditComponents>(form =>
+                {
+                    var tree = Field<TreeView>(form, "tvwComp");
+                    crafts.AddRange(tree.Nodes.Cast<TreeNode>().Select(n => n.Text + ": " + string.Join(", ", n.Nodes.Cast<TreeNode>().Select(c => c.Text))));
+
+                    // rename a craft and a component (German names)
+                    tree.SelectedNode = tree.Nodes.Find("3", false)[0];
+                    Assert.AreEqual("Dachabdichtungsarbeiten", Field<TextBox>(form, "tbxCraftsName").Text);
+                    Field<TextBox>(form, "tbxCraftsName").Text = "Dachdecker- und Abdichtungsarbeiten";
+                    tree.SelectedNode = tree.Nodes.Find("1", false)[0].Nodes.Find("1", false)[0];
+                    Assert.AreEqual("Außenwand", Field<TextBox>(form, "tbxComponentsName").Text);
+                    Field<TextBox>(form, "tbxComponentsName").Text = "Außenwand, einschalig";
+
+                    // a new craft with a new component: the node is named in the tree
+                    Field<Button>(form, "btnNewCraft").PerformClick();
+                    TypeNodeLabel(tree, "Trockenbauarbeiten");
+                    Assert.IsTrue(Field<Button>(form, "btnNewComponent").Enabled);
+                    Field<Button>(form, "btnNewComponent").PerformClick();
+                    TypeNodeLabel(tree, "Innenwand");
+                    Field<Button>(form, "btnOk").PerformClick();
+                });
+                btnEdit.Button.PerformClick();
+
+                // the page's tree is read again
+                var pageTree = Field<TreeView>(page, "_tvwComp");
+                craftsAfter.AddRange(pageTree.Nodes.Cast<TreeNode>().Select(n => n.Text));
+            }
+
+            CollectionAssert.AreEquivalent(new[] { "Dachabdichtungsarbeiten: Flachdach", "Mauer- und WDVS-Arbeiten: Außenwand", "Zimmer- und Holzbauarbeiten: Außenwand" }, crafts);
+            CollectionAssert.Contains(craftsAfter, "Trockenbauarbeiten");
+            CollectionAssert.Contains(craftsAfter, "Dachdecker- und Abdichtungsarbeiten");
+
+            Assert.AreEqual("Dachdecker- und Abdichtungsarbeiten", Scalar(mainDB, "SELECT Name FROM Crafts_Lang WHERE CraftsId = 3 AND LangId = 'de'"));
+            Assert.AreEqual("Roof waterproofing", Scalar(mainDB, "SELECT Name FROM Crafts_Lang WHERE CraftsId = 3 AND LangId = 'en'"));
+            Assert.AreEqual("Außenwand, einschalig", Scalar(mainDB, "SELECT Name FROM Components_Lang WHERE CraftsId = 1 AND ComponentsId = 1 AND LangId = 'de'"));
+            Assert.AreEqual("Außenwand", Scalar(mainDB, "SELECT Name FROM Components_Lang WHERE CraftsId = 2 AND ComponentsId = 1 AND LangId = 'de'"));
+            Assert.AreEqual("Trockenbauarbeiten", Scalar(mainDB, "SELECT Name FROM Crafts_Lang WHERE CraftsId = 4 AND LangId = 'de'"));
+            Assert.IsTrue(DatabaseTools.ConvertToBoolean(Scalar(mainDB, "SELECT InDevelopment FROM Crafts_Lang WHERE CraftsId = 4")));
+            Assert.AreEqual(1L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Crafts WHERE CraftsId = 4")));
+            Assert.AreEqual("Innenwand", Scalar(mainDB, "SELECT Name FROM Components_Lang WHERE CraftsId = 4 AND ComponentsId = 1 AND LangId = 'de'"));
+            Assert.AreEqual(1L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Components WHERE CraftsId = 4 AND ComponentsId = 1")));
+            // the assignments of the constructions are kept
+            Assert.AreEqual(3L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Components_Constructions_Assignments")));
+        }
     }
 }

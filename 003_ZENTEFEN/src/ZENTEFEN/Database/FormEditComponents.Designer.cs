@@ -156,7 +156,7 @@ namespace ZENTEFEN.Database
             foreach (System.Data.DataRow row in Craft_dt.Rows)
             {
                 Craft c = new Craft();
-                c.craftsId = Convert.ToInt32(row["C.CraftsId"]);
+                c.craftsId = Convert.ToInt32(row[row.Table.Columns.Contains("C.CraftsId") ? "C.CraftsId" : "CraftsId"]);
                 #region Add or create Crafts
                 if (!dctCrafts.ContainsKey(c.craftsId))
                 {
@@ -195,8 +195,8 @@ namespace ZENTEFEN.Database
             foreach (System.Data.DataRow row in Component_dt.Rows)
             {
                 Component co = new Component();
-                co.componentsId = Convert.ToInt32(row["C.ComponentsId"]);
-                co.craft = dctCrafts[Convert.ToInt32(row["C.CraftsId"])];
+                co.componentsId = Convert.ToInt32(row[row.Table.Columns.Contains("C.ComponentsId") ? "C.ComponentsId" : "ComponentsId"]);
+                co.craft = dctCrafts[Convert.ToInt32(row[row.Table.Columns.Contains("C.CraftsId") ? "C.CraftsId" : "CraftsId"])];
                 #region Add or create Components
                 if (dctComponents.ContainsKey(co.craft.craftsId) && dctComponents[co.craft.craftsId].ContainsKey(co.componentsId))
                 {
