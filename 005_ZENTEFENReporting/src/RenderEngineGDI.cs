@@ -55,7 +55,7 @@ namespace ZENTEFEN.Reporting
                 printItemHeader.AddField(field);
             }
 
-            if (reporting.PageHeaderLogo != null && (reporting.PageHeaderLogo.Image == null))
+            if (reporting.PageHeaderLogo != null && reporting.PageHeaderLogo.Image == null && !string.IsNullOrEmpty(reporting.PageHeaderLogo.FileName))
                 reporting.PageHeaderLogo.Image = LoadImageFromFile(reporting.PageHeaderLogo.FileName);
 
             Image image = reporting.PageHeaderLogo != null ? reporting.PageHeaderLogo.Image : null;

@@ -201,6 +201,7 @@ namespace ZENTEFEN.Database
             this.toolStrip1.GripStyle = ToolStripGripStyle.Hidden;
             this.toolStrip1.LayoutStyle = ToolStripLayoutStyle.Flow; // wraps instead of hiding buttons in the overflow
             this.toolStrip1.MaximumSize = new Size(0, 36); // one row: Initialize() puts the catalogue tabs at y = 36
+            this.toolStrip1.AutoSize = false; // toolStrip_SizeChanged sets its height (that of toolStrip2, at most 36): on Mono its own size and that one took turns without end
             this.toolStrip1.Name = "toolStrip1";
             this.toolStrip1.TabIndex = 0;
             this.toolStrip1.Resize += new System.EventHandler(this.toolStrip1_Resize);

@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
+
+using NUnit.Framework;
+
+using ZENTEFEN;
+using ZENTEFEN.Database;
+using ZENTEFEN.UI.Frontend;
+
+namespace DBApp.Tests
+{
+    /// <summary>
+    /// The program DBApp (issue 9), started in-process as the launcher DBAppProduct starts it, with the splash
+    /// starter's argument for a child process; driven from a WinForms timer (tool bar items clicked, modal dialogs
+    /// answered), then its main window is closed so Application.Run returns. Each test on a copy of the shipped database.
+    /// </summary>
+    [TestFixture]
+    public class ProgramTests
+    {
+        string dir;
+        Process splash;
+        Exception failure;
+
+        [SetUp]
+        public void SetUp()
+        {
+            dir = Path.Combine(Path.GetTempPath(), "dbapp_program_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string mainDB = Path.Combine(dir, "Main.sqlite");
+            string epassDB = Path.Combine(dir, "EPass2.sqlite");
+            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
+            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
+
+            // DBModule.LocateDatabase takes the last known database when it exists
+            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
+            DBSettings.strDatabaseMain = mainDB;
+            DBSettings.strDatabaseEPass = epassDB;
+            DBSettings.strDatabase = mainDB;
+            DBSettings.langId = "de";
+            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
+                DBTools.EmptyCache(entity);
+
+            // the program runs once per process: what a former run left in the statics goes
+            ZENTEFENApplicationBase.ResetInstanceBase();
+            ZENTEFENApplicationBase.ELicense = null;
+            foreach (string name in new[] { "_dbm2", "_eem", "dlgPrint", "_sfd", "_ofd", "_sfdExport", "_waitWindow", "initialFile", "_fileName", "killStartProcess", "documentDir", "tempDir" })
+                SetStatic(name, null);
+            SetStatic("projectModified", false);
+            DBApplication.dbModule = null;
+            DBApplication.toolStrip = null;
+            DBApplication.tlp = null;
+            DBApplication.FVIDReport = false;
+            DBApplication.checkLicense = false;
+            DBApplication.applicationId = 0;
+            SetStatic("helpFile", null);
+            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            EError.ShowSavedErrors();
+
+            // the settings of the launcher (001_DBApp/src/Program.cs)
+            DBApplication.LocaleId = "de_DE";
+            DBApplication.multiLanguage = true;
+            DBApplication.applicationInfo = new ApplicationInfo("DBApp", DBApplication.applicationVersion);
+            DBApplication.ProjectPath = dir;
+            DBApplication.DocXTemplate = "DocXTemplate.docx";
+            DBApplication.aboutRTF = "about.rtf";
+            DBApplication.dbApplication = new DBAppProduct();
+
+            splash = Process.Start(new ProcessStartInfo("sleep", "600") { UseShellExecute = false });
+            failure = null;
+        }
+
+        [TearDown]
+        public void TearDown()
+        {
+            if (!splash.HasExited)
+                splash.Kill();
+            splash.Dispose();
+            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
+            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
+                DBTools.EmptyCache(entity);
+            DBAdapter.CloseAllConnections();
+            ZENTEFENApplicationBase.ResetInstanceBase();
+            ZENTEFENApplicationBase.ELicense = null;
+            Directory.Delete(dir, true);
+        }
+
+        #region helpers
+        static FieldInfo StaticField(string name)
+        {
+            return typeof(DBApplication).GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+        }
+
+        static void SetStatic(string name, object value)
+        {
+            StaticField(name).SetValue(null, value);
+        }
+
+        static T Static<T>(string name)
+        {
+            return (T)StaticField(name).GetValue(null);
+        }
+
+        static bool ProjectModified
+        {
+            get { return Static<bool>("projectModified"); }
+        }
+
+        static T Field<T>(object obj, string name)
+        {
+            for (Type type = obj.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return (T)field.GetValue(obj);
+            }
+            throw new MissingFieldException(obj.GetType().Name, name);
+        }
+
+        /// <summary>The tool bar item (or item of a drop-down) with this text, else the one with this tool tip.</summary>
+        static ToolStripItem Item(string text)
+        {
+            var items = DBApplication.toolStrip.Items.Cast<ToolStripItem>()
+                .SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem ? ((ToolStripDropDownItem)i).DropDownItems.Cast<ToolStripItem>() : new ToolStripItem[0]))
+                .ToList();
+            ToolStripItem item = items.FirstOrDefault(i => i.Text == text) ?? items.FirstOrDefault(i => i.ToolTipText == text);
+            Assert.IsNotNull(item, "no tool bar item " + text + " in " + string.Join(", ", items.Select(i => i.Text)));
+            return item;
+        }
+
+        static bool Shows(ToolStripItem item)
+        {
+            return item.Available;
+        }
+
+        static DataGridView Grid(ZENTEFEN.Database.DBModule module)
+        {
+            return Field<DataGridView>(module, "dgvMain");
+        }
+
+        static void Pump()
+        {
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Starts the program as the launcher does, with the splash starter's argument for the child process; the
+        /// job gets the main window once it shows (from a timer: modal dialogs run their own message loop), then the
+        /// main window is closed. A failure of the job is thrown here; a minute without an end closes every window.
+        /// </summary>
+        void Run(Action<ZENTEFEN.Database.DBModule> job, params string[] args)
+        {
+            // the main window is up once the message loop of Application.Run is idle with it shown
+            bool idle = false;
+            EventHandler onIdle = (s, e) => idle = idle || (DBApplication.dbModule != null && DBApplication.dbModule.Visible);
+            Application.Idle += onIdle;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                ZENTEFEN.Database.DBModule main = DBApplication.dbModule;
+                if (!idle)
+                    return;
+                timer.Stop();
+                try
+                {
+                    Pump();
+                    job(main);
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                }
+                if (!main.IsDisposed && main.Visible)
+                    main.Close();
+            };
+            Timer watchdog = new Timer { Interval = 60000 };
+            watchdog.Tick += (s, e) =>
+            {
+                watchdog.Stop();
+                failure = failure ?? new TimeoutException("the program did not end: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "'")));
+                SetStatic("projectModified", false);
+                foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
+                    form.Close();
+            };
+            timer.Start();
+            watchdog.Start();
+            try
+            {
+                DBApplication.Start(new[] { "-splash:" + splash.Id + ":0" }.Concat(args).ToArray());
+            }
+            finally
+            {
+                Application.Idle -= onIdle;
+                timer.Dispose();
+                watchdog.Dispose();
+            }
+            if (failure != null)
+                ExceptionDispatchInfo.Capture(failure).Throw();
+        }
+
+        /// <summary>The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).</summary>
+        void WhenShown(Func<Form, bool> predicate, Action<Form> action)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            int ticks = 0;
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && predicate(f));
+                if (form == null && ++ticks < 300)
+                    return;
+                timer.Stop();
+                timer.Dispose();
+                if (form == null)
+                {
+                    failure = failure ?? new TimeoutException("no window came");
+                    return;
+                }
+                try
+                {
+                    action(form);
+                }
+                catch (Exception ex)
+                {
+                    failure = failure ?? ex;
+                    form.Close();
+                }
+            };
+            timer.Start();
+        }
+
+        void WhenShown<T>(Action<T> action) where T : Form
+        {
+            WhenShown(f => f is T, f => action((T)f));
+        }
+
+        void AnswerMessageBox(DialogResult answer, Action<string> check = null)
+        {
+            WhenShown(f => f.GetType().Name == "MessageBoxForm", f =>
+            {
+                if (check != null)
+                    check(MessageText(f));
+                f.DialogResult = answer;
+            });
+        }
+
+        /// <summary>The text of Mono's message box (it paints its text itself).</summary>
+        static string MessageText(Form messageBox)
+        {
+            FieldInfo field = messageBox.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).FirstOrDefault(fi => fi.FieldType == typeof(string) && fi.Name.Contains("text"));
+            return field == null ? "" : (string)field.GetValue(messageBox);
+        }
+
+        /// <summary>Answers Mono's file dialog with this title: the file name, then its Save/Open button.</summary>
+        void AnswerFileDialog(string title, string fileName)
+        {
+            WhenShown(f => f.Text == title, f =>
+            {
+                ComboBox name = f.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+                name.Text = fileName;
+                f.Controls.OfType<Button>().Single(b => b.Visible && b.Text != "Cancel").PerformClick();
+            });
+        }
+        #endregion
+
+        [Test]
+        public void TheMainWindowShowsTheToolBarAndTheConstructionDatabase()
+        {
+            Run(main =>
+            {
+                Assert.AreSame(main, DBApplication.toolStrip.FindForm(), "the tool bar is in the main window");
+                Assert.IsTrue(((ToolStripButton)Item("Konstruktionen")).Checked);
+                Assert.IsTrue(Shows(Item("Baustoffe")));
+                Assert.IsTrue(Shows(Item("Energieeinsparung")));
+                Assert.IsTrue(Shows(Item("Ausgabe")), "output of the selected construction");
+                Assert.IsFalse(Shows(Item("Neu")), "project buttons only in the energy-saving mode");
+                Assert.AreEqual("ZENTEFEN DBApp - Konstruktionen", main.Text);
+                Assert.IsTrue(main.mainPanel.Visible);
+                Assert.Greater(Grid(main).Rows.Count, 0);
+                Assert.IsInstanceOf<EConstruction>(main.edbObj);
+                Assert.IsTrue(splash.WaitForExit(5000), "the splash screen was ended");
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void BaustoffeShowsTheMaterialDatabaseAndKonstruktionenReturns()
+        {
+            Run(main =>
+            {
+                Item("Baustoffe").PerformClick();
+                Pump();
+                ZENTEFEN.Database.DBModule materials = Static<ZENTEFEN.Database.DBModule>("_dbm2");
+                Assert.IsNotNull(materials);
+                Assert.IsTrue(((ToolStripButton)Item("Baustoffe")).Checked);
+                Assert.IsFalse(((ToolStripButton)Item("Konstruktionen")).Checked);
+                Assert.IsTrue(materials.mainPanel.Visible);
+                Assert.IsFalse(main.mainPanel.Visible);
+                Assert.AreSame(main, materials.mainPanel.FindForm(), "the material database is shown in the main window");
+                Assert.AreEqual("ZENTEFEN DBApp - Baustoffe", main.Text);
+                Assert.IsFalse(Shows(Item("Ausgabe")), "no construction output for materials");
+                Assert.Greater(Grid(materials).Rows.Count, 0);
+                Assert.IsInstanceOf<EMaterial>(materials.edbObj);
+
+                Item("Konstruktionen").PerformClick();
+                Pump();
+                Assert.IsTrue(((ToolStripButton)Item("Konstruktionen")).Checked);
+                Assert.IsTrue(main.mainPanel.Visible);
+                Assert.IsFalse(materials.mainPanel.Visible);
+                Assert.AreEqual("ZENTEFEN DBApp - Konstruktionen", main.Text);
+                Assert.IsInstanceOf<EConstruction>(main.edbObj);
+                Assert.IsTrue(Shows(Item("Ausgabe")));
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        /// <summary>The texts of the report's print items (headlines and text paragraphs).</summary>
+        static List<string> Texts(ZENTEFEN.Reporting.RenderEnginePrinter printer)
+        {
+            return printer.PrintItems.OfType<ZENTEFEN.Reporting.PITable>()
+                .SelectMany(t => new[] { t.defaultField }.Concat(t.Fields))
+                .Where(f => f != null && f.value != null).Select(f => f.value.ToString()).ToList();
+        }
+
+        /// <summary>The pages of the document, printed into a preview controller (Mono prints through CUPS: needs a printer).</summary>
+        static int PageCount(PrintDocument document)
+        {
+            PrintController saved = document.PrintController;
+            PreviewPrintController controller = new PreviewPrintController();
+            document.PrintController = controller;
+            try
+            {
+                document.Print();
+            }
+            finally
+            {
+                document.PrintController = saved;
+            }
+            return controller.GetPreviewPageInfo().Length;
+        }
+
+        /// <summary>Opens Ausgabe > Drucken and gives the texts and page count of the report in the print preview.</summary>
+        void Preview(out List<string> texts, out int pages)
+        {
+            List<string> shownTexts = null;
+            int shownPages = 0;
+            WhenShown<ZENTEFEN.Reporting.DlgPrintPreview>(dlg =>
+            {
+                Assert.AreSame(dlg.renderEnginePrinter.printDocument, dlg.PrintDocument);
+                shownTexts = Texts(dlg.renderEnginePrinter);
+                shownPages = PageCount(dlg.PrintDocument);
+                dlg.Close();
+            });
+            Item("Drucken").PerformClick();
+            Assert.IsNotNull(shownTexts, "the print preview was shown");
+            texts = shownTexts;
+            pages = shownPages;
+        }
+
+        [Test]
+        public void DruckenShowsTheConstructionReportInThePrintPreview()
+        {
+            Run(main =>
+            {
+                EConstruction construction = (EConstruction)main.edbObj;
+                List<string> texts;
+                int pages;
+                Preview(out texts, out pages);
+                // headline, name, U-value with Rsi/Rse, the layer table
+                CollectionAssert.IsSubsetOf(new[] { "Konstruktion", construction.name, "Baustoff" }, texts);
+                Assert.IsTrue(texts.Contains(string.Format("U-Wert: {0:N3} W/(m2K)", construction.CalculateUValue(0.13, 0.04, ZENTEFEN.Database.DBModule.HeatFluxDirection, false))), string.Join(" | ", texts));
+                foreach (EConstructionLayer layer in construction.layerList)
+                    CollectionAssert.Contains(texts, layer.material.name);
+                Assert.Greater(pages, 0);
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+    }
+}
