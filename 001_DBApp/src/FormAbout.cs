@@ -18,6 +18,9 @@ namespace DBApp
 
         static string InitSettings()
         {
+            // the framework's About box shows the program's name and version from the application object
+            ZENTEFENApplicationBase.ApplicationDisplayName = DBApplication.applicationInfoLang.ApplicationName;
+            ZENTEFENApplicationBase.InstanceBase.ApplicationVersionString = DBApplication.applicationInfoLang.Version;
             AboutRTFFile = Path.Combine(Application.StartupPath, DBApplication.aboutRTF ?? "about.rtf");
             HomepageLink = DBApplication.homepageLink;
             LicenseFile = DBApplication.licenseFile;

@@ -440,7 +440,12 @@ namespace DBApp
             protected override void OnUserDeletedRow(DataGridViewRowEventArgs e)
             {
                 base.OnUserDeletedRow(e);
-                ReadRows();
+                // Mono raises it also when it drops the empty new row (CancelEdit as the grid gets its handle): no row went
+                int rows = 0;
+                foreach (DataGridViewRow row in Rows)
+                    rows += row.IsNewRow ? 0 : 1;
+                if (calcSize == null || rows != System.Linq.Enumerable.Count(calcSize.Rows))
+                    ReadRows();
             }
 
             private void ReadRows()

@@ -98,7 +98,7 @@ namespace ZENTEFEN.Reporting
                     // fehlende Zellen: mit leeren Feldern auffüllen (sonst Standardfeld mit Rahmen)
                     for (int c = row.Cells.Count; c < printItem.columnStyles.Count; c++)
                     {
-                        TableField empty = new TableField(printItem) { row = rowIndex, column = c, content = TableFieldContent.Text, value = "" };
+                        TableField empty = new TableField(printItem) { row = rowIndex, column = c, content = TableFieldContent.Text, value = "", font = SystemFonts.DefaultFont };
                         empty.SetBorder(false);
                         printItem.AddField(empty);
                     }

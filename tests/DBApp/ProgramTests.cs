@@ -8,6 +8,8 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 
+using DocumentFormat.OpenXml.Packaging;
+
 using NUnit.Framework;
 
 using ZENTEFEN;
@@ -47,10 +49,18 @@ namespace DBApp.Tests
             foreach (Entities entity in Enum.GetValues(typeof(Entities)))
                 DBTools.EmptyCache(entity);
 
-            // the program runs once per process: what a former run left in the statics goes
+            failure = null;
+            Trace("SetUp " + TestContext.CurrentContext.Test.Name);
+            ResetProgram();
+            LauncherSettings("de_DE");
+        }
+
+        /// <summary>The program runs once per process: what a former run left in the statics of DBApplication goes.</summary>
+        static void ResetProgram()
+        {
             ZENTEFENApplicationBase.ResetInstanceBase();
             ZENTEFENApplicationBase.ELicense = null;
-            foreach (string name in new[] { "_dbm2", "_eem", "dlgPrint", "_sfd", "_ofd", "_sfdExport", "_waitWindow", "initialFile", "_fileName", "killStartProcess", "documentDir", "tempDir" })
+            foreach (string name in new[] { "_dbm2", "_eem", "dlgPrint", "_sfd", "_ofd", "_sfdExport", "_waitWindow", "initialFile", "_fileName", "killStartProcess", "documentDir", "tempDir", "helpFile" })
                 SetStatic(name, null);
             SetStatic("projectModified", false);
             DBApplication.dbModule = null;
@@ -59,29 +69,30 @@ namespace DBApp.Tests
             DBApplication.FVIDReport = false;
             DBApplication.checkLicense = false;
             DBApplication.applicationId = 0;
-            SetStatic("helpFile", null);
             EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
             EError.ShowSavedErrors();
+        }
 
-            // the settings of the launcher (001_DBApp/src/Program.cs)
-            DBApplication.LocaleId = "de_DE";
+        /// <summary>
+        /// The settings of the launcher (001_DBApp/src/Program.cs). The program's files (about.rtf, DocXTemplate.docx) lie
+        /// beside DBApp.exe, here the test folder; in-process Application.StartupPath is the test host's folder.
+        /// </summary>
+        void LauncherSettings(string localeId)
+        {
+            DBApplication.LocaleId = localeId;
             DBApplication.multiLanguage = true;
             DBApplication.applicationInfo = new ApplicationInfo("DBApp", DBApplication.applicationVersion);
             DBApplication.ProjectPath = dir;
-            DBApplication.DocXTemplate = "DocXTemplate.docx";
-            DBApplication.aboutRTF = "about.rtf";
+            DBApplication.DocXTemplate = Path.Combine(TestContext.CurrentContext.TestDirectory, "DocXTemplate.docx");
+            DBApplication.aboutRTF = Path.Combine(TestContext.CurrentContext.TestDirectory, "about.rtf");
             DBApplication.dbApplication = new DBAppProduct();
-
-            splash = Process.Start(new ProcessStartInfo("sleep", "600") { UseShellExecute = false });
-            failure = null;
         }
 
         [TearDown]
         public void TearDown()
         {
-            if (!splash.HasExited)
+            if (splash != null && !splash.HasExited)
                 splash.Kill();
-            splash.Dispose();
             EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
             foreach (Entities entity in Enum.GetValues(typeof(Entities)))
                 DBTools.EmptyCache(entity);
@@ -106,6 +117,8 @@ namespace DBApp.Tests
         {
             return (T)StaticField(name).GetValue(null);
         }
+
+        internal static void Trace(string s) { File.AppendAllText("/tmp/ptrace.log", DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n"); }
 
         static bool ProjectModified
         {
@@ -176,6 +189,7 @@ namespace DBApp.Tests
                 catch (Exception ex)
                 {
                     failure = ex;
+                    SetStatic("projectModified", false);
                 }
                 if (!main.IsDisposed && main.Visible)
                     main.Close();
@@ -183,7 +197,8 @@ namespace DBApp.Tests
             Timer watchdog = new Timer { Interval = 60000 };
             watchdog.Tick += (s, e) =>
             {
-                watchdog.Stop();
+                // again every 2 s until the program has ended
+                watchdog.Interval = 2000;
                 failure = failure ?? new TimeoutException("the program did not end: " + string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " '" + f.Text + "'")));
                 SetStatic("projectModified", false);
                 foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList())
@@ -191,6 +206,9 @@ namespace DBApp.Tests
             };
             timer.Start();
             watchdog.Start();
+            if (splash != null && !splash.HasExited)
+                splash.Kill();
+            splash = Process.Start(new ProcessStartInfo("sleep", "600") { UseShellExecute = false });
             try
             {
                 DBApplication.Start(new[] { "-splash:" + splash.Id + ":0" }.Concat(args).ToArray());
@@ -206,7 +224,7 @@ namespace DBApp.Tests
         }
 
         /// <summary>The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).</summary>
-        void WhenShown(Func<Form, bool> predicate, Action<Form> action)
+        void WhenShown(Func<Form, bool> predicate, Action<Form> action, bool required = true)
         {
             Timer timer = new Timer { Interval = 100 };
             int ticks = 0;
@@ -219,7 +237,8 @@ namespace DBApp.Tests
                 timer.Dispose();
                 if (form == null)
                 {
-                    failure = failure ?? new TimeoutException("no window came");
+                    if (required)
+                        failure = failure ?? new TimeoutException("no window came");
                     return;
                 }
                 try
@@ -240,14 +259,14 @@ namespace DBApp.Tests
             WhenShown(f => f is T, f => action((T)f));
         }
 
-        void AnswerMessageBox(DialogResult answer, Action<string> check = null)
+        void AnswerMessageBox(DialogResult answer, Action<string> check = null, bool required = true)
         {
             WhenShown(f => f.GetType().Name == "MessageBoxForm", f =>
             {
                 if (check != null)
-                    check(MessageText(f));
+                    check(f.Text + ": " + MessageText(f));
                 f.DialogResult = answer;
-            });
+            }, required);
         }
 
         /// <summary>The text of Mono's message box (it paints its text itself).</summary>
@@ -379,6 +398,216 @@ namespace DBApp.Tests
                     CollectionAssert.Contains(texts, layer.material.name);
                 Assert.Greater(pages, 0);
             });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void WordAusgabeWritesTheConstructionReportAsDocx()
+        {
+            string file = Path.Combine(dir, "Konstruktion.docx");
+            Run(main =>
+            {
+                EConstruction construction = (EConstruction)main.edbObj;
+                AnswerFileDialog("Word-Datei erzeugen", file);
+                // opening the document afterwards (xdg-open) may fail here: its message is answered
+                AnswerMessageBox(DialogResult.OK, null, false);
+                Item("Word-Ausgabe").PerformClick();
+                Assert.IsTrue(File.Exists(file), "the .docx was written");
+                using (WordprocessingDocument document = WordprocessingDocument.Open(file, false))
+                {
+                    string text = document.MainDocumentPart.Document.Body.InnerText;
+                    StringAssert.Contains("Konstruktion", text);
+                    StringAssert.Contains(construction.name, text);
+                    StringAssert.Contains("U-Wert", text);
+                    foreach (EConstructionLayer layer in construction.layerList)
+                        StringAssert.Contains(layer.material.name, text);
+                }
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void KonstruktionExportierenWritesAnEeconFileThatReadsBack()
+        {
+            string file = Path.Combine(dir, "Export.eecon");
+            EConstruction construction = null;
+            Run(main =>
+            {
+                construction = (EConstruction)main.edbObj;
+                AnswerFileDialog("Konstruktion exportieren", file);
+                Item("Konstruktion exportieren").PerformClick();
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+            Assert.IsTrue(File.Exists(file));
+            EConstruction read = ZENTEFEN.PDM.ESerializeContext.DeserializeWrappedEObject(file) as EConstruction;
+            Assert.IsNotNull(read);
+            Assert.AreEqual(construction.name, read.name);
+            CollectionAssert.AreEqual(construction.layerList.Select(l => l.material.name + " " + l.thickness), read.layerList.Select(l => l.material.name + " " + l.thickness));
+            Assert.AreEqual(construction.CalculateUValue(0.13, 0.04, HeatFluxDirection.Horizontal, false), read.CalculateUValue(0.13, 0.04, HeatFluxDirection.Horizontal, false), 1e-9);
+        }
+
+        [Test]
+        public void WithFVIDReportDruckenShowsTheWta64Report()
+        {
+            DBApplication.FVIDReport = true;
+            Run(main =>
+            {
+                EConstruction construction = (EConstruction)main.edbObj;
+                List<string> texts;
+                int pages;
+                Preview(out texts, out pages);
+                CollectionAssert.IsSubsetOf(new[] { "Konstruktionsname: " + construction.name, "Feuchteschutznachweis nach WTA 6-4", "Mindestkriterien nach DIN 4108-3 und WTA 6-4",
+                    "Bewertung nach WTA 6-4", "Rechenservice:", "Haftungsausschluss:" }, texts);
+                CollectionAssert.DoesNotContain(texts, "Konstruktion", "not the construction report");
+                Assert.GreaterOrEqual(pages, 3, "construction, WTA check, evaluation (and disclaimer) each begin a page");
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        void CheckAbout(Form about)
+        {
+            Assert.IsInstanceOf<FormAbout>(about);
+            Assert.AreEqual("Über ZENTEFEN DBApp", about.Text);
+            string text = about.Controls.Find("richTextBox1", true).Single().Text;
+            StringAssert.Contains("ZENTEFEN DBApp " + DBApplication.applicationVersion, text);
+            StringAssert.DoesNotContain("fehlt", text);
+            about.Close();
+        }
+
+        [Test]
+        public void UeberOpensTheAboutBoxWhenThereIsNoHelpFile()
+        {
+            Run(main =>
+            {
+                bool shown = false;
+                WhenShown<FormAbout>(about => { shown = true; CheckAbout(about); });
+                ToolStripItem help = Item("Über ZENTEFEN DBApp");
+                Assert.IsInstanceOf<ToolStripButton>(help, "without a help file the help button is the About button");
+                help.PerformClick();
+                Assert.IsTrue(shown);
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void HilfeWithAHelpFileOffersProgramHelpAndAbout()
+        {
+            string helpFile = Path.Combine(dir, "DBApp.chm");
+            File.WriteAllText(helpFile, "help");
+            DBApplication.HelpFile = helpFile;
+            Run(main =>
+            {
+                ToolStripSplitButton help = (ToolStripSplitButton)Item("Hilfe");
+                Assert.IsTrue(ZENTEFEN.EHelp.EHelp.HelpAvailable);
+                Assert.AreSame(Item("Hilfe zum Programm"), help.DefaultItem);
+                // the topic of the construction database; Mono's Help.ShowHelp shows nothing (a stub), no error either
+                Assert.AreEqual("databasewindow.htm", ZENTEFEN.EHelp.EHelp.defaultHelpTopic);
+                help.PerformButtonClick();
+                Pump();
+                Assert.AreEqual(1, Application.OpenForms.Cast<Form>().Count(f => f.Visible), string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + f.Text + " " + f.Visible)));
+
+                bool shown = false;
+                WhenShown<FormAbout>(about => { shown = true; CheckAbout(about); });
+                Item("Über ZENTEFEN DBApp").PerformClick();
+                Assert.IsTrue(shown);
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void ClosingAsksToSaveAModifiedProject()
+        {
+            string file = Path.Combine(dir, "Projekt.eedb");
+            bool closed = false;
+            Run(main =>
+            {
+                main.FormClosed += (s, e) => closed = true;
+                Item("Energieeinsparung").PerformClick();
+                Pump();
+                EEM eem = Static<EEM>("_eem");
+                Assert.IsTrue(eem.mainPanel.Visible);
+                TabPagePanel wall = eem.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall);
+                wall.eConstruction2 = DBTools.GetConstructionFromDB(201);
+                Pump();
+                Assert.IsTrue(ProjectModified, "choosing a construction modifies the project");
+
+                string question = null;
+                AnswerMessageBox(DialogResult.Cancel, text => question = text);
+                main.Close();
+                Pump();
+                StringAssert.StartsWith("Programm schließen: Das aktuelle Projekt wurde geändert.", question);
+                Assert.IsFalse(closed, "Abbrechen keeps the program open");
+                Assert.IsTrue(main.Visible);
+
+                // Ja: the save dialog, then the program ends
+                AnswerMessageBox(DialogResult.Yes);
+                AnswerFileDialog("Projektdatei speichern", file);
+                main.Close();
+            });
+            CollectionAssert.IsEmpty(EError.SavedErrors);
+            Assert.IsTrue(closed);
+            Assert.IsTrue(File.Exists(file), "saved before closing");
+            EEM reread = new EEM();
+            reread.LoadFromFile(file);
+            Assert.AreEqual(DBTools.GetConstructionFromDB(201).name, reread.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall).eConstruction2.name);
+        }
+
+        [Test]
+        public void ASwitchedOnLicenceCheckRefusesAndTheMainWindowDoesNotRun()
+        {
+            DBApplication.checkLicense = true;
+            DBApplication.applicationId = 2000120;
+            DBApplication.licFileForLicenceProtector = "DBApp.lic";
+            DBApplication.moduleId = "DBAPP";
+            bool ran = false;
+            try
+            {
+                Assert.AreEqual(ProgramReleases.PRO, DBApplication.programRelease);
+                Run(main => ran = true);
+            }
+            finally
+            {
+                DBApplication.licFileForLicenceProtector = null;
+                DBApplication.moduleId = null;
+            }
+            Assert.IsFalse(ran, "the main window did not run");
+            Assert.IsFalse(DBApplication.dbModule.Visible);
+            Assert.IsNotNull(ZENTEFENApplicationBase.ELicense, "the licence was checked");
+            Assert.AreNotEqual(LicProtector.LPStatusDLL312.lpLicencePassed, ZENTEFENApplicationBase.ELicense.Status);
+            Assert.AreNotEqual(LicProtector.LPStatusDLL312.lpLicenceDemoMode, ZENTEFENApplicationBase.ELicense.Status);
+            Assert.IsTrue(splash.WaitForExit(10000), "the splash screen is ended after 4 s");
+        }
+
+        [Test]
+        public void StartingWithAnEedbFileOpensThatProject()
+        {
+            // issue 10: a project saved by the energy-saving module
+            string file = Path.Combine(dir, "Altbau.eedb");
+            EEM project = new EEM();
+            TabPagePanel wall = project.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall);
+            wall.eConstruction1 = DBTools.GetConstructionFromDB(202);
+            wall.eConstruction2 = DBTools.GetConstructionFromDB(201);
+            project.SaveToFile(file);
+            Assert.IsTrue(File.Exists(file));
+
+            Run(main =>
+            {
+                Assert.IsTrue(((ToolStripButton)Item("Energieeinsparung")).Checked);
+                EEM eem = Static<EEM>("_eem");
+                Assert.IsTrue(eem.mainPanel.Visible);
+                Assert.IsFalse(main.mainPanel.Visible, "the construction database is hidden");
+                Assert.AreEqual("ZENTEFEN DBApp - Energieeinsparung", main.Text);
+                TabPagePanel opened = eem.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall);
+                Assert.AreEqual(wall.eConstruction1.name, opened.eConstruction1.name);
+                Assert.AreEqual(wall.eConstruction2.name, opened.eConstruction2.name);
+                Assert.AreEqual(file, Static<string>("_fileName"));
+                Assert.IsFalse(ProjectModified, "just opened");
+                Assert.IsTrue(Shows(Item("Neu")));
+                Assert.IsTrue(Shows(Item("Öffnen")));
+                // the project's output (a button; the construction output is a split button and hidden here)
+                Assert.IsTrue(Shows(DBApplication.toolStrip.Items.OfType<ToolStripButton>().Single(i => i.Text == "Ausgabe")), "the project has a craft with both constructions to print");
+                Assert.IsFalse(Shows(DBApplication.toolStrip.Items.OfType<ToolStripSplitButton>().Single(i => i.Text == "Ausgabe")));
+            }, file);
             CollectionAssert.IsEmpty(EError.SavedErrors);
         }
     }
