@@ -1,0 +1,343 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml;
+
+using NUnit.Framework;
+
+using ZENTEFEN.Database;
+using ZENTEFEN.Database.Import.Wufi;
+using ZENTEFEN.Database.Tools;
+
+namespace ZENTEFEN.Tests.Database
+{
+    /// <summary>
+    /// Jobs of the DBModule window driven through its own controls and handlers, each on a copy of the shipped databases:
+    /// entries (new, edit, copy, insert as copy, delete, undo/redo), the crafts/components and construction-mode filters,
+    /// and moving an entry to another catalogue by drag and drop.
+    /// </summary>
+    [TestFixture]
+    public class DBModuleOperationsTests
+    {
+        string dir;
+        string mainDB;
+        string epassDB;
+
+        [SetUp]
+        public void SetUp()
+        {
+            dir = Path.Combine(Path.GetTempPath(), "zentefen_dbo_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            mainDB = Path.Combine(dir, "Main.sqlite");
+            epassDB = Path.Combine(dir, "EPass2.sqlite");
+            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
+            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
+
+            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
+            DBSettings.strDatabaseMain = mainDB;
+            DBSettings.strDatabaseEPass = epassDB;
+            DBSettings.strDatabase = mainDB;
+            DBSettings.langId = "de";
+            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
+                DBTools.EmptyCache(entity);
+            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            // safety: a dialog nobody answers is closed after 20 s (the test then fails instead of hanging)
+            safety = new Timer { Interval = 20000 };
+            safety.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    TestContext.Progress.WriteLine("unanswered dialog closed: " + f.GetType().Name + " " + f.Text);
+                    f.Close();
+                }
+            };
+            safety.Start();
+        }
+
+        Timer safety;
+
+        [TearDown]
+        public void TearDown()
+        {
+            safety.Dispose();
+            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
+            DBAdapter.CloseAllConnections();
+            Directory.Delete(dir, true);
+        }
+
+        #region helpers
+        static T Field<T>(object obj, string name)
+        {
+            Type type = obj.GetType();
+            FieldInfo field = null;
+            while (field == null && type != null)
+            {
+                field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+                type = type.BaseType;
+            }
+            return (T)field.GetValue(obj);
+        }
+
+        static object Call(object obj, string name, params object[] args)
+        {
+            MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            return method.Invoke(obj, args);
+        }
+
+        static DBModule Open(Entities entity, bool pickMode = false)
+        {
+            var module = new DBModule(entity, pickMode);
+            module.Show();
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+            // the first idle of the message loop ends the loading state (DoEvents raises no Application.Idle on Mono)
+            Call(module, "Application_Idle", null, EventArgs.Empty);
+            return module;
+        }
+
+        static TreeView Tree(DBModule module) => Field<TreeView>(module, "tvwCatalogs");
+        static DataGridView Grid(DBModule module) => Field<DataGridView>(module, "dgvMain");
+
+        static TreeNode Node(DBModule module, int catalogsId)
+        {
+            return DBTools.GetAllTreeNodes(Tree(module).Nodes).First(n => ((Catalog)n.Tag).catalogsId == catalogsId);
+        }
+
+        static void Select(DBModule module, int catalogsId)
+        {
+            Tree(module).SelectedNode = Node(module, catalogsId);
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+        }
+
+        static List<string> Names(DBModule module)
+        {
+            return Grid(module).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Name"].Value.ToString()).OrderBy(n => n).ToList();
+        }
+
+        /// <summary>
+        /// The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).
+        /// </summary>
+        static void WhenShown(Func<Form, bool> predicate, Action<Form> action)
+        {
+            var timer = new Timer { Interval = 100 };
+            int ticks = 0;
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && predicate(f));
+                if (form != null || ++ticks > 100)
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                    if (form != null)
+                        action(form);
+                }
+            };
+            timer.Start();
+        }
+
+        static void WhenShown<T>(Action<T> action) where T : Form
+        {
+            WhenShown(f => f is T, f => action((T)f));
+        }
+
+        static void AnswerMessageBox(DialogResult answer)
+        {
+            WhenShown(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = answer);
+        }
+
+        static T Control<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).First();
+        }
+
+        object Scalar(string file, string sql)
+        {
+            DataTable dt = DatabaseTools.GetDataTable(file, sql);
+            return dt.Rows.Count == 0 ? null : dt.Rows[0][0];
+        }
+
+        #endregion
+
+        static void Pump()
+        {
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+        }
+
+        static void SelectRow(DBModule module, int dataId)
+        {
+            DataGridViewRow row = Grid(module).Rows.Cast<DataGridViewRow>().First(r => Convert.ToInt32(r.Cells["DataId"].Value) == dataId);
+            Grid(module).CurrentCell = row.Cells["Name"];
+            Pump();
+        }
+
+        /// <summary>FormMat (the details dialog of a material) gets name and λ and is left with "Übernehmen".</summary>
+        static void AnswerFormMat(string name, double lambda)
+        {
+            WhenShown<FormMat>(f =>
+            {
+                if (name != null)
+                    Control<TextBox>(f, "name").Text = name;
+                Control<ZENTEFEN.Controls.ENumericUpDown>(f, "lambda").ValueDouble = lambda;
+                // a new material has no ρ, c, µ: "Möchten Sie fortfahren?" is answered "Ja"
+                AnswerMessageBox(DialogResult.Yes);
+                Control<Button>(f, "btnSelect").PerformClick();
+            });
+        }
+
+        /// <summary>A user catalogue under "Eigene Baustoffe", made with the window's "Neuer Katalog".</summary>
+        static int NewCatalog(DBModule module, string name)
+        {
+            Select(module, 11);
+            Call(module, "btnNewCatalog_Click", null, EventArgs.Empty);
+            TreeNode newNode = Node(module, 11).Nodes.Cast<TreeNode>().Last();
+            Call(module, "tvwCatalogs_AfterLabelEditNewCatalog", Tree(module), new NodeLabelEditEventArgs(newNode, name));
+            Tree(module).LabelEdit = false;
+            return ((Catalog)newNode.Tag).catalogsId;
+        }
+
+        int CatalogOf(int dataId, int entitiesId = 1)
+        {
+            return Convert.ToInt32(Scalar(mainDB, "SELECT CatalogsId FROM Catalogs_Assignments WHERE EntitiesId = " + entitiesId + " AND DataId = " + dataId));
+        }
+
+        [Test]
+        public void EntriesAreCreatedEditedCopiedInsertedAsCopyAndDeletedAndEditsAreUndone()
+        {
+            using (DBModule module = Open(Entities.Materials))
+            {
+                int catalog = NewCatalog(module, "Testkatalog");
+                Select(module, catalog);
+
+                // new entry: the details dialog opens, name and λ are entered, "Übernehmen"
+                AnswerFormMat("Testbaustoff", 0.04);
+                Field<ToolStripButton>(module, "btnNewEntry").PerformClick();
+                object newId = Scalar(mainDB, "SELECT DataId FROM Materials_Lang WHERE LangId = 'de' AND Name = 'Testbaustoff'");
+                Assert.IsNotNull(newId, "new entry written");
+                int id = Convert.ToInt32(newId);
+                Assert.AreEqual(catalog, CatalogOf(id));
+                Assert.AreEqual(0.04, DBTools.GetMaterialFromDB(id, false).lambda, 1e-9);
+                CollectionAssert.AreEqual(new[] { "Testbaustoff" }, Names(module));
+
+                // edit and save through "Eigenschaften"
+                SelectRow(module, id);
+                AnswerFormMat(null, 0.05);
+                Field<ToolStripButton>(module, "btnEntryProperties").PerformClick();
+                DBTools.EmptyCache(Entities.Materials);
+                Assert.AreEqual(0.05, DBTools.GetMaterialFromDB(id, false).lambda, 1e-9);
+
+                // undo and redo the edit
+                Field<ToolStripSplitButton>(module, "btnUndo").PerformButtonClick();
+                DBTools.EmptyCache(Entities.Materials);
+                Assert.AreEqual(0.04, DBTools.GetMaterialFromDB(id, false).lambda, 1e-9, "undone");
+                Field<ToolStripSplitButton>(module, "btnRedo").PerformButtonClick();
+                DBTools.EmptyCache(Entities.Materials);
+                Assert.AreEqual(0.05, DBTools.GetMaterialFromDB(id, false).lambda, 1e-9, "redone");
+
+                // copy, insert as copy into the same catalogue
+                SelectRow(module, id);
+                Field<ToolStripButton>(module, "btnCopyEntry").PerformClick();
+                Field<ToolStripButton>(module, "btnInsertEntryAsCopy").PerformClick();
+                object copyId = Scalar(mainDB, "SELECT DataId FROM Materials_Lang WHERE LangId = 'de' AND Name = 'Kopie von Testbaustoff'");
+                Assert.IsNotNull(copyId, "copy inserted");
+                Assert.AreEqual(catalog, CatalogOf(Convert.ToInt32(copyId)));
+                Assert.AreEqual(0.05, DBTools.GetMaterialFromDB(Convert.ToInt32(copyId), false).lambda, 1e-9);
+                CollectionAssert.AreEqual(new[] { "Kopie von Testbaustoff", "Testbaustoff" }, Names(module));
+
+                // delete the copy (the question is answered with "Ja")
+                SelectRow(module, Convert.ToInt32(copyId));
+                AnswerMessageBox(DialogResult.Yes);
+                Field<ToolStripButton>(module, "btnDeleteEntry").PerformClick();
+                Assert.IsNull(Scalar(mainDB, "SELECT DataId FROM Materials WHERE DataId = " + copyId));
+                Assert.IsNull(Scalar(mainDB, "SELECT DataId FROM Catalogs_Assignments WHERE EntitiesId = 1 AND DataId = " + copyId));
+                Assert.IsNotNull(Scalar(mainDB, "SELECT DataId FROM Materials WHERE DataId = " + id));
+                CollectionAssert.AreEqual(new[] { "Testbaustoff" }, Names(module));
+                module.Close();
+            }
+        }
+
+        [Test]
+        public void CraftComponentAndConstructionModeFilterTheListedConstructions()
+        {
+            // a partial construction and a second component of craft 1 without constructions
+            DatabaseTools.DBExecuteNonQuery(mainDB, "UPDATE Constructions SET Partial = 1 WHERE DataId = 203");
+            DatabaseTools.DBExecuteNonQuery(mainDB, "INSERT INTO Components (CraftsId, ComponentsId) VALUES (1, 2)");
+            DatabaseTools.DBExecuteNonQuery(mainDB, "INSERT INTO Components_Lang (CraftsId, ComponentsId, LangId, Name) VALUES (1, 2, 'de', 'Innenwand')");
+            string wall1 = "Außenwand Hochlochziegel 240 mm mit WDVS EPS 140 mm";
+            string wall2 = "Außenwand Holzrahmenbau 160 mm mit WDVS";
+            string roof = "Flachdach Stahlbeton 200 mm, Warmdach EPS 200 mm";
+            using (DBModule module = Open(Entities.Constructions))
+            {
+                Select(module, 20);
+                var gewerk = Field<ComboBox>(module, "cmbGewerk");
+                var bauteil = Field<ComboBox>(module, "cmbBauteil");
+                var mode = Field<ToolStripComboBox>(module, "cmbConstructionMode");
+                CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module), "full constructions of all crafts");
+
+                gewerk.SelectedValue = 1;
+                Pump();
+                CollectionAssert.AreEqual(new[] { wall1 }, Names(module), "craft 1");
+                bauteil.SelectedValue = 2;
+                Pump();
+                CollectionAssert.IsEmpty(Names(module), "craft 1, component Innenwand");
+                bauteil.SelectedValue = 1;
+                Pump();
+                CollectionAssert.AreEqual(new[] { wall1 }, Names(module), "craft 1, component Außenwand");
+                gewerk.SelectedIndex = 0;
+                Pump();
+                CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module), "all crafts again");
+
+                // partial constructions
+                mode.SelectedIndex = 1;
+                Pump();
+                Assert.AreEqual(ConstructionMode.PartialConstructions, module.ConstructionMode);
+                CollectionAssert.AreEqual(new[] { roof }, Names(module));
+                mode.SelectedIndex = 0;
+                Pump();
+                CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module));
+                module.Close();
+            }
+        }
+
+        [Test]
+        public void AnEntryIsMovedToAnotherCatalogueByDragAndDrop()
+        {
+            using (DBModule module = Open(Entities.Materials))
+            {
+                int source = NewCatalog(module, "Quelle");
+                int target = NewCatalog(module, "Ziel");
+                // a user material in "Quelle" (entered through the window)
+                Select(module, source);
+                AnswerFormMat("Zu verschieben", 0.04);
+                Field<ToolStripButton>(module, "btnNewEntry").PerformClick();
+                int id = Convert.ToInt32(Scalar(mainDB, "SELECT DataId FROM Materials_Lang WHERE LangId = 'de' AND Name = 'Zu verschieben'"));
+                Assert.AreEqual(source, CatalogOf(id));
+                SelectRow(module, id);
+
+                // the data object as DgvMainCellMouseMove builds it, dropped on the target node with "Move"
+                var data = new DataObject("CatalogEntry", new int[] { (int)Entities.Materials, module.CurrentCatalogsId, id });
+                TreeNode targetNode = Node(module, target);
+                System.Drawing.Point p = Tree(module).PointToScreen(new System.Drawing.Point(targetNode.Bounds.Left + 2, targetNode.Bounds.Top + targetNode.Bounds.Height / 2));
+                var args = new DragEventArgs(data, 0, p.X, p.Y, DragDropEffects.Move | DragDropEffects.Copy, DragDropEffects.Move);
+                Call(module, "tvwCatalogs_DragDrop", Tree(module), args);
+
+                Assert.AreEqual(target, CatalogOf(id));
+                Assert.AreEqual(1L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Catalogs_Assignments WHERE EntitiesId = 1 AND DataId = " + id)));
+                Select(module, target);
+                CollectionAssert.AreEqual(new[] { "Zu verschieben" }, Names(module));
+
+                // undo moves it back
+                Field<ToolStripSplitButton>(module, "btnUndo").PerformButtonClick();
+                Assert.AreEqual(source, CatalogOf(id));
+                module.Close();
+            }
+        }
+    }
+}
