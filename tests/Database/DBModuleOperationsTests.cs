@@ -266,6 +266,7 @@ namespace ZENTEFEN.Tests.Database
         [Test]
         public void CraftComponentAndConstructionModeFilterTheListedConstructions()
         {
+            DBModule.AllowPartialConstructions = true;   // the full/partial filter is offered only then (DBApp's tests switch it off)
             // a partial construction and a second component of craft 1 without constructions
             DatabaseTools.DBExecuteNonQuery(mainDB, "UPDATE Constructions SET Partial = 1 WHERE DataId = 203");
             DatabaseTools.DBExecuteNonQuery(mainDB, "INSERT INTO Components (CraftsId, ComponentsId) VALUES (1, 2)");
