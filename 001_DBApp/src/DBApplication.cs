@@ -473,7 +473,7 @@ namespace DBApp
                 {
                     _eem = new EEM();
                     _eem.ButtonsNeedRefresh += eem_ButtonsNeedRefresh;
-                    tlp.Controls.Add(_eem.mainPanel, 0, 2);
+                    dbModule.mainPanel.Parent.Controls.Add(_eem.mainPanel);
                 }
                 return _eem;
             }
@@ -494,7 +494,7 @@ namespace DBApp
                     if (!useDefaultColorScheme)
                         _dbm2.BackColor = backColor;
 
-                    tlp.Controls.Add(_dbm2.mainPanel, 0, 2);
+                    dbModule.mainPanel.Parent.Controls.Add(_dbm2.mainPanel);
                     _dbm2.Initialize();
                     _dbm2.mainPanel.Dock = DockStyle.Fill;
                     _dbm2.mainPanel.Margin = new Padding(0);
@@ -545,7 +545,11 @@ namespace DBApp
             tlp.RowStyles.Add(new RowStyle(System.Windows.Forms.SizeType.AutoSize));
             tlp.RowStyles.Add(new RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
             tlp.ColumnStyles.Add(new ColumnStyle(System.Windows.Forms.SizeType.Percent, 100F));
-            tlp.Controls.Add(dbModule.mainPanel,0, 2);
+            // the module panels (constructions, materials, energy saving) share one panel in the cell: Mono's
+            // TableLayoutPanel gives each further control of a cell a row of its own, hidden or not
+            Panel modulePanels = new Panel() { Dock = DockStyle.Fill, Margin = new Padding(0) };
+            modulePanels.Controls.Add(dbModule.mainPanel);
+            tlp.Controls.Add(modulePanels, 0, 2);
             tlp.Dock = DockStyle.Fill;
             dbModule.Controls.Add(tlp);
 
@@ -890,6 +894,12 @@ namespace DBApp
             tsiLanguage.Visible = multiLanguage;
 
             tlp.Controls.Add(toolStrip, 0, 0);
+
+            // the button part of a split button clicks its DefaultItem on .NET; Mono's ToolStripSplitButton does not
+            if (Type.GetType("Mono.Runtime") != null)
+                foreach (ToolStripItem tsi in toolStrip.Items)
+                    if (tsi is ToolStripSplitButton)
+                        (tsi as ToolStripSplitButton).ButtonClick += (sender, e) => { if ((sender as ToolStripSplitButton).DefaultItem != null) (sender as ToolStripSplitButton).DefaultItem.PerformClick(); };
 
             int width = Math.Max(tsiConstructions.Width, tsiMaterials.Width);
             if(!LocaleId.StartsWith("fr"))

@@ -364,8 +364,8 @@ namespace DBApp.Tests
             return controller.GetPreviewPageInfo().Length;
         }
 
-        /// <summary>Opens Ausgabe > Drucken and gives the texts and page count of the report in the print preview.</summary>
-        void Preview(out List<string> texts, out int pages)
+        /// <summary>Opens Ausgabe > Drucken (or clicks Ausgabe itself) and gives the texts and page count of the report in the print preview.</summary>
+        void Preview(out List<string> texts, out int pages, bool clickAusgabe = false)
         {
             List<string> shownTexts = null;
             int shownPages = 0;
@@ -376,7 +376,14 @@ namespace DBApp.Tests
                 shownPages = PageCount(dlg.PrintDocument);
                 dlg.Close();
             });
-            Item("Drucken").PerformClick();
+            if (clickAusgabe)
+            {
+                ToolStripSplitButton output = DBApplication.toolStrip.Items.OfType<ToolStripSplitButton>().Single(i => i.Text == "Ausgabe");
+                Assert.AreSame(Item("Drucken"), output.DefaultItem);
+                output.PerformButtonClick();
+            }
+            else
+                Item("Drucken").PerformClick();
             Assert.IsNotNull(shownTexts, "the print preview was shown");
             texts = shownTexts;
             pages = shownPages;
@@ -455,7 +462,7 @@ namespace DBApp.Tests
                 EConstruction construction = (EConstruction)main.edbObj;
                 List<string> texts;
                 int pages;
-                Preview(out texts, out pages);
+                Preview(out texts, out pages, true);
                 CollectionAssert.IsSubsetOf(new[] { "Konstruktionsname: " + construction.name, "Feuchteschutznachweis nach WTA 6-4", "Mindestkriterien nach DIN 4108-3 und WTA 6-4",
                     "Bewertung nach WTA 6-4", "Rechenservice:", "Haftungsausschluss:" }, texts);
                 CollectionAssert.DoesNotContain(texts, "Konstruktion", "not the construction report");
@@ -609,6 +616,74 @@ namespace DBApp.Tests
                 Assert.IsFalse(Shows(DBApplication.toolStrip.Items.OfType<ToolStripSplitButton>().Single(i => i.Text == "Ausgabe")));
             }, file);
             CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        /// <summary>
+        /// Sprache writes lang_config.txt beside the program and offers the restart. Application.Restart works on Mono
+        /// (it ends the program and starts it again with the same command line), but in-process that command line is
+        /// the test host's: the question is answered No, and the restart is the next start as the launcher does it.
+        /// In-process "beside the program" is Application.StartupPath (the test host's folder): its files are restored.
+        /// </summary>
+        [Test]
+        public void SpracheWritesLangConfigAndTheRestartedProgramIsEnglish()
+        {
+            string langConfig = Path.Combine(Application.StartupPath, "lang_config.txt");
+            string langDir = Path.Combine(Application.StartupPath, "lang");
+            string langFile = Path.Combine(langDir, "en_UK.txt");
+            string savedConfig = File.Exists(langConfig) ? File.ReadAllText(langConfig) : null;
+            bool hadLangDir = Directory.Exists(langDir);
+            bool hadLangFile = File.Exists(langFile);
+            try
+            {
+                string question = null;
+                Run(main =>
+                {
+                    ToolStripDropDownButton language = DBApplication.toolStrip.Items.OfType<ToolStripDropDownButton>().Single();
+                    Assert.IsTrue(Shows(language), "multiLanguage");
+                    Assert.AreEqual("Sprache: deutsch", language.Text);
+                    AnswerMessageBox(DialogResult.No, text => question = text);
+                    language.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == "englisch").PerformClick();
+                    Assert.AreEqual("Restart: The changes require a restart.\n\nDo you want to restart the application now?", question);
+                    Assert.AreEqual("en_UK", File.ReadAllText(langConfig));
+                    Assert.AreEqual("en_UK", DBApplication.LocaleId);
+                    Assert.AreEqual("Sprache: englisch", language.Text);
+                });
+                CollectionAssert.IsEmpty(EError.SavedErrors);
+
+                // the restart: the launcher reads lang_config.txt, LanguageHelper the shipped lang/en_UK.txt beside the program
+                if (!hadLangFile)
+                {
+                    Directory.CreateDirectory(langDir);
+                    File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "lang", "en_UK.txt"), langFile);
+                }
+                ResetProgram();
+                LauncherSettings(File.ReadAllText(langConfig).Trim());
+                Run(main =>
+                {
+                    Assert.IsTrue(((ToolStripButton)Item("Constructions")).Checked);
+                    foreach (string text in new[] { "Materials", "Energy saving", "Output", "Print", "Word output", "Export construction", "About ZENTEFEN DBApp" })
+                        Item(text);
+                    Assert.AreEqual("Language: English", DBApplication.toolStrip.Items.OfType<ToolStripDropDownButton>().Single().Text);
+                    Assert.AreEqual("ZENTEFEN DBApp - Constructions", main.Text);
+                    Item("Energy saving").PerformClick();
+                    Pump();
+                    Assert.AreEqual("ZENTEFEN DBApp - Energy saving", main.Text);
+                    foreach (string text in new[] { "New", "Open", "Save" })
+                        Assert.IsTrue(Shows(Item(text)), text);
+                });
+                CollectionAssert.IsEmpty(EError.SavedErrors);
+            }
+            finally
+            {
+                if (savedConfig != null)
+                    File.WriteAllText(langConfig, savedConfig);
+                else if (File.Exists(langConfig))
+                    File.Delete(langConfig);
+                if (!hadLangFile && File.Exists(langFile))
+                    File.Delete(langFile);
+                if (!hadLangDir && Directory.Exists(langDir))
+                    Directory.Delete(langDir);
+            }
         }
     }
 }
