@@ -29,6 +29,7 @@ namespace DBApp.Tests
         string dir;
         Process splash;
         Exception failure;
+        readonly List<Timer> answerTimers = new List<Timer>();
 
         [SetUp]
         public void SetUp()
@@ -50,7 +51,6 @@ namespace DBApp.Tests
                 DBTools.EmptyCache(entity);
 
             failure = null;
-            Trace("SetUp " + TestContext.CurrentContext.Test.Name);
             ResetProgram();
             LauncherSettings("de_DE");
         }
@@ -117,8 +117,6 @@ namespace DBApp.Tests
         {
             return (T)StaticField(name).GetValue(null);
         }
-
-        internal static void Trace(string s) { File.AppendAllText("/tmp/ptrace.log", DateTime.Now.ToString("HH:mm:ss.fff ") + s + "\n"); }
 
         static bool ProjectModified
         {
@@ -218,6 +216,10 @@ namespace DBApp.Tests
                 Application.Idle -= onIdle;
                 timer.Dispose();
                 watchdog.Dispose();
+                // answers that were not needed do not wait for a later window
+                foreach (Timer answer in answerTimers)
+                    answer.Dispose();
+                answerTimers.Clear();
             }
             if (failure != null)
                 ExceptionDispatchInfo.Capture(failure).Throw();
@@ -227,6 +229,7 @@ namespace DBApp.Tests
         void WhenShown(Func<Form, bool> predicate, Action<Form> action, bool required = true)
         {
             Timer timer = new Timer { Interval = 100 };
+            answerTimers.Add(timer);
             int ticks = 0;
             timer.Tick += (s, e) =>
             {
@@ -306,6 +309,18 @@ namespace DBApp.Tests
                 Assert.IsTrue(splash.WaitForExit(5000), "the splash screen was ended");
             });
             CollectionAssert.IsEmpty(EError.SavedErrors);
+        }
+
+        [Test]
+        public void StartedWithoutTheSplashStartersArgumentTheProgramSaysSoAndEnds()
+        {
+            string message = null;
+            AnswerMessageBox(DialogResult.OK, text => message = text);
+            DBApplication.Start(new string[0]);
+            foreach (Timer answer in answerTimers)
+                answer.Dispose();
+            Assert.AreEqual(": Dieses Programm kann nicht direkt gestartet werden!", message);
+            Assert.IsNull(DBApplication.dbModule, "no main window");
         }
 
         [Test]
