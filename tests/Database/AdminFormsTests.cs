@@ -56,6 +56,9 @@ namespace ZENTEFEN.Tests.Database
 
             // what the admin mode changes globally, restored in TearDown
             configFile = ZENTEFEN.Persistency.Persistency.configFile;
+            // the admin window writes DBAdminTool.conf beside the program when it closes: here that is the test
+            // host's folder in the .NET SDK, so the settings stay in memory
+            ZENTEFEN.Persistency.Persistency.Master.dontWriteSettingsToFile = true;
             withLcaData = DBModuleSettings.WithLcaData;
             DBSettings.SetFullAdminMode();
         }
@@ -66,6 +69,9 @@ namespace ZENTEFEN.Tests.Database
             // the program has no way back from admin mode: the tests that follow run without it
             typeof(DBSettings).GetField("adminMode", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
             ZENTEFEN.Persistency.Persistency.configFile = configFile;
+            ZENTEFEN.Persistency.Persistency.Master.dontWriteSettingsToFile = false;
+            foreach (string key in new[] { "strDatabaseMain", "strDatabaseEPass", "entity", "vdi3805_import.default_dir" })
+                ZENTEFEN.Persistency.Persistency.DeleteEntry(key);
             DBModuleSettings.WithLcaData = withLcaData;
             DBSettings.ResetDBVersion();
             EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
@@ -175,17 +181,51 @@ namespace ZENTEFEN.Tests.Database
         }
 
         /// <summary>
-        /// Answers the next file dialog with a file (typed into its file name box, then "Öffnen").
+        /// Answers the next file dialog with a file (typed into its file name box, then "Öffnen"), or null: "Abbrechen".
+        /// Mono's dialog refuses a file while it shows a missing folder (without a start folder it falls back to
+        /// ~/Desktop, missing here) and says so in a message box: closed, and after three tries the dialog is
+        /// cancelled, so that the test fails instead of waiting.
         /// </summary>
         static void AnswerFileDialog(string file, Action answered = null)
         {
-            WhenShown(f => f.GetType().Name == "DialogForm" && Field<object>(f, "owner") is FileDialog, f =>
+            var timer = new Timer { Interval = 100 };
+            int ticks = 0, tries = 0;
+            bool pending = false;
+            Form target = null;
+            timer.Tick += (s, e) =>
             {
-                var dialog = Field<FileDialog>(f, "owner");
-                Field<ComboBox>(dialog, "fileNameComboBox").Text = file;
-                Call(dialog, "OnClickOpenSaveButton", null, EventArgs.Empty);
-                answered?.Invoke();
-            });
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm"
+                    && Field<string>(f, "msgbox_text").Contains("does not exist")).ToList())
+                {
+                    box.DialogResult = DialogResult.OK;
+                }
+                // the first dialog shown is answered, until it is gone
+                Form form = target != null ? (target.Visible ? target : null)
+                    : Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"
+                    && Field<object>(f, "owner") is FileDialog);
+                target = target ?? form;
+                if (form != null && !pending)
+                {
+                    var dialog = Field<FileDialog>(form, "owner");
+                    bool cancel = file == null || ++tries > 3;
+                    Field<ComboBox>(dialog, "fileNameComboBox").Text = cancel ? "" : file;
+                    if (tries == 1)
+                        answered?.Invoke();
+                    // posted: a message box of the dialog must not run inside this timer's tick
+                    pending = true;
+                    form.BeginInvoke(new Action(() =>
+                    {
+                        pending = false;
+                        Call(dialog, cancel ? "OnClickCancelButton" : "OnClickOpenSaveButton", null, EventArgs.Empty);
+                    }));
+                }
+                else if ((form == null && tries > 0) || ++ticks > 150)
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                }
+            };
+            timer.Start();
         }
 
         /// <summary>
@@ -517,6 +557,165 @@ namespace ZENTEFEN.Tests.Database
             Assert.AreEqual(1L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Components WHERE CraftsId = 4 AND ComponentsId = 1")));
             // the assignments of the constructions are kept
             Assert.AreEqual(3L, Convert.ToInt64(Scalar(mainDB, "SELECT COUNT(*) FROM Components_Constructions_Assignments")));
+        }
+
+        // VDI 3805 (heating valves): "record;number;..." lines; a component starts where the record number falls back.
+        // 110 = type name (4th field), 700 = DN (5th field), 710.01 = kv value (9th field) per setting: as text (5th
+        // field) or as position (6th field).
+        const string vdiFile =
+            "010;1;3805;Musterarmaturen GmbH;2024\n" +
+            "100;1;Thermostatventile\n" +
+            "110;1;TV-DN10;\"Thermostatventil V-exakt DN 10\"\n" +
+            "700;1;DN;mm;10\n" +
+            "710.01;1;0;0;;1;;;0.05\n" +
+            "710.01;2;0;0;;3;;;0.21\n" +
+            "710.01;3;0;0;N;;;;0.62\n" +
+            "100;2;Thermostatventile\n" +
+            "110;2;TV-DN15;Thermostatventil V-exakt DN 15\n" +
+            "700;2;DN;mm;15\n" +
+            "710.01;1;0;0;;1;;;0.08\n" +
+            "710.01;2;0;0;N;;;;0.86\n";
+
+        [Test]
+        public void HeatingValvesAreImportedFromAVdi3805FileIntoTheSelectedCatalogue()
+        {
+            string file = Path.Combine(dir, "Ventile.vdi");
+            File.WriteAllText(file, vdiFile);
+
+            List<string> names;
+            using (DBModule module = Open(Entities.InstallationComponents))
+            {
+                // the folder of the last import, as the program remembers it (Mono's dialog needs an existing folder)
+                ZENTEFEN.Persistency.Persistency.SetValue("vdi3805_import.default_dir", dir);
+                Assert.AreEqual(epassDB, DBSettings.strDatabase);
+                // component "Heizungssystem", type "Thermostatventil"
+                var cmbGewerk = Field<ComboBox>(module, "cmbGewerk");
+                cmbGewerk.SelectedItem = cmbGewerk.Items.Cast<ESelectChoice>().First(c => c.id.Equals(DBModule.InstComponentType.HeatingSystem));
+                DoEvents();
+                var cmbBauteil = Field<ComboBox>(module, "cmbBauteil");
+                cmbBauteil.SelectedItem = cmbBauteil.Items.Cast<ESelectChoice>().First(c => c.id.Equals(EInstallationComponentTypes.ThermostaticValve));
+                DoEvents();
+                Select(module, 81);
+                Assert.AreEqual(0, Grid(module).Rows.Count);
+
+                // the catalogue's context menu offers the import (admin mode, thermostatic valves)
+                var ctx = Field<ContextMenuStrip>(module, "ctxMenuStripTreeViewNode");
+                var menuItem = Field<ToolStripMenuItem>(module, "menuItemImportVDI3805");
+                Call(module, "tvwCatalogs_NodeMouseClick", Tree(module), new TreeNodeMouseClickEventArgs(Node(module, 81), MouseButtons.Right, 1, 0, 0));
+                DoEvents();
+                Assert.IsTrue(menuItem.Visible);
+                bool answered = false;
+                AnswerFileDialog(file, () => answered = true);
+                Call(module, "ctxMenuStripTreeViewNode_ItemClicked", ctx, new ToolStripItemClickedEventArgs(menuItem));
+                Assert.IsTrue(answered);
+
+                Select(module, 80);
+                Select(module, 81);
+                names = Names(module);
+            }
+            CollectionAssert.AreEqual(new[] { "Thermostatventil V-exakt DN 10", "Thermostatventil V-exakt DN 15" }, names);
+
+            DataTable rows = DatabaseTools.GetDataTable(epassDB, "SELECT C.DataId, C.TypeId, L.Name FROM Installation_Components C, Installation_Components_Lang L "
+                + "WHERE L.DataId = C.DataId AND L.LangId = 'de' AND C.DataId >= 1000000000 ORDER BY L.Name");
+            Assert.AreEqual(2, rows.Rows.Count);
+            Assert.AreEqual("ThermostaticValve", rows.Rows[0]["TypeId"]);
+            int dn10 = Convert.ToInt32(rows.Rows[0]["DataId"]);
+            Assert.AreEqual(81, Convert.ToInt32(Scalar(epassDB, "SELECT CatalogsId FROM Catalogs_Assignments WHERE EntitiesId = 8 AND DataId = " + dn10)));
+
+            var valve = (EInstallationComponent)DBTools.GetEDBObjectFromDB(Entities.InstallationComponents, dn10, false);
+            Assert.AreEqual(EInstallationComponentTypes.ThermostaticValve, valve.type);
+            Assert.AreEqual("10", valve.GetValue("DN_value").valueString);
+            Assert.AreEqual("3", valve.GetValue("k_V.count").valueString);
+            // sorted by kv: setting 1, 3, N
+            Assert.AreEqual("1", valve.GetValue("k_V.adjustment.0").valueString);
+            Assert.AreEqual(0.05, double.Parse(valve.GetValue("k_V.value.0").valueString, CultureInfo.InvariantCulture), 1e-9);
+            Assert.AreEqual("3", valve.GetValue("k_V.adjustment.1").valueString);
+            Assert.AreEqual("N", valve.GetValue("k_V.adjustment.2").valueString);
+            Assert.AreEqual(0.62, double.Parse(valve.GetValue("k_V.value.2").valueString, CultureInfo.InvariantCulture), 1e-9);
+            var dn15 = (EInstallationComponent)DBTools.GetEDBObjectFromDB(Entities.InstallationComponents, Convert.ToInt32(rows.Rows[1]["DataId"]), false);
+            Assert.AreEqual("15", dn15.GetValue("DN_value").valueString);
+            Assert.AreEqual("2", dn15.GetValue("k_V.count").valueString);
+        }
+
+        [Test]
+        public void TheDatabaseChoiceOpensTheChosenMainAndEPassFiles()
+        {
+            // other copies of both databases, told apart by a name
+            string otherDir = Path.Combine(dir, "andere");
+            Directory.CreateDirectory(otherDir);
+            string otherMain = Path.Combine(otherDir, "Main.sqlite");
+            string otherEPass = Path.Combine(otherDir, "EPass2.sqlite");
+            File.Copy(mainDB, otherMain);
+            File.Copy(epassDB, otherEPass);
+            DatabaseTools.DBExecuteNonQuery(otherMain, "UPDATE Materials_Lang SET Name = 'Bitumenbahn (andere DB)' WHERE LangId = 'de' AND DataId = 112");
+            DatabaseTools.DBExecuteNonQuery(otherEPass, "UPDATE Installation_Components_Lang SET Name = 'Brennwertkessel (andere DB)' WHERE LangId = 'de' AND DataId = 801");
+
+            using (DBModule module = Open(Entities.Materials))
+            {
+                Select(module, 10);
+                CollectionAssert.Contains(Names(module), "Bitumenbahn");
+                var btnSelectDB = Field<ToolStripButton>(module, "btnSelectDB");
+                Assert.IsTrue(btnSelectDB.Available);
+                Assert.AreEqual(mainDB, btnSelectDB.ToolTipText);
+
+                // full admin mode: the button offers both databases
+                btnSelectDB.PerformClick();
+                DoEvents();
+                var cms = Field<ContextMenuStrip>(module, "cmsSelectDB");
+                Assert.IsTrue(cms.Visible);
+                CollectionAssert.AreEqual(new[] { "Bautechnik (DB_main)", "Anlagentechnik (DB_epass)" }, cms.Items.Cast<ToolStripItem>().Select(i => i.Text));
+                ToolStripItem main = cms.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == "main");
+                ToolStripItem epass = cms.Items.Cast<ToolStripItem>().First(i => (string)i.Tag == "epass");
+
+                // cancelled: the database stays
+                AnswerFileDialog(null);
+                Call(module, "cmsSelectDB_ItemClicked", cms, new ToolStripItemClickedEventArgs(main));
+                Assert.AreEqual(mainDB, DBSettings.strDatabaseMain);
+
+                // the other main database is opened: catalogues and entries are read from it
+                AnswerFileDialog(otherMain);
+                Call(module, "cmsSelectDB_ItemClicked", cms, new ToolStripItemClickedEventArgs(main));
+                DoEvents();
+                Assert.AreEqual(otherMain, DBSettings.strDatabaseMain);
+                Assert.AreEqual(otherMain, DBSettings.strDatabase);
+                Assert.AreEqual(otherMain, btnSelectDB.ToolTipText);
+                StringAssert.EndsWith(otherMain, module.Text);
+                Select(module, 10);
+                CollectionAssert.Contains(Names(module), "Bitumenbahn (andere DB)");
+
+                // the other EPass database: the installation components come from it, the materials stay
+                AnswerFileDialog(otherEPass);
+                Call(module, "cmsSelectDB_ItemClicked", cms, new ToolStripItemClickedEventArgs(epass));
+                DoEvents();
+                Assert.AreEqual(otherEPass, DBSettings.strDatabaseEPass);
+                Assert.AreEqual(otherMain, DBSettings.strDatabase);
+                module.initialInstType = EInstallationComponentTypes.CondensingBoiler_4701_H_DHW;
+                Call(module, "toolStripDropDownButton1_DropDownItemClicked", Field<ToolStripDropDownButton>(module, "menuEntities"),
+                    new ToolStripItemClickedEventArgs(Field<ToolStripMenuItem>(module, "menuInstComponents")));
+                DoEvents();
+                Assert.AreEqual(otherEPass, DBSettings.strDatabase);
+                Select(module, 80);
+                CollectionAssert.AreEqual(new[] { "Brennwertkessel (andere DB)" }, Names(module));
+                module.Close();
+            }
+
+            // closing keeps the files and the entity for DBAdminTool.conf, the next admin window starts with them
+            Assert.AreEqual(otherMain, ZENTEFEN.Persistency.Persistency.GetValue("strDatabaseMain"));
+            Assert.AreEqual(otherEPass, ZENTEFEN.Persistency.Persistency.GetValue("strDatabaseEPass"));
+            Assert.AreEqual("Installation_Components", ZENTEFEN.Persistency.Persistency.GetValue("entity"));
+            DBSettings.strDatabaseMain = mainDB;
+            DBSettings.strDatabaseEPass = epassDB;
+            using (var again = new DBModule(false))
+            {
+                again.Show();
+                DoEvents();
+                Assert.AreEqual(Entities.InstallationComponents, Field<Entities>(again, "currentEntity"));
+                Assert.AreEqual(otherMain, DBSettings.strDatabaseMain);
+                Assert.AreEqual(otherEPass, DBSettings.strDatabase);
+                again.Close();
+            }
+            // the copies that were not chosen are unchanged
+            Assert.AreEqual("Bitumenbahn", Scalar(mainDB, "SELECT Name FROM Materials_Lang WHERE LangId = 'de' AND DataId = 112"));
         }
     }
 }
