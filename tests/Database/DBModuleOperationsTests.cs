@@ -14,6 +14,8 @@ using ZENTEFEN.Database;
 using ZENTEFEN.Database.Import.Wufi;
 using ZENTEFEN.Database.Tools;
 
+using static ZENTEFEN.Tests.Database.DBModuleTests;
+
 namespace ZENTEFEN.Tests.Database
 {
     /// <summary>
@@ -71,92 +73,6 @@ namespace ZENTEFEN.Tests.Database
         }
 
         #region helpers
-        static T Field<T>(object obj, string name)
-        {
-            Type type = obj.GetType();
-            FieldInfo field = null;
-            while (field == null && type != null)
-            {
-                field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                type = type.BaseType;
-            }
-            return (T)field.GetValue(obj);
-        }
-
-        static object Call(object obj, string name, params object[] args)
-        {
-            MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
-            return method.Invoke(obj, args);
-        }
-
-        static DBModule Open(Entities entity, bool pickMode = false)
-        {
-            var module = new DBModule(entity, pickMode);
-            module.Show();
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
-            // the first idle of the message loop ends the loading state (DoEvents raises no Application.Idle on Mono)
-            Call(module, "Application_Idle", null, EventArgs.Empty);
-            return module;
-        }
-
-        static TreeView Tree(DBModule module) => Field<TreeView>(module, "tvwCatalogs");
-        static DataGridView Grid(DBModule module) => Field<DataGridView>(module, "dgvMain");
-
-        static TreeNode Node(DBModule module, int catalogsId)
-        {
-            return DBTools.GetAllTreeNodes(Tree(module).Nodes).First(n => ((Catalog)n.Tag).catalogsId == catalogsId);
-        }
-
-        static void Select(DBModule module, int catalogsId)
-        {
-            Tree(module).SelectedNode = Node(module, catalogsId);
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
-        }
-
-        static List<string> Names(DBModule module)
-        {
-            return Grid(module).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Name"].Value.ToString()).OrderBy(n => n).ToList();
-        }
-
-        /// <summary>
-        /// The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).
-        /// </summary>
-        static void WhenShown(Func<Form, bool> predicate, Action<Form> action)
-        {
-            var timer = new Timer { Interval = 100 };
-            int ticks = 0;
-            timer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && predicate(f));
-                if (form != null || ++ticks > 100)
-                {
-                    timer.Stop();
-                    timer.Dispose();
-                    if (form != null)
-                        action(form);
-                }
-            };
-            timer.Start();
-        }
-
-        static void WhenShown<T>(Action<T> action) where T : Form
-        {
-            WhenShown(f => f is T, f => action((T)f));
-        }
-
-        static void AnswerMessageBox(DialogResult answer)
-        {
-            WhenShown(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = answer);
-        }
-
-        static T Control<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true).First();
-        }
-
         object Scalar(string file, string sql)
         {
             DataTable dt = DatabaseTools.GetDataTable(file, sql);

@@ -56,7 +56,7 @@ namespace ZENTEFEN.Tests.Database
         }
 
         #region helpers
-        static T Field<T>(object obj, string name)
+        internal static T Field<T>(object obj, string name)
         {
             Type type = obj.GetType();
             FieldInfo field = null;
@@ -68,14 +68,14 @@ namespace ZENTEFEN.Tests.Database
             return (T)field.GetValue(obj);
         }
 
-        static object Call(object obj, string name, params object[] args)
+        internal static object Call(object obj, string name, params object[] args)
         {
             MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                 .First(m => m.Name == name && m.GetParameters().Length == args.Length);
             return method.Invoke(obj, args);
         }
 
-        static DBModule Open(Entities entity, bool pickMode = false)
+        internal static DBModule Open(Entities entity, bool pickMode = false)
         {
             var module = new DBModule(entity, pickMode);
             module.Show();
@@ -86,22 +86,22 @@ namespace ZENTEFEN.Tests.Database
             return module;
         }
 
-        static TreeView Tree(DBModule module) => Field<TreeView>(module, "tvwCatalogs");
-        static DataGridView Grid(DBModule module) => Field<DataGridView>(module, "dgvMain");
+        internal static TreeView Tree(DBModule module) => Field<TreeView>(module, "tvwCatalogs");
+        internal static DataGridView Grid(DBModule module) => Field<DataGridView>(module, "dgvMain");
 
-        static TreeNode Node(DBModule module, int catalogsId)
+        internal static TreeNode Node(DBModule module, int catalogsId)
         {
             return DBTools.GetAllTreeNodes(Tree(module).Nodes).First(n => ((Catalog)n.Tag).catalogsId == catalogsId);
         }
 
-        static void Select(DBModule module, int catalogsId)
+        internal static void Select(DBModule module, int catalogsId)
         {
             Tree(module).SelectedNode = Node(module, catalogsId);
             for (int i = 0; i < 5; i++)
                 Application.DoEvents();
         }
 
-        static List<string> Names(DBModule module)
+        internal static List<string> Names(DBModule module)
         {
             return Grid(module).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Name"].Value.ToString()).OrderBy(n => n).ToList();
         }
@@ -109,7 +109,7 @@ namespace ZENTEFEN.Tests.Database
         /// <summary>
         /// The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).
         /// </summary>
-        static void WhenShown(Func<Form, bool> predicate, Action<Form> action)
+        internal static void WhenShown(Func<Form, bool> predicate, Action<Form> action)
         {
             var timer = new Timer { Interval = 100 };
             int ticks = 0;
@@ -127,17 +127,17 @@ namespace ZENTEFEN.Tests.Database
             timer.Start();
         }
 
-        static void WhenShown<T>(Action<T> action) where T : Form
+        internal static void WhenShown<T>(Action<T> action) where T : Form
         {
             WhenShown(f => f is T, f => action((T)f));
         }
 
-        static void AnswerMessageBox(DialogResult answer)
+        internal static void AnswerMessageBox(DialogResult answer)
         {
             WhenShown(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = answer);
         }
 
-        static T Control<T>(Form form, string name) where T : Control
+        internal static T Control<T>(Form form, string name) where T : Control
         {
             return (T)form.Controls.Find(name, true).First();
         }
