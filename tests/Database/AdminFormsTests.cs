@@ -16,6 +16,7 @@ using ZENTEFEN.Database.Tools;
 using ZENTEFEN.UI;
 
 using Timer = System.Windows.Forms.Timer;
+using static ZENTEFEN.Tests.Database.DBModuleTests;
 
 namespace ZENTEFEN.Tests.Database
 {
@@ -80,35 +81,6 @@ namespace ZENTEFEN.Tests.Database
         }
 
         #region helpers
-        static FieldInfo FindField(Type type, string name, BindingFlags flags)
-        {
-            FieldInfo field = null;
-            while (field == null && type != null)
-            {
-                field = type.GetField(name, flags | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-                type = type.BaseType;
-            }
-            return field;
-        }
-
-        static T Field<T>(object obj, string name)
-        {
-            return (T)FindField(obj.GetType(), name, BindingFlags.Instance).GetValue(obj);
-        }
-
-        static object Call(object obj, string name, params object[] args)
-        {
-            Type type = obj.GetType();
-            MethodInfo method = null;
-            while (method == null && type != null)
-            {
-                method = type.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
-                type = type.BaseType;
-            }
-            return method.Invoke(obj, args);
-        }
-
         static void DoEvents(int n = 5)
         {
             for (int i = 0; i < n; i++)
@@ -121,7 +93,7 @@ namespace ZENTEFEN.Tests.Database
         /// </summary>
         DBModule Open(Entities entity)
         {
-            bool asks = !(bool)FindField(typeof(DBModule), "dbMainSelectedForAdminMode", BindingFlags.Static).GetValue(null);
+            bool asks = !(bool)typeof(DBModule).GetField("dbMainSelectedForAdminMode", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             bool answered = false;
             if (asks)
                 AnswerFileDialog(mainDB, () => answered = true);
@@ -134,51 +106,6 @@ namespace ZENTEFEN.Tests.Database
             Assert.AreEqual(asks, answered, "the main database is asked for once");
             DoEvents();
             return module;
-        }
-
-        static TreeView Tree(DBModule module) => Field<TreeView>(module, "tvwCatalogs");
-        static DataGridView Grid(DBModule module) => Field<DataGridView>(module, "dgvMain");
-
-        static TreeNode Node(DBModule module, int catalogsId)
-        {
-            return DBTools.GetAllTreeNodes(Tree(module).Nodes).First(n => ((Catalog)n.Tag).catalogsId == catalogsId);
-        }
-
-        static void Select(DBModule module, int catalogsId)
-        {
-            Tree(module).SelectedNode = Node(module, catalogsId);
-            DoEvents();
-        }
-
-        static List<string> Names(DBModule module)
-        {
-            return Grid(module).Rows.Cast<DataGridViewRow>().Select(r => r.Cells["Name"].Value.ToString()).OrderBy(n => n).ToList();
-        }
-
-        /// <summary>
-        /// The next visible form the predicate accepts gets the action (from a timer: works inside ShowDialog).
-        /// </summary>
-        static void WhenShown(Func<Form, bool> predicate, Action<Form> action)
-        {
-            var timer = new Timer { Interval = 100 };
-            int ticks = 0;
-            timer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && predicate(f));
-                if (form != null || ++ticks > 100)
-                {
-                    timer.Stop();
-                    timer.Dispose();
-                    if (form != null)
-                        action(form);
-                }
-            };
-            timer.Start();
-        }
-
-        static void WhenShown<T>(Action<T> action) where T : Form
-        {
-            WhenShown(f => f is T, f => action((T)f));
         }
 
         /// <summary>
@@ -257,11 +184,6 @@ namespace ZENTEFEN.Tests.Database
                 timer.Stop();
                 timer.Dispose();
             }
-        }
-
-        static T Control<T>(Control parent, string name) where T : Control
-        {
-            return (T)parent.Controls.Find(name, true).First();
         }
 
         /// <summary>

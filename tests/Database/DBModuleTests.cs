@@ -70,8 +70,14 @@ namespace ZENTEFEN.Tests.Database
 
         internal static object Call(object obj, string name, params object[] args)
         {
-            MethodInfo method = obj.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
-                .First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            Type type = obj.GetType();
+            MethodInfo method = null;
+            while (method == null && type != null)
+            {
+                method = type.GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                    .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == args.Length);
+                type = type.BaseType;
+            }
             return method.Invoke(obj, args);
         }
 
@@ -137,9 +143,9 @@ namespace ZENTEFEN.Tests.Database
             WhenShown(f => f.GetType().Name == "MessageBoxForm", f => f.DialogResult = answer);
         }
 
-        internal static T Control<T>(Form form, string name) where T : Control
+        internal static T Control<T>(Control parent, string name) where T : Control
         {
-            return (T)form.Controls.Find(name, true).First();
+            return (T)parent.Controls.Find(name, true).First();
         }
 
         object Scalar(string file, string sql)
