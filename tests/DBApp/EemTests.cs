@@ -11,6 +11,7 @@ using NUnit.Framework;
 using ZENTEFEN;
 using ZENTEFEN.Database;
 using ZENTEFEN.Database.Tools;
+using ZENTEFEN.Tests.Database;
 using ZENTEFEN.UI.Tools;
 
 namespace DBApp.Tests
@@ -28,18 +29,7 @@ namespace DBApp.Tests
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "dbapp_eem_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string mainDB = Path.Combine(dir, "Main.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            DBTools.EmptyCache(Entities.Constructions);
-            DBTools.EmptyCache(Entities.Materials);
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            dir = ShippedDatabases.Copy("dbapp_eem_", out _, out _);
             savedCulture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
         }
@@ -48,13 +38,9 @@ namespace DBApp.Tests
         public void TearDown()
         {
             Thread.CurrentThread.CurrentCulture = savedCulture;
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
             DBTools.EmptyCache(Entities.Constructions);
             DBTools.EmptyCache(Entities.Materials);
-            DBAdapter.CloseAllConnections();
-            foreach (string file in Directory.GetFiles(dir))
-                File.SetAttributes(file, FileAttributes.Normal);
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         static EMaterial Material(string name, double lambda)

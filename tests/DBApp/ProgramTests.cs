@@ -14,7 +14,10 @@ using NUnit.Framework;
 
 using ZENTEFEN;
 using ZENTEFEN.Database;
+using ZENTEFEN.Tests.Database;
 using ZENTEFEN.UI.Frontend;
+
+using static ZENTEFEN.Tests.Database.DBModuleTests;
 
 namespace DBApp.Tests
 {
@@ -34,21 +37,8 @@ namespace DBApp.Tests
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "dbapp_program_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string mainDB = Path.Combine(dir, "Main.sqlite");
-            string epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
             // DBModule.LocateDatabase takes the last known database when it exists
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
-                DBTools.EmptyCache(entity);
+            dir = ShippedDatabases.Copy("dbapp_program_", out _, out _);
 
             failure = null;
             ResetProgram();
@@ -93,13 +83,11 @@ namespace DBApp.Tests
         {
             if (splash != null && !splash.HasExited)
                 splash.Kill();
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
             foreach (Entities entity in Enum.GetValues(typeof(Entities)))
                 DBTools.EmptyCache(entity);
-            DBAdapter.CloseAllConnections();
             ZENTEFENApplicationBase.ResetInstanceBase();
             ZENTEFENApplicationBase.ELicense = null;
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         #region helpers
@@ -123,17 +111,6 @@ namespace DBApp.Tests
             get { return Static<bool>("projectModified"); }
         }
 
-        static T Field<T>(object obj, string name)
-        {
-            for (Type type = obj.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-                if (field != null)
-                    return (T)field.GetValue(obj);
-            }
-            throw new MissingFieldException(obj.GetType().Name, name);
-        }
-
         /// <summary>The tool bar item (or item of a drop-down) with this text, else the one with this tool tip.</summary>
         static ToolStripItem Item(string text)
         {
@@ -148,17 +125,6 @@ namespace DBApp.Tests
         static bool Shows(ToolStripItem item)
         {
             return item.Available;
-        }
-
-        static DataGridView Grid(ZENTEFEN.Database.DBModule module)
-        {
-            return Field<DataGridView>(module, "dgvMain");
-        }
-
-        static void Pump()
-        {
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
         }
 
         /// <summary>
@@ -181,7 +147,7 @@ namespace DBApp.Tests
                 timer.Stop();
                 try
                 {
-                    Pump();
+                    DoEvents();
                     job(main);
                 }
                 catch (Exception ex)
@@ -329,7 +295,7 @@ namespace DBApp.Tests
             Run(main =>
             {
                 Item("Baustoffe").PerformClick();
-                Pump();
+                DoEvents();
                 ZENTEFEN.Database.DBModule materials = Static<ZENTEFEN.Database.DBModule>("_dbm2");
                 Assert.IsNotNull(materials);
                 Assert.IsTrue(((ToolStripButton)Item("Baustoffe")).Checked);
@@ -343,7 +309,7 @@ namespace DBApp.Tests
                 Assert.IsInstanceOf<EMaterial>(materials.edbObj);
 
                 Item("Konstruktionen").PerformClick();
-                Pump();
+                DoEvents();
                 Assert.IsTrue(((ToolStripButton)Item("Konstruktionen")).Checked);
                 Assert.IsTrue(main.mainPanel.Visible);
                 Assert.IsFalse(materials.mainPanel.Visible);
@@ -525,7 +491,7 @@ namespace DBApp.Tests
                 // the topic of the construction database; Mono's Help.ShowHelp shows nothing (a stub), no error either
                 Assert.AreEqual("databasewindow.htm", ZENTEFEN.EHelp.EHelp.defaultHelpTopic);
                 help.PerformButtonClick();
-                Pump();
+                DoEvents();
                 Assert.AreEqual(1, Application.OpenForms.Cast<Form>().Count(f => f.Visible), string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + " " + f.Text + " " + f.Visible)));
 
                 bool shown = false;
@@ -545,18 +511,18 @@ namespace DBApp.Tests
             {
                 main.FormClosed += (s, e) => closed = true;
                 Item("Energieeinsparung").PerformClick();
-                Pump();
+                DoEvents();
                 EEM eem = Static<EEM>("_eem");
                 Assert.IsTrue(eem.mainPanel.Visible);
                 TabPagePanel wall = eem.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall);
                 wall.eConstruction2 = DBTools.GetConstructionFromDB(201);
-                Pump();
+                DoEvents();
                 Assert.IsTrue(ProjectModified, "choosing a construction modifies the project");
 
                 string question = null;
                 AnswerMessageBox(DialogResult.Cancel, text => question = text);
                 main.Close();
-                Pump();
+                DoEvents();
                 StringAssert.StartsWith("Programm schließen: Das aktuelle Projekt wurde geändert.", question);
                 Assert.IsFalse(closed, "Abbrechen keeps the program open");
                 Assert.IsTrue(main.Visible);
@@ -681,7 +647,7 @@ namespace DBApp.Tests
                     Assert.AreEqual("Language: English", DBApplication.toolStrip.Items.OfType<ToolStripDropDownButton>().Single().Text);
                     Assert.AreEqual("ZENTEFEN DBApp - Constructions", main.Text);
                     Item("Energy saving").PerformClick();
-                    Pump();
+                    DoEvents();
                     Assert.AreEqual("ZENTEFEN DBApp - Energy saving", main.Text);
                     foreach (string text in new[] { "New", "Open", "Save" })
                         Assert.IsTrue(Shows(Item(text)), text);

@@ -38,22 +38,8 @@ namespace ZENTEFEN.Tests.Database
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "zentefen_adm_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            mainDB = Path.Combine(dir, "Main.sqlite");
-            epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
+            dir = ShippedDatabases.Copy("zentefen_adm_", out mainDB, out epassDB);
             DBSettings.ResetDBVersion();
-            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
-                DBTools.EmptyCache(entity);
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
 
             // what the admin mode changes globally, restored in TearDown
             configFile = ZENTEFEN.Persistency.Persistency.configFile;
@@ -75,18 +61,10 @@ namespace ZENTEFEN.Tests.Database
                 ZENTEFEN.Persistency.Persistency.DeleteEntry(key);
             DBModuleSettings.WithLcaData = withLcaData;
             DBSettings.ResetDBVersion();
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
-            DBAdapter.CloseAllConnections();
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         #region helpers
-        static void DoEvents(int n = 5)
-        {
-            for (int i = 0; i < n; i++)
-                Application.DoEvents();
-        }
-
         /// <summary>
         /// Opens the window in admin mode. The first admin window of the program asks for the main database
         /// (Application_Idle -> SelectDBMain): answered with the copy.
@@ -97,12 +75,9 @@ namespace ZENTEFEN.Tests.Database
             bool answered = false;
             if (asks)
                 AnswerFileDialog(mainDB, () => answered = true);
-            var module = new DBModule(entity, false);
-            module.Show();
-            DoEvents();
-            // the first idle of the message loop (DoEvents raises Application.Idle on Mono only at times: the dialog
-            // is answered from the start, and a second call finds the database chosen)
-            Call(module, "Application_Idle", null, EventArgs.Empty);
+            // DoEvents raises Application.Idle on Mono only at times, so the question may come inside Show: the dialog
+            // is answered from the start
+            DBModule module = DBModuleTests.Open(entity);
             Assert.AreEqual(asks, answered, "the main database is asked for once");
             DoEvents();
             return module;
@@ -194,12 +169,6 @@ namespace ZENTEFEN.Tests.Database
             var ctrls = Field<System.Collections.IEnumerable>(eForm, "controls").Cast<EBaseCtrl>();
             EBaseCtrl ctrl = ctrls.First(c => Field<string>(c, "bindingName") == bindingName);
             return Field<Control>(ctrl, "control");
-        }
-
-        static object Scalar(string file, string sql)
-        {
-            DataTable dt = DatabaseTools.GetDataTable(file, sql);
-            return dt.Rows.Count == 0 ? null : dt.Rows[0][0];
         }
         #endregion
 

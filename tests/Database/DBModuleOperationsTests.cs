@@ -33,21 +33,7 @@ namespace ZENTEFEN.Tests.Database
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "zentefen_dbo_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            mainDB = Path.Combine(dir, "Main.sqlite");
-            epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
-                DBTools.EmptyCache(entity);
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            dir = ShippedDatabases.Copy("zentefen_dbo_", out mainDB, out epassDB);
             // safety: a dialog nobody answers is closed after 20 s (the test then fails instead of hanging)
             safety = new Timer { Interval = 20000 };
             safety.Tick += (s, e) =>
@@ -67,31 +53,14 @@ namespace ZENTEFEN.Tests.Database
         public void TearDown()
         {
             safety.Dispose();
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
-            DBAdapter.CloseAllConnections();
-            Directory.Delete(dir, true);
-        }
-
-        #region helpers
-        object Scalar(string file, string sql)
-        {
-            DataTable dt = DatabaseTools.GetDataTable(file, sql);
-            return dt.Rows.Count == 0 ? null : dt.Rows[0][0];
-        }
-
-        #endregion
-
-        static void Pump()
-        {
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
+            ShippedDatabases.Delete(dir);
         }
 
         static void SelectRow(DBModule module, int dataId)
         {
             DataGridViewRow row = Grid(module).Rows.Cast<DataGridViewRow>().First(r => Convert.ToInt32(r.Cells["DataId"].Value) == dataId);
             Grid(module).CurrentCell = row.Cells["Name"];
-            Pump();
+            DoEvents();
         }
 
         /// <summary>FormMat (the details dialog of a material) gets name and λ and is left with "Übernehmen".</summary>
@@ -199,25 +168,25 @@ namespace ZENTEFEN.Tests.Database
                 CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module), "full constructions of all crafts");
 
                 gewerk.SelectedValue = 1;
-                Pump();
+                DoEvents();
                 CollectionAssert.AreEqual(new[] { wall1 }, Names(module), "craft 1");
                 bauteil.SelectedValue = 2;
-                Pump();
+                DoEvents();
                 CollectionAssert.IsEmpty(Names(module), "craft 1, component Innenwand");
                 bauteil.SelectedValue = 1;
-                Pump();
+                DoEvents();
                 CollectionAssert.AreEqual(new[] { wall1 }, Names(module), "craft 1, component Außenwand");
                 gewerk.SelectedIndex = 0;
-                Pump();
+                DoEvents();
                 CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module), "all crafts again");
 
                 // partial constructions
                 mode.SelectedIndex = 1;
-                Pump();
+                DoEvents();
                 Assert.AreEqual(ConstructionMode.PartialConstructions, module.ConstructionMode);
                 CollectionAssert.AreEqual(new[] { roof }, Names(module));
                 mode.SelectedIndex = 0;
-                Pump();
+                DoEvents();
                 CollectionAssert.AreEqual(new[] { wall1, wall2 }, Names(module));
                 module.Close();
             }

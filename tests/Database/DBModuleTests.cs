@@ -30,29 +30,13 @@ namespace ZENTEFEN.Tests.Database
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "zentefen_dbm_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            mainDB = Path.Combine(dir, "Main.sqlite");
-            epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            foreach (Entities entity in Enum.GetValues(typeof(Entities)))
-                DBTools.EmptyCache(entity);
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            dir = ShippedDatabases.Copy("zentefen_dbm_", out mainDB, out epassDB);
         }
 
         [TearDown]
         public void TearDown()
         {
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
-            DBAdapter.CloseAllConnections();
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         #region helpers
@@ -81,12 +65,17 @@ namespace ZENTEFEN.Tests.Database
             return method.Invoke(obj, args);
         }
 
+        internal static void DoEvents()
+        {
+            for (int i = 0; i < 5; i++)
+                Application.DoEvents();
+        }
+
         internal static DBModule Open(Entities entity, bool pickMode = false)
         {
             var module = new DBModule(entity, pickMode);
             module.Show();
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
+            DoEvents();
             // the first idle of the message loop ends the loading state (DoEvents raises no Application.Idle on Mono)
             Call(module, "Application_Idle", null, EventArgs.Empty);
             return module;
@@ -103,8 +92,7 @@ namespace ZENTEFEN.Tests.Database
         internal static void Select(DBModule module, int catalogsId)
         {
             Tree(module).SelectedNode = Node(module, catalogsId);
-            for (int i = 0; i < 5; i++)
-                Application.DoEvents();
+            DoEvents();
         }
 
         internal static List<string> Names(DBModule module)
@@ -148,7 +136,7 @@ namespace ZENTEFEN.Tests.Database
             return (T)parent.Controls.Find(name, true).First();
         }
 
-        object Scalar(string file, string sql)
+        internal static object Scalar(string file, string sql)
         {
             DataTable dt = DatabaseTools.GetDataTable(file, sql);
             return dt.Rows.Count == 0 ? null : dt.Rows[0][0];

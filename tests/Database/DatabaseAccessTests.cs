@@ -25,29 +25,13 @@ namespace ZENTEFEN.Tests.Database
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "zentefen_db_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            mainDB = Path.Combine(dir, "Main.sqlite");
-            epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
+            dir = ShippedDatabases.Copy("zentefen_db_", out mainDB, out epassDB);
         }
 
         [TearDown]
         public void TearDown()
         {
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
-            DBAdapter.CloseAllConnections();
-            foreach (string file in Directory.GetFiles(dir))
-                File.SetAttributes(file, FileAttributes.Normal);
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         [Test]

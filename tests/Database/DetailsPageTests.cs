@@ -28,21 +28,7 @@ namespace ZENTEFEN.Tests.Database
         [SetUp]
         public void SetUp()
         {
-            dir = Path.Combine(Path.GetTempPath(), "zentefen_pages_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string mainDB = Path.Combine(dir, "Main.sqlite");
-            string epassDB = Path.Combine(dir, "EPass2.sqlite");
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "Main.sqlite"), mainDB);
-            File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "EPass2.sqlite"), epassDB);
-
-            DBSettings.DBAdapterType = DBAdapterType.SQLITE;
-            DBSettings.strDatabaseMain = mainDB;
-            DBSettings.strDatabaseEPass = epassDB;
-            DBSettings.strDatabase = mainDB;
-            DBSettings.langId = "de";
-            EError.SetOutputType(EError.ErrorOutputType.ShowAfterProgramEnd);
-            DBTools.EmptyCache(Entities.Materials);
-            DBTools.EmptyCache(Entities.Constructions);
+            dir = ShippedDatabases.Copy("zentefen_pages_", out _, out _);
             savedScale = DBModule.SavedAutoScaleFactor;
             DBModule.SavedAutoScaleFactor = 1f;
             DBModule.Rsi = 0.13;
@@ -60,11 +46,7 @@ namespace ZENTEFEN.Tests.Database
             form.Dispose();
             DBModuleSettings.ExtendedFeuchteschutz = false;
             DBModule.SavedAutoScaleFactor = savedScale;
-            EError.SetOutputType(EError.ErrorOutputType.ShowImmediately);
-            DBAdapter.CloseAllConnections();
-            foreach (string file in Directory.GetFiles(dir))
-                File.SetAttributes(file, FileAttributes.Normal);
-            Directory.Delete(dir, true);
+            ShippedDatabases.Delete(dir);
         }
 
         static T Find<T>(Control parent, string name) where T : Control
