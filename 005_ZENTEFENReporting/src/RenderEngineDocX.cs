@@ -567,7 +567,7 @@ namespace ZENTEFEN.Reporting
 			var imageSize =
 				new ImageSize
 				{
-					WidthInMm = (rpChart.Width != -99.0) ? rpChart.Width : 0,
+					WidthInMm = (rpChart.Width != -99.0) ? rpChart.Width : Reporting.MaximumWidth,
 					HeightInMm = (rpChart.Height != -99.0) ? rpChart.Height : 0
 				};
 

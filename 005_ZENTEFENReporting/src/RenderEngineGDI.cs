@@ -206,6 +206,7 @@ namespace ZENTEFEN.Reporting
             field.column = 1;
             field.content = TableFieldContent.Text;
             field.value = "";
+            field.font = SystemFonts.DefaultFont; // Mono's DrawString wants a font even for no text
             printItem.AddField(field);
             field.SetBorder(false);
 

@@ -58,9 +58,7 @@ namespace DBApp.Tests
             Assert.AreEqual(costSaving.ToString("N0"), Cell(yearly, 2, 1));
             Assert.AreEqual(1, reporting.Items.OfType<RpChart>().Count());
 
-            // the report as a Word file (MS Chart is a stub on Mono: there without the chart)
-            if (!global::Tests.Reporting.ReportingTests.MsChartWorks)
-                reporting.Items.RemoveAll(i => i is RpChart);
+            // the report as a Word file, with the chart as an EMF picture
             string file = Path.Combine(dir, "Projekt.docx");
             Exception error = null;
             ZENTEFEN.EBackgroundWorker worker = new ZENTEFEN.EBackgroundWorker { WorkerReportsProgress = true };
@@ -73,6 +71,9 @@ namespace DBApp.Tests
                 string text = doc.MainDocumentPart.Document.Body.InnerText;
                 StringAssert.Contains("Kosten- und Kapitalentwicklung", text);
                 StringAssert.Contains("Brennwertkessel", text);
+                StringAssert.Contains("gilt die Investition als amortisiert", text, "the text after the chart");
+                Assert.IsTrue(doc.MainDocumentPart.ImageParts.Any(p => p.ContentType == "image/x-emf"), "chart as EMF");
+                Assert.IsTrue(doc.MainDocumentPart.Document.Body.Descendants<DocumentFormat.OpenXml.Drawing.Wordprocessing.Extent>().All(e => e.Cx > 0 && e.Cy > 0), "pictures have a size");
             }
 
             // nothing chosen in the output dialog: no report (DBApplication.ShowPrintDialog returns before DoPrint)

@@ -92,27 +92,37 @@ namespace ZENTEFEN.Tests.Database
         static void AnswerFileDialog(string file, Action answered = null)
         {
             var timer = new Timer { Interval = 100 };
-            int ticks = 0, tries = 0;
+            int ticks = 0;
+            var tries = new Dictionary<Form, int>();
             bool pending = false;
-            Form target = null;
             timer.Tick += (s, e) =>
             {
+                // done when the dialogs answered are gone (a later question is another answer's)
+                if ((tries.Count > 0 && !tries.Keys.Any(f => f.Visible)) || ++ticks > 600)
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                    return;
+                }
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "MessageBoxForm"
                     && Field<string>(f, "msgbox_text").Contains("does not exist")).ToList())
                 {
                     box.DialogResult = DialogResult.OK;
                 }
-                // the first dialog shown is answered, until it is gone
-                Form form = target != null ? (target.Visible ? target : null)
-                    : Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "DialogForm"
-                    && Field<object>(f, "owner") is FileDialog);
-                target = target ?? form;
+                // the innermost dialog shown is answered: a window left open by an earlier test may ask too, from inside
+                // the first question (its Application.Idle comes with the dialog's message loop)
+                List<Form> shown = Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.GetType().Name == "DialogForm"
+                    && Field<object>(f, "owner") is FileDialog).ToList();
+                Form form = shown.LastOrDefault();
                 if (form != null && !pending)
                 {
                     var dialog = Field<FileDialog>(form, "owner");
-                    bool cancel = file == null || ++tries > 3;
+                    foreach (Form outer in shown.Where(f => !tries.ContainsKey(f)))
+                        tries[outer] = 0;
+                    int tried = ++tries[form];
+                    bool cancel = file == null || tried > 3;
                     Field<ComboBox>(dialog, "fileNameComboBox").Text = cancel ? "" : file;
-                    if (tries == 1)
+                    if (tries.Values.Sum() == 1)
                         answered?.Invoke();
                     // posted: a message box of the dialog must not run inside this timer's tick
                     pending = true;
@@ -121,11 +131,6 @@ namespace ZENTEFEN.Tests.Database
                         pending = false;
                         Call(dialog, cancel ? "OnClickCancelButton" : "OnClickOpenSaveButton", null, EventArgs.Empty);
                     }));
-                }
-                else if ((form == null && tries > 0) || ++ticks > 150)
-                {
-                    timer.Stop();
-                    timer.Dispose();
                 }
             };
             timer.Start();

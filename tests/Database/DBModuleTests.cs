@@ -230,6 +230,7 @@ namespace ZENTEFEN.Tests.Database
                 Call(module, "tsbtnSearch_Click", null, EventArgs.Empty);
                 CollectionAssert.AreEqual(new[] { "Mineralwolle WLS 035" }, Names(module));
                 Assert.AreEqual("Mineralwolle WLS 035", module.edbObj.name);
+                Assert.IsTrue(Grid(module).Columns.Cast<DataGridViewColumn>().Any(c => c.HeaderText != c.Name), "headers after the refill");
 
                 Call(module, "tsbtnAll_Click", null, EventArgs.Empty);
                 Assert.AreEqual("", Field<ToolStripTextBox>(module, "tbSearch").Text);
@@ -266,9 +267,14 @@ namespace ZENTEFEN.Tests.Database
                     Assert.Greater(Grid(module).Rows.Count, 0, e.Item1);
                     Assert.IsNotNull(module.edbObj, e.Item1);
                     Assert.AreEqual(e.Item2, module.edbObj.GetEntity(), e.Item1);
+                    // the refilled grid keeps its headers, the details pane shows only the current entity's page
+                    Assert.IsTrue(Grid(module).Columns.Cast<DataGridViewColumn>().Any(c => c.HeaderText != c.Name), e.Item1);
+                    Assert.AreEqual(1, DBModule.eFormContainer.Forms.Count(f => f.Visible), e.Item1);
                     if (e.Item4 != null)
                         CollectionAssert.Contains(Names(module), e.Item4, e.Item1);
                 }
+                var entityItems = Field<ToolStripMenuItem>(module, "item1").DropDownItems.Cast<ToolStripItem>().Select(i => i.Text).ToList();
+                CollectionAssert.AllItemsAreUnique(entityItems, "one menu entry per table");
                 Assert.AreEqual(DBSettings.strDatabaseEPass, epassDB);
                 Assert.AreEqual(mainDB, DBSettings.strDatabase);
                 module.Close();

@@ -87,7 +87,7 @@ namespace Tests.Reporting
                 StringAssert.Contains("Kalkzementputz", text);
                 StringAssert.Contains("Mauerwerk", text);
                 StringAssert.Contains("Dies ist eine überschlägige Berechnung.", text);
-                Assert.AreEqual(ReportingTests.MsChartWorks ? 2 : 1, PdfImageCount(reader), "image (and chart)");
+                Assert.AreEqual(2, PdfImageCount(reader), "image and chart");
             }
             finally
             {

@@ -38,7 +38,6 @@ namespace Tests.Reporting
             rep.AddImage(bmp, 80, 0, RpImageSizeType.ShrinkToFit, true);
 
             rep.AddHeadline("Grafische Darstellung", RpHeadlineType.Head1);
-            if (MsChartWorks) {
             RpChart chart = new RpChart { Height = 80, Type = RpChartType.Columns, ShowLegend = true, BackColor = Color.White };
             RpChartSeries s1 = chart.AddSeries("Kapitalrückfluss");
             s1.Color = Color.Red;
@@ -48,18 +47,8 @@ namespace Tests.Reporting
             chart.SetXAxisTitle("Jahre");
             chart.SetYAxisTitle("Betrag [€]");
             rep.AddChart(chart);
-            }
             rep.AddText("|Hinweis:|B\nDies ist eine überschlägige Berechnung.", true);
             return rep;
-        }
-
-        /// <summary>Mono's System.Windows.Forms.DataVisualization is a stub (collections throw NotImplementedException).</summary>
-        internal static readonly bool MsChartWorks = ProbeMsChart();
-
-        private static bool ProbeMsChart()
-        {
-            try { new System.Windows.Forms.DataVisualization.Charting.Chart().ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea("a")); return true; }
-            catch (NotImplementedException) { return false; }
         }
 
         private static RenderEnginePrinter MakePrinter(ZENTEFEN.Reporting.Reporting rep)
@@ -176,11 +165,9 @@ namespace Tests.Reporting
                 StringAssert.Contains("Grafische Darstellung", text);
                 StringAssert.Contains("Kalkzementputz", text);
                 Assert.GreaterOrEqual(body.Descendants<W.Table>().Count(), 1);
-                int images = MsChartWorks ? 2 : 1;
-                Assert.GreaterOrEqual(body.Descendants<W.Drawing>().Count(), images, "image and chart");
-                Assert.GreaterOrEqual(doc.MainDocumentPart.ImageParts.Count(), images);
-                if (MsChartWorks)
-                    Assert.IsTrue(doc.MainDocumentPart.ImageParts.Any(p => p.ContentType == "image/x-emf"), "chart as EMF");
+                Assert.GreaterOrEqual(body.Descendants<W.Drawing>().Count(), 2, "image and chart");
+                Assert.GreaterOrEqual(doc.MainDocumentPart.ImageParts.Count(), 2);
+                Assert.IsTrue(doc.MainDocumentPart.ImageParts.Any(p => p.ContentType == "image/x-emf"), "chart as EMF");
             }
         }
     }

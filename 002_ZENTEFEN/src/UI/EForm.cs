@@ -547,8 +547,13 @@ namespace ZENTEFEN.UI
             this.parent = parent;
         }
 
+        /// <summary>
+        /// adds the form that is shown next: the forms added before are hidden
+        /// </summary>
         public void Add(EForm eform)
         {
+            foreach (EForm form in forms)
+                form.Visible = false;
             forms.Add(eform);
             eform.Panel.Dock = DockStyle.Fill;
             parent.Controls.Add(eform.Panel);

@@ -82,7 +82,7 @@ namespace ZENTEFEN.Database
             item1.DropDownItems.Clear();
             menuStrip1.Items.Clear();
             ToolStripMenuItem tsItem;
-            foreach (var e in (Entities[])System.Enum.GetValues(typeof(Entities)))
+            foreach (var e in System.Linq.Enumerable.Distinct((Entities[])System.Enum.GetValues(typeof(Entities)))) // an alias names a table again
             {
                 Entity ce = DBSettings.GetEntity(e);
                 if (ce == null)

@@ -107,19 +107,18 @@ namespace ZENTEFEN.Database
                         dt.Columns["DataId"]
                     };
                 // Bind new content
-                if (isMono) dt.DefaultView.Sort = "Name"; // Mono's DataGridView shows no cell text after sorting a bound table
                 dgvMain.DataSource = dt;
 
                 UpdateEntryCount();
 
-                // init headers only if entity changed
-                if (entityChanged)
+                // init headers only if entity changed (Mono's DataGridView makes new columns for each DataSource)
+                if (entityChanged || isMono)
                 {
                     InitDataGridViewHeader(columnTable[currentEntity]);
                     entityChanged = false;
                 }
 
-                if (columnIndex >= 0 && !isMono)
+                if (columnIndex >= 0)
                 {
                     dgvMain.Sort(dgvMain.Columns[columnIndex], direction);
                 }
@@ -268,7 +267,7 @@ namespace ZENTEFEN.Database
         private void InitDataGridViewHeader(params EntityColumn[] columns)
         {
             var font = GetLockFont();
-            dgvMain.RowTemplate.Height = dgvMain.Font.Height + 4;
+            if (!isMono) dgvMain.RowTemplate.Height = dgvMain.Font.Height + 4; // Mono draws no text in rows that low
             for (var i = 0; i < columns.Length; i++)
             {
                 var column = dgvMain.Columns[columns[i].nameInTable];
@@ -292,7 +291,7 @@ namespace ZENTEFEN.Database
                     }
                 }
             }
-            if (!isMono) dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
+            dgvMain.Sort(dgvMain.Columns["Name"], ListSortDirection.Ascending);
         }
 
         /// <summary>

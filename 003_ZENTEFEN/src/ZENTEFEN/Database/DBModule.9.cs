@@ -302,7 +302,8 @@ namespace ZENTEFEN.Database
                 currentPage.RefreshTreeView();
             }
             currentPage.eform.Visible = true;
-            ActiveControl = ctrl;
+            if (ActiveControl != ctrl) // Mono leaves the focused control even when the same one is set again
+                ActiveControl = ctrl;
             if (isInitialized)
             {
                 Cursor = Cursors.Default;

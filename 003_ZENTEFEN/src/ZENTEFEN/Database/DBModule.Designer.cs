@@ -75,7 +75,7 @@ namespace ZENTEFEN.Database
 
             this.toolStrip3 = new ToolStrip();
             this.toolStripLabel1 = new ToolStripLabel();
-            this.tbSearch = new ToolStripTextBox();
+            this.tbSearch = new SearchTextBox();
             this.btnSearch = new ToolStripButton();
             this.btnAll = new ToolStripButton();
             this.toolStripSeparator6 = new ToolStripSeparator();
@@ -381,7 +381,7 @@ namespace ZENTEFEN.Database
             this.tbSearch.AutoCompleteMode = AutoCompleteMode.SuggestAppend;
             this.tbSearch.AutoCompleteSource = AutoCompleteSource.CustomSource;
             this.tbSearch.Name = "tbSearch";
-            this.tbSearch.Size = new Size(180, 25);
+            this.tbSearch.Size = new Size(100, 25);
             this.tbSearch.Leave += new System.EventHandler(this.tstbxSearch_Leave);
             this.tbSearch.KeyDown += new KeyEventHandler(this.tstbxSearch_KeyDown);
             this.btnSearch.DisplayStyle = ToolStripItemDisplayStyle.Text;
@@ -710,6 +710,17 @@ namespace ZENTEFEN.Database
             this.splitContainer2.ResumeLayout(false);
             this.mainPanel.ResumeLayout(false);
             this.ResumeLayout(false);
+        }
+
+        /// <summary>
+        /// Suchfeld mit fester Breite (Mono's ToolStripTextBox wünscht sich die Breite 0 und verschwindet).
+        /// </summary>
+        private class SearchTextBox : ToolStripTextBox
+        {
+            public override Size GetPreferredSize(Size constrainingSize)
+            {
+                return new Size(Width, base.GetPreferredSize(constrainingSize).Height);
+            }
         }
     }
 }

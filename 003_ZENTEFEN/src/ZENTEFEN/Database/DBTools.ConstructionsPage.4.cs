@@ -284,11 +284,12 @@ namespace ZENTEFEN.Database
           {
             layer.width = value;
           }
-          LayersChanged();
+          // nach dem Ende der Bearbeitung: die Tabelle darf sich nicht in ihrem eigenen Ereignis neu füllen
+          dgvMaterials.BeginInvoke(new Action(LayersChanged));
         }
         else
         {
-          FillMaterialsTable(eConstr, dgvMaterials);
+          dgvMaterials.BeginInvoke(new Action(() => FillMaterialsTable(eConstr, dgvMaterials)));
         }
       }
 
