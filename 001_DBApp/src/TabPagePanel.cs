@@ -437,6 +437,14 @@ namespace DBApp
                     ReadRows();
             }
 
+            protected override void OnUserAddedRow(DataGridViewRowEventArgs e)
+            {
+                base.OnUserAddedRow(e);
+                // Mono writes the first value of a new row without OnCellValueChanged, just before the next new row
+                if (!filling)
+                    ReadRows();
+            }
+
             protected override void OnUserDeletedRow(DataGridViewRowEventArgs e)
             {
                 base.OnUserDeletedRow(e);

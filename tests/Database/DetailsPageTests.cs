@@ -264,5 +264,54 @@ namespace ZENTEFEN.Tests.Database
             DBTools.GetTreeNodesCatalogs(out _, out var catalogs, dataId, Entities.Materials);
             CollectionAssert.AreEqual(new[] { 11 }, catalogs);
         }
+
+        [Test]
+        public void LayerThicknessEditedInTheTableChangesTheUValueAndIsSaved()
+        {
+            // a user construction (copy of the brick wall with EPS 140 mm) in "Eigene Konstruktionen"
+            int dataId = DBTools.FindFreeEntriesId(Entities.Constructions);
+            DBTools.AddNewEntryToDataBase(dataId, Entities.Constructions, 21);
+            EConstruction wall = DBTools.GetConstructionFromDB(201);
+            wall.dbId = dataId;
+            wall.name = "Eigene Wand";
+            DBTools.WriteConstructionToDB(wall);
+
+            // the user edits d of layer 3 (140 -> 200 mm) and then d of layer 4 in the layer table, each ended with Enter;
+            // the table refills after its end-edit event
+            var uValues = new System.Collections.Generic.List<double>();
+            int step = 0;
+            Timer user = new Timer { Interval = 300 };
+            user.Tick += (s, e) =>
+            {
+                DetailsFormBase details = Application.OpenForms.OfType<DetailsFormBase>().FirstOrDefault();
+                if (details == null)
+                    return;
+                DataGridView layers = All<DataGridView>(details).First(g => g.Columns.Contains("Thickness"));
+                if (step > 0)
+                    uValues.Add(DBModuleTests.Field<DBTools.ConstructionsPage>(details, "page").dcbUValue.GetDouble());
+                if (step < 2)
+                {
+                    layers.CurrentCell = layers.Rows[2 + step].Cells["Thickness"];
+                    layers.BeginEdit(true);
+                    layers.EditingControl.Text = step == 0 ? "200" : "20";
+                    DBModuleTests.Call(layers, "ProcessDialogKey", Keys.Enter);
+                }
+                else
+                {
+                    user.Stop();
+                    details.Controls.Find("btnSelect", true).OfType<Button>().Single().PerformClick();
+                }
+                step++;
+            };
+            user.Start();
+            bool modified = DBTools.OpenEntryProperties(dataId, Entities.Constructions);
+            user.Stop();
+
+            Assert.IsTrue(modified);
+            Assert.AreEqual(1 / (0.13 + 0.015 / 0.51 + 0.24 / 0.58 + 0.2 / 0.035 + 0.01 / 1.0 + 0.04), uValues[0], 0.0005, "U after the first edit");
+            Assert.AreEqual(1 / (0.13 + 0.015 / 0.51 + 0.24 / 0.58 + 0.2 / 0.035 + 0.02 / 1.0 + 0.04), uValues[1], 0.0005, "U after the second edit");
+            EConstruction saved = DBTools.GetConstructionFromDB(dataId);
+            CollectionAssert.AreEqual(new[] { 15.0, 240.0, 200.0, 20.0 }, saved.layerList.OrderBy(l => l.layerNo).Select(l => l.thickness));
+        }
     }
 }
