@@ -105,7 +105,7 @@ namespace DBApp
             FlowLayoutPanel flpChecks = new FlowLayoutPanel();
             flpChecks.FlowDirection = FlowDirection.TopDown;
             flpChecks.AutoSize = true;
-            flpChecks.Dock = DockStyle.Fill;
+            flpChecks.Dock = DockStyle.Top; // Fill: Mono's auto-sized dialog grew at each showing
             chkCrafts = NewCheckBox(ZENTEFEN.ELoc.Get("DBApp.DlgPrint.Crafts", "Gewerke (alte und neue Konstruktion)"));
             chkResults = NewCheckBox(ZENTEFEN.ELoc.Get("DBApp.DlgPrint.Results", "Übersicht, Heizungsanlage und Wirtschaftlichkeit"));
             chkResultsExt = NewCheckBox(ZENTEFEN.ELoc.Get("DBApp.DlgPrint.ResultsExt", "Weitere Ergebnisse zur Wirtschaftlichkeit (Tabelle und Grafik)"));

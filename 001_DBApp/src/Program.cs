@@ -20,6 +20,8 @@ namespace DBApp
             ProjectPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             DocXTemplate = "DocXTemplate.docx";
             aboutRTF = "about.rtf";
+            extendedFeuchteschutz = true;   // WTA 6-4 page of the Feuchteschutz tab
+            WithGlaserChecks = true;        // tab "Voraussetzungen Feuchteschutz" (DIN 4108-3:2018-10)
             dbApplication = new DBAppProduct();
             Start(args);
         }

@@ -441,7 +441,8 @@ namespace DBApp
             {
                 base.OnUserAddedRow(e);
                 // Mono writes the first value of a new row without OnCellValueChanged, just before the next new row
-                if (!filling)
+                // (and raises this also as the grid gets its handle: then no row came)
+                if (!filling && RowCountChanged)
                     ReadRows();
             }
 
@@ -449,11 +450,20 @@ namespace DBApp
             {
                 base.OnUserDeletedRow(e);
                 // Mono raises it also when it drops the empty new row (CancelEdit as the grid gets its handle): no row went
-                int rows = 0;
-                foreach (DataGridViewRow row in Rows)
-                    rows += row.IsNewRow ? 0 : 1;
-                if (calcSize == null || rows != System.Linq.Enumerable.Count(calcSize.Rows))
+                if (calcSize == null || RowCountChanged)
                     ReadRows();
+            }
+
+            /// <summary>the grid has another number of rows (without the new row) than the CalcSize</summary>
+            private bool RowCountChanged
+            {
+                get
+                {
+                    int rows = 0;
+                    foreach (DataGridViewRow row in Rows)
+                        rows += row.IsNewRow ? 0 : 1;
+                    return calcSize != null && rows != System.Linq.Enumerable.Count(calcSize.Rows);
+                }
             }
 
             private void ReadRows()

@@ -71,8 +71,15 @@ namespace ZENTEFEN.Reporting
 		public PrintDocument PrintDocument
 		{
 			get { return previewControl.Document; }
-			set { previewControl.Document = value; }
+			set
+			{
+				previewControl.Document = value;
+				printController = value != null ? value.PrintController : null;
+			}
 		}
+
+		/// <summary>Der Druck-Controller des Dokuments vor der Vorschau (Mono's Vorschau läßt ihren eigenen im Dokument)</summary>
+		private PrintController printController;
 
 		/// <summary>Das angezeigte Dokument (wie PrintPreviewDialog.Document)</summary>
 		public PrintDocument Document
@@ -115,7 +122,14 @@ namespace ZENTEFEN.Reporting
 
 		public double Zoom
 		{
-			get { return previewControl.Zoom; }
+			get
+			{
+				if (previewControl.Zoom > 0 || PrintDocument == null)
+					return previewControl.Zoom;
+				// Mono nennt bei AutoZoom keinen Zoom: der, bei dem eine Seite paßt (Seite in 1/100 Zoll, 96 dpi)
+				Rectangle page = PrintDocument.DefaultPageSettings.Bounds;
+				return Math.Min(previewControl.ClientSize.Width / (page.Width * 0.96 * previewControl.Columns), previewControl.ClientSize.Height / (page.Height * 0.96));
+			}
 			set
 			{
 				if (value <= 0)
@@ -183,13 +197,19 @@ namespace ZENTEFEN.Reporting
 			if (renderEnginePrinter != null)
 			{
 				if (renderEnginePrinter.ShowPrintDialog() == DialogResult.OK)
+				{
+					PrintDocument.PrintController = printController;
 					PrintDocument.Print();
+				}
 			}
 			else
 			{
 				using (PrintDialog dialog = new PrintDialog { Document = PrintDocument, UseEXDialog = true })
 					if (dialog.ShowDialog(this) == DialogResult.OK)
+					{
+						PrintDocument.PrintController = printController;
 						PrintDocument.Print();
+					}
 			}
 		}
 

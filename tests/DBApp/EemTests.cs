@@ -284,6 +284,7 @@ namespace DBApp.Tests
 
                 Assert.AreEqual(DialogResult.OK, ShowAndClick(dlgPrint, "Vorschau"));
                 Assert.AreEqual(PrintButtons.Preview, dlgPrint.printButton);
+                int height = dlgPrint.Height;
 
                 // the program shows the same dialog again: Abbrechen (or closing it) is Cancel, nothing is printed
                 Assert.AreEqual(DialogResult.Cancel, ShowAndClick(dlgPrint, "Abbrechen"));
@@ -293,6 +294,7 @@ namespace DBApp.Tests
                 Assert.AreEqual(PrintButtons.Print, dlgPrint.printButton);
                 Assert.AreEqual(DialogResult.Cancel, ShowAndClick(dlgPrint, null));
                 Assert.AreEqual(PrintButtons.Cancel, dlgPrint.printButton);
+                Assert.AreEqual(height, dlgPrint.Height, "the same size at each showing");
             }
         }
 

@@ -87,6 +87,7 @@ namespace DBApp.Tests
                 DBTools.EmptyCache(entity);
             ZENTEFENApplicationBase.ResetInstanceBase();
             ZENTEFENApplicationBase.ELicense = null;
+            DBApplication.extendedFeuchteschutz = DBApplication.WithGlaserChecks = ZENTEFEN.Database.DBModuleSettings.ExtendedFeuchteschutz = false;
             ShippedDatabases.Delete(dir);
         }
 
@@ -282,11 +283,14 @@ namespace DBApp.Tests
         {
             string message = null;
             AnswerMessageBox(DialogResult.OK, text => message = text);
-            DBApplication.Start(new string[0]);
+            DBAppProduct.Main(new string[0]);
             foreach (Timer answer in answerTimers)
                 answer.Dispose();
             Assert.AreEqual(": Dieses Programm kann nicht direkt gestartet werden!", message);
             Assert.IsNull(DBApplication.dbModule, "no main window");
+            // the launcher switched on the WTA 6-4 page and the Glaser conditions
+            Assert.IsTrue(DBApplication.extendedFeuchteschutz);
+            Assert.IsTrue(DBApplication.WithGlaserChecks);
         }
 
         [Test]

@@ -80,6 +80,8 @@ namespace Tests.Reporting
         {
             var printer = MakePrinter(MakeReport());
             Assert.Greater(printer.PrintItems.Count, 5);
+            var chosenPrinter = new PreviewPrintController(); // the printer of the print dialog
+            printer.printDocument.PrintController = chosenPrinter;
             using (var dlg = new DlgPrintPreview())
             {
                 dlg.PrintDocument = printer.printDocument;
@@ -96,6 +98,28 @@ namespace Tests.Reporting
                 Assert.AreSame(printer.printDocument, preview.Document);
                 var tree = FindControl<TreeView>(dlg);
                 Assert.Greater(tree.GetNodeCount(true), 0);
+
+                // "+" zooms in from the whole page
+                double zoom = dlg.Zoom;
+                Assert.Greater(zoom, 0);
+                FindControl<ToolStrip>(dlg).Items.Cast<ToolStripItem>().First(i => i.Text == "+").PerformClick();
+                Assert.AreEqual(zoom * 1.25, preview.Zoom, 1e-9);
+                Assert.IsFalse(preview.AutoZoom);
+
+                // "Drucken": the print dialog is confirmed, the pages go to the chosen printer, not into the preview again
+                var timer = new Timer { Interval = 200 };
+                timer.Tick += (s, e) =>
+                {
+                    Form printDialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != dlg);
+                    if (printDialog == null)
+                        return;
+                    timer.Stop();
+                    printDialog.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                FindControl<ToolStrip>(dlg).Items.Cast<ToolStripItem>().First(i => i.Text == "Drucken").PerformClick();
+                timer.Dispose();
+                Assert.GreaterOrEqual(chosenPrinter.GetPreviewPageInfo().Length, 1, "pages printed");
                 dlg.Close();
             }
         }
