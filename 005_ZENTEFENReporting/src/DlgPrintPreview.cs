@@ -194,22 +194,17 @@ namespace ZENTEFEN.Reporting
 		{
 			if (PrintDocument == null)
 				return;
+			PrintDocument.PrintController = printController; // to the printer, not into the preview again
 			if (renderEnginePrinter != null)
 			{
 				if (renderEnginePrinter.ShowPrintDialog() == DialogResult.OK)
-				{
-					PrintDocument.PrintController = printController;
 					PrintDocument.Print();
-				}
 			}
 			else
 			{
 				using (PrintDialog dialog = new PrintDialog { Document = PrintDocument, UseEXDialog = true })
 					if (dialog.ShowDialog(this) == DialogResult.OK)
-					{
-						PrintDocument.PrintController = printController;
 						PrintDocument.Print();
-					}
 			}
 		}
 

@@ -165,16 +165,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
             PointF[] corners = { new PointF(position.Left, position.Top), new PointF(position.Right, position.Bottom) };
             graphics.TransformPoints(CoordinateSpace.Device, CoordinateSpace.Page, corners);
             int width = (int)((corners[1].X - corners[0].X) / graphics.DpiX * 200), height = (int)((corners[1].Y - corners[0].Y) / graphics.DpiY * 200);
-            using (Bitmap bitmap = new Bitmap(Math.Max(1, width), Math.Max(1, height)))
-            {
-                bitmap.SetResolution(200, 200);
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.SmoothingMode = SmoothingMode.AntiAlias;
-                    chart.Draw(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
-                }
+            using (Bitmap bitmap = chart.DrawOnBitmap(width, height, 200))
                 graphics.DrawImage(bitmap, position);
-            }
         }
     }
 
@@ -203,13 +195,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
 
         public void SaveImage(Stream imageStream, ChartImageFormat format)
         {
-            using (Bitmap bitmap = new Bitmap(Math.Max(1, Width), Math.Max(1, Height), PixelFormat.Format24bppRgb))
+            using (Bitmap bitmap = DrawOnBitmap(Width, Height, 96))
             {
-                using (Graphics g = Graphics.FromImage(bitmap))
-                {
-                    g.SmoothingMode = SmoothingMode.AntiAlias;
-                    Draw(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
-                }
                 if (format == ChartImageFormat.Png)
                     bitmap.Save(imageStream, ImageFormat.Png);
                 else
@@ -218,6 +205,19 @@ namespace System.Windows.Forms.DataVisualization.Charting
         }
 
         #region Drawing
+        /// <summary>The chart drawn on a new bitmap of this size (pixels) and resolution.</summary>
+        internal Bitmap DrawOnBitmap(int width, int height, float dpi)
+        {
+            Bitmap bitmap = new Bitmap(Math.Max(1, width), Math.Max(1, height), PixelFormat.Format24bppRgb);
+            bitmap.SetResolution(dpi, dpi);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                Draw(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+            }
+            return bitmap;
+        }
+
         internal void Draw(Graphics g, Rectangle position)
         {
             using (Brush back = new SolidBrush(BackColor))
@@ -391,12 +391,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
             int count = shown.Max(s => s.Points.Count);
 
             // side by side groups; a StackedColumn series stacks on the group of its StackedGroupName
-            List<string> groups = shown.Select(GroupOf).Distinct().ToList();
+            List<object> groups = shown.Select(GroupOf).Distinct().ToList();
             double min = 0, max = 0;
-            foreach (string group in groups)
+            foreach (object group in groups)
                 for (int i = 0; i < count; i++)
                 {
-                    IEnumerable<double> values = shown.Where(s => GroupOf(s) == group && i < s.Points.Count).Select(s => s.Points[i].Y);
+                    IEnumerable<double> values = shown.Where(s => GroupOf(s).Equals(group) && i < s.Points.Count).Select(s => s.Points[i].Y);
                     max = Math.Max(max, values.Where(v => v > 0).Sum());
                     min = Math.Min(min, values.Where(v => v < 0).Sum());
                 }
@@ -504,7 +504,7 @@ namespace System.Windows.Forms.DataVisualization.Charting
                     for (int s = 0; s < Series.Count; s++)
                     {
                         Series series = Series[s];
-                        if (!shown.Contains(series) || GroupOf(series) != groups[gi] || i >= series.Points.Count)
+                        if (!shown.Contains(series) || !GroupOf(series).Equals(groups[gi]) || i >= series.Points.Count)
                             continue;
                         DataPoint point = series.Points[i];
                         double bottom = point.Y >= 0 ? positive : negative;
@@ -541,9 +541,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
                     g.DrawString(bottomAxis.Title, bottomAxis.TitleFont, Brushes.Black, plot.Left + plot.Width / 2, rest.Bottom - bottomTitle + pad / 2, center);
         }
 
-        private static string GroupOf(Series series)
+        /// <summary>A StackedColumn series stacks with the others of its StackedGroupName; any other series stands alone.</summary>
+        private static object GroupOf(Series series)
         {
-            return series.ChartType == SeriesChartType.StackedColumn ? "\u0001" + series["StackedGroupName"] : series.Name + "\u0002" + series.GetHashCode();
+            return series.ChartType == SeriesChartType.StackedColumn ? "stacked " + series["StackedGroupName"] : (object)series;
         }
         #endregion
 
