@@ -157,15 +157,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
         }
 
         /// <summary>
-        /// Draws the chart into the rectangle (in the graphics' page units). libgdiplus places text on a printer page
-        /// wrongly, pictures rightly: the chart is drawn on a bitmap of 200 dpi that fills the rectangle.
+        /// Draws the chart into the rectangle of a printer page (page unit Display: 1/100 inch). libgdiplus places text on
+        /// a printer page wrongly, pictures rightly: the chart is drawn on a bitmap of 200 dpi that fills the rectangle.
         /// </summary>
         public void PrintPaint(Graphics graphics, Rectangle position)
         {
-            PointF[] corners = { new PointF(position.Left, position.Top), new PointF(position.Right, position.Bottom) };
-            graphics.TransformPoints(CoordinateSpace.Device, CoordinateSpace.Page, corners);
-            int width = (int)((corners[1].X - corners[0].X) / graphics.DpiX * 200), height = (int)((corners[1].Y - corners[0].Y) / graphics.DpiY * 200);
-            using (Bitmap bitmap = chart.DrawOnBitmap(width, height, 200))
+            using (Bitmap bitmap = chart.DrawOnBitmap(position.Width * 2, position.Height * 2, 200))
                 graphics.DrawImage(bitmap, position);
         }
     }
@@ -213,7 +210,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 g.SmoothingMode = SmoothingMode.AntiAlias;
-                Draw(g, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
+                // libgdiplus draws fonts at 96 dpi whatever the bitmap's resolution: the drawing is scaled instead
+                float scale = dpi / 96f;
+                g.ScaleTransform(scale, scale);
+                Draw(g, new Rectangle(0, 0, (int)Math.Ceiling(bitmap.Width / scale), (int)Math.Ceiling(bitmap.Height / scale)));
             }
             return bitmap;
         }
