@@ -29,6 +29,7 @@ namespace DBApp
         public override void SetProgramNameAfterLangInit()
         {
             applicationInfoLang = new ApplicationInfo(ZENTEFEN.ELoc.Get("DBApp.ProgramName", "ZENTEFEN DBApp"), applicationVersion);
+            printProgramName = applicationInfoLang.ApplicationName;     // "Hinweis" of the project's report
         }
     }
 }

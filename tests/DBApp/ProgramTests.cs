@@ -599,6 +599,18 @@ namespace DBApp.Tests
                 // the project's output (a button; the construction output is a split button and hidden here)
                 Assert.IsTrue(Shows(DBApplication.toolStrip.Items.OfType<ToolStripButton>().Single(i => i.Text == "Ausgabe")), "the project has a craft with both constructions to print");
                 Assert.IsFalse(Shows(DBApplication.toolStrip.Items.OfType<ToolStripSplitButton>().Single(i => i.Text == "Ausgabe")));
+                // issue 27: the hint of the project's report names the program as the start names it
+                ZENTEFEN.Reporting.Reporting report = new ZENTEFEN.Reporting.Reporting();
+                new PrintDB().DoPrint(report, eem, false, false, true);
+                StringAssert.StartsWith("|Hinweis:|B\nDer ZENTEFEN DBApp ist eine Beratungssoftware", report.Items.OfType<ZENTEFEN.Reporting.RpItemText>().Last().Text.Text);
+
+                // issue 26: the catalogue tabs of the database window laid out while hidden fill its left panel
+                Item("Konstruktionen").PerformClick();
+                DoEvents();
+                TabControl catalogTabs = Field<TabControl>(main, "tabControl1");
+                Assert.AreEqual(catalogTabs.Parent.ClientSize.Width, catalogTabs.Width);
+                Assert.AreEqual(catalogTabs.Parent.ClientSize.Height - 36, catalogTabs.Height);
+                CollectionAssert.AreEqual(new[] { "Konstruktionen", "Eigene Konstruktionen" }, Tree(main).Nodes.Cast<TreeNode>().Select(n => n.Text));
             }, file);
             CollectionAssert.IsEmpty(EError.SavedErrors);
         }

@@ -478,7 +478,8 @@ namespace ZENTEFEN.Database
             tabControl1.Location = new System.Drawing.Point(0, 36);
             tabControl1.Name = "tabControl1";
             tabControl1.SelectedIndex = 0;
-            tabControl1.Size = new System.Drawing.Size(splitContainerLR.Panel1.Width, splitContainerLR.Panel1.Height - 36);
+            // Mono's SplitterPanel reports Width and Height 0 while the panel is hidden (DBApp started with an .eedb file)
+            tabControl1.Size = new System.Drawing.Size(splitContainerLR.Panel1.ClientSize.Width, splitContainerLR.Panel1.ClientSize.Height - 36);
             tabControl1.TabIndex = 0;
 
             tabPage1.Controls.Add(tvwCatalogs);
