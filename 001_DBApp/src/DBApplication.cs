@@ -599,7 +599,7 @@ namespace DBApp
         {
             try
             {
-                if (!string.IsNullOrEmpty(filenameForAdditionalData))
+                if (!string.IsNullOrEmpty(filenameForAdditionalData) && !additionalDataReadFailed)
                 {
                     if (!System.IO.Path.IsPathRooted(filenameForAdditionalData))
                         filenameForAdditionalData = System.IO.Path.Combine(ZENTEFEN.UI.Frontend.ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, filenameForAdditionalData);
@@ -629,6 +629,7 @@ namespace DBApp
             }
             catch (Exception e)
             {
+                additionalDataReadFailed = true;
                 MessageBox.Show("Beim Einlesen der zusätzlichen Konstruktionsdaten ist ein Fehler aufgetreten:\n\n" + e.Message);
             }
             if (additionalConstructionData == null)
@@ -1555,6 +1556,7 @@ namespace DBApp
         }
 
         private static ZENTEFEN.Database.EConstruction.AdditionalData additionalConstructionData = new ZENTEFEN.Database.EConstruction.AdditionalData();
+        private static bool additionalDataReadFailed = false;
         private static System.Windows.Forms.Form waitWindow
         {
             get
