@@ -334,8 +334,8 @@ namespace ZENTEFEN.Controls
                 e.Graphics.DrawString(this.Text, this.Font, foreBrush, new RectangleF(
                     left + edgeRadiusX, yCurrent, right - left - 2 * edgeRadiusX, bottom - yCurrent));
             }
-            else if (autoSizeMode == AutoSizeMode.GrowOnly && bottom - yCurrent - yDiff < 0
-                || autoSizeMode == AutoSizeMode.GrowAndShrink)
+            else if (autoSize && (autoSizeMode == AutoSizeMode.GrowOnly && bottom - yCurrent - yDiff < 0
+                || autoSizeMode == AutoSizeMode.GrowAndShrink))
             {
                 Height += -bottom + yCurrent + yDiff;
             }
