@@ -61,7 +61,7 @@ namespace ZENTEFEN.Controls
                 if (inactive != value)
                 {
                     inactive = value;
-                    DiagramPanel.Invalidate();
+                    DiagramPanel?.Invalidate();
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace ZENTEFEN.Controls
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
-            DiagramPanel.Invalidate();
+            DiagramPanel?.Invalidate();
         }
 
         public void SetSize()
