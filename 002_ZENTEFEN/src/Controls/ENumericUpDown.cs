@@ -102,7 +102,10 @@ namespace ZENTEFEN.Controls
 				{
 					try
 					{
-						this.Text = Value.ToString(this.Format);
+						if (this.Format == null)
+							base.UpdateEditText();
+						else
+							this.Text = Value.ToString(this.Format);
 					}
 					catch { base.UpdateEditText(); }
 				}
