@@ -285,6 +285,7 @@ namespace ZENTEFEN.Controls
 			// turn off the special treatment of page reodering
 			this.IsReorderingTabPages = false;
 
+			this.ResumeLayout(false);
 			this.ResumeLayout();
 			#endregion
 
