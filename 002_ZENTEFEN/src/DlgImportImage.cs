@@ -428,7 +428,7 @@ namespace ZENTEFEN
 			if (this.image != null && !this.fromDbHeight)
 			{
 				this.fromDbWidth = true;
-				this.dbHeight.Value = (decimal)(int)(Convert.ToDouble(this.dbWidth.Value) * this.image.Height / this.image.Width);
+				this.dbHeight.Value = Math.Min((decimal)(int)(Convert.ToDouble(this.dbWidth.Value) * this.image.Height / this.image.Width), this.dbHeight.Maximum);
 				this.fromDbWidth = false;
 			}
 		}
