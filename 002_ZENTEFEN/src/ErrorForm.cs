@@ -139,6 +139,7 @@ namespace ZENTEFEN
                     ELoc.Get("ErrorForm.no_mail_client_title", "E-Mail-Programm nicht gefunden"),
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                     this.DialogResult = DialogResult.None;
+                    return;
                 }
                 // Ende alte Methode mit Email-Programm
 
@@ -157,7 +158,7 @@ namespace ZENTEFEN
             int w = Helpers.GetAddressWidth();
             string osVersion =     "System Info: " + Environment.OSVersion.VersionString + " (" +
                                    ((w > 0) ? w.ToString() : "??") + " bit)";
-            string body = osVersion + "%0A%0AComments:%0A" + textBoxComment.Text.Replace("\n", "%0A") + "%0A%0A" + textBoxStacktrace.Text.Replace("\n", "%0A");
+            string body = osVersion + "%0A%0AComments:%0A" + Uri.EscapeDataString(textBoxComment.Text) + "%0A%0A" + Uri.EscapeDataString(textBoxStacktrace.Text);
 
             string url = "mailto:bugreports@support-desk.example";
             url += String.Format("{0} {1} {2} {3}",

@@ -25,8 +25,10 @@ namespace ZENTEFEN.Tests.UI
 
                 string url = form.BuildMailLink();
                 StringAssert.StartsWith("mailto:bugreports@support-desk.example?subject=Bug-Report DBApp", url);
-                StringAssert.Contains("Comments:%0Abeim Speichern", url);
-                StringAssert.EndsWith("NullReferenceException%0Ain Zeile 12", url);
+                StringAssert.Contains("Comments:%0Abeim%20Speichern", url);
+                StringAssert.EndsWith("NullReferenceException%0Ain%20Zeile%2012", url);
+                DialogTests.Field<TextBox>(form, "textBoxComment").Text = "Wand & Dach #2";
+                StringAssert.Contains("Comments:%0AWand%20%26%20Dach%20%232%0A%0ANullReferenceException", form.BuildMailLink());
                 form.Close();
             }
 
