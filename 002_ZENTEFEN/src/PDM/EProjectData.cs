@@ -622,7 +622,7 @@ namespace ZENTEFEN.PDM
             msg = "Module <" + emd.name + "> requires module <" + emdd.name + ">, not installed";
             return false;
           }
-          if (emd2.version.CompareTo(emdd.version) < 0)
+          if (CompareVersions(emd2.version, emdd.version) < 0)
           {
             msg = "Module <" + emd.name + "> requires version: <" + emdd.version + "> of module: <" + emdd.name + ">, installed is: <" + emd2.version + ">";
             return false;
@@ -630,6 +630,17 @@ namespace ZENTEFEN.PDM
         }
       }
       return true;
+    }
+    private static int CompareVersions(string a, string b)
+    {
+      try
+      {
+        return new Version(a).CompareTo(new Version(b));
+      }
+      catch (Exception)
+      {
+        return a.CompareTo(b);
+      }
     }
     public bool SerializeModules(ESerializeContext serializeContext)
     {
