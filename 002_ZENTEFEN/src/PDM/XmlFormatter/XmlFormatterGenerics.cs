@@ -491,7 +491,7 @@ namespace ZENTEFEN.PDM.XmlFormatter
                 }
                 else if (info.Type.IsEnum)
                 {
-                    writer.WriteValue(((int)objectToSerialize).ToString());
+                    writer.WriteValue(Enum.Format(info.Type, objectToSerialize, "D"));
                 }
                 else if (info.Type == typeof(Guid))
                 {
