@@ -405,7 +405,7 @@ namespace ZENTEFEN.Persistency
                         keys.Add(entry);
                 }
             }
-            return keys;
+            return keys.OrderBy(k => k.Length).ThenBy(k => k, StringComparer.Ordinal).ToList();
         }
 
         /// <summary>
@@ -524,6 +524,7 @@ namespace ZENTEFEN.Persistency
             }
             catch(Exception ex)
             {
+                dontWriteSettingsToFile = true;
                 EError.SuppressException(ex, null, null);
             }
             finally
@@ -703,7 +704,7 @@ namespace ZENTEFEN.Persistency
         public List<string> GetRecent()
         {
             List<string> returnList = new List<string>();
-            for(int ct1 = 0; ct1 < GetInt("NumberOfRecentFiles"); ct1++)
+            for(int ct1 = 0; ct1 < GetInt("NumberOfRecentFiles", 0); ct1++)
             {
                 string entry = GetString(string.Format("RecentFile{0}", ct1), null);
                 if (!string.IsNullOrEmpty(entry))
