@@ -301,7 +301,7 @@ namespace ZENTEFEN.UI
         /// </summary>
         protected void ValidatingEventHandler(Object sender, System.ComponentModel.CancelEventArgs eventArgs)
         {
-            if (!GetValue().Equals(oldValue))
+            if (!object.Equals(GetValue(), oldValue))
             {
                 recursionSet.Clear();
 
@@ -774,7 +774,7 @@ namespace ZENTEFEN.UI
         {
 			object curValue = GetValue();
 
-            if (curValue != null && !curValue.Equals(origValue))
+            if (!object.Equals(curValue, origValue))
             {
                 this.SetValue(origValue);
                 
