@@ -379,7 +379,7 @@ namespace ZENTEFEN.UI
         /// </summary>
         public void DefineDetailObject(string prefix, Type type, bool disableWhenEmpty)
         {
-            detailObjects[prefix] = new MasterDetailData { prefix = prefix, detailType = type, disableWhenEmpty = disableWhenEmpty };
+            GetParentForm().detailObjects[prefix] = new MasterDetailData { prefix = prefix, detailType = type, disableWhenEmpty = disableWhenEmpty };
         }
 
         public MasterDetailData GetMasterDetailData(string prefix)
@@ -405,19 +405,20 @@ namespace ZENTEFEN.UI
             mdd.detailObjectTag = tag;
             mdd.enabled = enable && detailObject != null;
 
-            bool wasInitializing = isInitializingForm;
-            bool wasSuppressed = suppressCallBindingObjectModified;
-            isInitializingForm = true;
-            suppressCallBindingObjectModified = true;
+            EForm form = GetParentForm();
+            bool wasInitializing = form.isInitializingForm;
+            bool wasSuppressed = form.suppressCallBindingObjectModified;
+            form.isInitializingForm = true;
+            form.suppressCallBindingObjectModified = true;
             try
             {
-                foreach (EBaseCtrl ctrl in controls)
+                foreach (EBaseCtrl ctrl in form.controls)
                 {
                     if (ctrl.bindsToDetailObject && ctrl.detailObjectPrefix == prefix)
                     {
                         if (detailObject != null)
                         {
-                            ResolveBinding(ctrl, detailObject.GetType());
+                            form.ResolveBinding(ctrl, detailObject.GetType());
                             ctrl.FromBindingObject();
                             ctrl.oldValue = ctrl.GetValue();
                         }
@@ -428,8 +429,8 @@ namespace ZENTEFEN.UI
             }
             finally
             {
-                isInitializingForm = wasInitializing;
-                suppressCallBindingObjectModified = wasSuppressed;
+                form.isInitializingForm = wasInitializing;
+                form.suppressCallBindingObjectModified = wasSuppressed;
             }
 
             (this as IEMasterDetail)?.OnEnableDetailObject(prefix, mdd.enabled);
