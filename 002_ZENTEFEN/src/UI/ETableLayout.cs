@@ -229,8 +229,12 @@ namespace ZENTEFEN.UI
         {
             currentRow++;
             currentCol = 0;
-            panel.RowCount = currentRow + 1;
-            panel.RowStyles.Add(hints == null ? new RowStyle(SizeType.AutoSize) : new RowStyle(hints.sizeType, hints.height));
+            panel.RowCount = Math.Max(panel.RowCount, currentRow + 1);
+            RowStyle rowStyle = hints == null ? new RowStyle(SizeType.AutoSize) : new RowStyle(hints.sizeType, hints.height);
+            if (currentRow < panel.RowStyles.Count)
+                panel.RowStyles[currentRow] = rowStyle;
+            else
+                panel.RowStyles.Add(rowStyle);
             return currentRow;
         }
 
