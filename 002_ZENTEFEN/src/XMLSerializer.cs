@@ -344,7 +344,17 @@ namespace ZENTEFEN
                 foundTypeAttr = true;
             }
             if(currType == null)
-            { throw new EBaseException("DeserializeObject: type missing"); }
+            {
+                int nullTypeRefId;
+                object refObj;
+                if(GetIntAttribute(xmlNode, "ref_id", out nullTypeRefId))
+                {
+                    if(!this.deserialDict.TryGetValue(nullTypeRefId, out refObj))
+                    { throw new EBaseException("unable to find object with ref_id:" + nullTypeRefId.ToString()); }
+                    return refObj;
+                }
+                throw new EBaseException("DeserializeObject: type missing");
+            }
 
             object newObj = null;
             if(currType.IsEnum)
