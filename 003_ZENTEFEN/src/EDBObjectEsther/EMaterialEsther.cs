@@ -11,7 +11,7 @@ namespace EDBObjectEsther
     {
         public ZENTEFEN.Database.EMaterial eMaterial;
 
-        public const string dateFormat = "dd/MM/yyyyThh:mm:ss";
+        public const string dateFormat = "dd/MM/yyyyTHH:mm:ss";
 
         public string error { get; protected set; }
 
