@@ -34,7 +34,7 @@ namespace EDBObjectEsther
 
             DBModule.NoPrintingAllowed = true;
             DBModule.throwErrorForNonExistentDB = true;
-            if (dbName.StartsWith(@".\") || dbName.StartsWith("./"))
+            if (dbName != null && (dbName.StartsWith(@".\") || dbName.StartsWith("./")))
             {
                 dbName = System.IO.Path.Combine(Application.StartupPath, dbName.Substring(2));
             }
