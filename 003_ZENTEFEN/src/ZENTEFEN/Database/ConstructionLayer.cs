@@ -55,7 +55,7 @@ namespace ZENTEFEN.Database
 
         public override string ToString()
         {
-            return string.Format("{5}: ({0}, {1}); {2}mm, {3}mm: {4}", layerNo, posInLayer, thickness, width, material.name, GetType().Name);
+            return string.Format("{5}: ({0}, {1}); {2}mm, {3}mm: {4}", layerNo, posInLayer, thickness, width, Material.name, GetType().Name);
         }
 
         [NonSerialized]
