@@ -265,6 +265,7 @@ namespace ZENTEFEN.Database
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
         }
