@@ -180,6 +180,7 @@ namespace ZENTEFEN.Database
                                 DBSettings.strDatabaseMain = "";
                                 return false;
                             }
+                            foundMainDB = true;
                         }
                     }
                     else if (!string.IsNullOrEmpty(Environment.CurrentDirectory)
@@ -243,6 +244,7 @@ namespace ZENTEFEN.Database
                                 DBSettings.strDatabaseEPass = "";
                                 return false;
                             }
+                            foundEPassDB = true;
                         }
                     }
                     else if (!string.IsNullOrEmpty(Environment.CurrentDirectory)
