@@ -647,6 +647,7 @@ namespace ZENTEFEN.Database
           e.CancelEdit = true;
           // <- IndexOutOfRangeException beim Löschen des editierten Labels
           MessageBox.Show(ELoc.Get("DBModule.InputCatalogName", "Bitte geben Sie einen Katalognamen ein."));
+          tvwCatalogs.AfterLabelEdit += tvwCatalogs_AfterLabelEditNewCatalog;
           e.Node.BeginEdit();
           return;
         }
@@ -656,6 +657,7 @@ namespace ZENTEFEN.Database
           e.CancelEdit = true;
           // <- IndexOutOfRangeException beim Löschen des editierten Labels
           MessageBox.Show(ELoc.Get("DBModule.CatalogNameExists", "Der eingegebene Katalogname existiert schon.\nBitte geben Sie einen neuen ein."));
+          tvwCatalogs.AfterLabelEdit += tvwCatalogs_AfterLabelEditNewCatalog;
           e.Node.BeginEdit();
           return;
         }
