@@ -207,6 +207,7 @@ namespace ZENTEFEN.Database
             strSQL.Append(strSearchCraftsComponents);
 
             var dataTable = DatabaseTools.GetDataTable(DBSettings.strDatabase, strSQL.ToString(), true);
+            if (dataTable == null) return result;
             foreach (DataRow dr in dataTable.Rows)
             {
                 result.Add(Convert.ToInt32(dr["DataId"]));
@@ -394,7 +395,7 @@ namespace ZENTEFEN.Database
                     // Delete selected entry
                     if (dgvMain.SelectedRows.Count > 0)
                     {
-                        var node = tvwCatalogs.SelectedNode;
+                        var node = tvwCatalogs.SelectedNode ?? (TreeNode)tvwCatalogs.Tag;
                         if (!((Catalog)node.Tag).writeProtected || DBSettings.AdminMode)
                         {
                             btnRemoveEntry.PerformClick();
