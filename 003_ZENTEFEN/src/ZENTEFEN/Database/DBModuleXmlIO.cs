@@ -242,7 +242,8 @@ namespace ZENTEFEN.Database
 				string catalogPath = catalogNames.ContainsKey(edbObject.externalId) ?
 					Path.Combine(path, catalogNames[edbObject.externalId].Item1) :
 					path;
-				CreateOrUpdateEDBObject(entity, edbObject, catalogsDictionary[catalogPath]);
+				if (!CreateOrUpdateEDBObject(entity, edbObject, catalogsDictionary[catalogPath]))
+					throw new Exception("Der Eintrag \"" + edbObject.externalId + "\" konnte nicht importiert werden.");
 			}
 		}
 
