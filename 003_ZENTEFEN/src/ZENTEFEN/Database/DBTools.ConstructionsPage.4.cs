@@ -96,6 +96,7 @@ namespace ZENTEFEN.Database
     static void CheckTreeViewComponents(int dataId, TreeView tvw)
     {
       HashSet<string> assigned = new HashSet<string>();
+      DatabaseTools.DatabaseException readError = null;
       if (dataId >= 0 && !string.IsNullOrEmpty(DBSettings.strDatabaseMain))
       {
         try
@@ -106,8 +107,9 @@ namespace ZENTEFEN.Database
             foreach (DataRow row in dt.Rows)
               assigned.Add(Convert.ToInt32(row["CraftsId"]) + "|" + Convert.ToInt32(row["ComponentsId"]));
         }
-        catch (DatabaseTools.DatabaseException)
+        catch (DatabaseTools.DatabaseException ex)
         {
+          readError = ex;
         }
       }
       foreach (TreeNode node in GetAllTreeNodes(tvw.Nodes))
@@ -117,6 +119,8 @@ namespace ZENTEFEN.Database
       }
       foreach (TreeNode craftNode in tvw.Nodes)
         craftNode.Checked = craftNode.Nodes.Cast<TreeNode>().Any(n => n.Checked);
+      if (readError != null)
+        throw readError;
     }
 
     #endregion
@@ -125,6 +129,7 @@ namespace ZENTEFEN.Database
     {
       bool fillingComponentsTree;
       bool componentsModified;
+      bool componentsReadFailed;
       ELabel lblRsiRse;
       ELabel lblLayersHint;
 
@@ -484,6 +489,12 @@ namespace ZENTEFEN.Database
         try
         {
           DBTools.CheckTreeViewComponents(dataId, tvw);
+          componentsReadFailed = false;
+          componentsModified = false;
+        }
+        catch (DatabaseTools.DatabaseException)
+        {
+          componentsReadFailed = true;
           componentsModified = false;
         }
         finally
@@ -498,7 +509,7 @@ namespace ZENTEFEN.Database
       /// </summary>
       public void WriteComponentsAssignmentsToDB(int dataId)
       {
-        if (!componentsModified || dataId < 0 || _tvwComp == null || string.IsNullOrEmpty(DBSettings.strDatabaseMain))
+        if (!componentsModified || componentsReadFailed || dataId < 0 || _tvwComp == null || string.IsNullOrEmpty(DBSettings.strDatabaseMain))
           return;
         List<string> sql = new List<string>
         {
