@@ -74,9 +74,9 @@ namespace ZENTEFEN.Database
         get
         {
           if (dgvThickness != null && dgvThickness.CurrentRow != null && dtThickness != null
-              && dgvThickness.CurrentRow.Index < dtThickness.Rows.Count)
+              && dgvThickness.CurrentRow.DataBoundItem is DataRowView rowView && rowView.Row.RowState != DataRowState.Deleted)
           {
-            object value = dtThickness.Rows[dgvThickness.CurrentRow.Index]["Thickness"];
+            object value = rowView["Thickness"];
             if (value != DBNull.Value)
               return UnitHelpers.GetValue(DBModuleSettings.LengthUnit, LengthUnits.m, Convert.ToDouble(value));
           }
@@ -325,9 +325,9 @@ namespace ZENTEFEN.Database
         if (dgvThickness == null || dtThickness == null || !SelectThickness)
           return;
         double shown = UnitHelpers.GetValue(LengthUnits.m, DBModuleSettings.LengthUnit, thickness);
-        for (int i = 0; i < dtThickness.Rows.Count && i < dgvThickness.Rows.Count; i++)
+        for (int i = 0; i < dgvThickness.Rows.Count; i++)
         {
-          if (dtThickness.Rows[i]["Thickness"] is double d && Math.Abs(d - shown) < 1e-9)
+          if (dgvThickness.Rows[i].DataBoundItem is DataRowView rowView && rowView["Thickness"] is double d && Math.Abs(d - shown) < 1e-9)
           {
             dgvThickness.CurrentCell = dgvThickness.Rows[i].Cells[0];
             return;
