@@ -50,6 +50,7 @@ namespace ZENTEFEN.Database
 		protected string AssignToCatalogTextButton;
 
 		private bool questionOverwriteOrCopyHasBeenAsked = false;
+		private bool pickCancelled = false;
 		/// <summary>
 		/// prevents exiting without saving if set to true
 		/// </summary>
@@ -531,6 +532,7 @@ namespace ZENTEFEN.Database
 		/// </summary>
 		protected void Pick()
 		{
+			pickCancelled = false;
 			eDBObject = eDBObjectWork;
 
 			eDBObject.CopyEDBObjectData( eDBObjectWork, false );
@@ -569,6 +571,14 @@ namespace ZENTEFEN.Database
 					{
 						DialogResult = DialogResult.OK;
 					}
+					else
+					{
+						pickCancelled = true;
+					}
+				}
+				else
+				{
+					pickCancelled = true;
 				}
 			}
 
@@ -594,7 +604,8 @@ namespace ZENTEFEN.Database
 		protected void PickAndExit( object sender, EventArgs e )
 		{
 			Pick();
-			DialogResult = DialogResult.OK;
+			if ( !pickCancelled )
+				DialogResult = DialogResult.OK;
 		}
 	}
 }
