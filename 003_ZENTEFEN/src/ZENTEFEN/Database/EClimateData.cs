@@ -10,11 +10,11 @@ namespace ZENTEFEN.Database
             int i = 0;
             for(i = 0; i < 12; i++)
             {
-                if (Temperature[i] != 0 && i > 0 && SolarRadiation[i, 0, 0] != 0)
+                if (Temperature[i] == 0 || SolarRadiation[i, 0, 0] == 0)
                     break;
             }
 
-            return i < 12;
+            return i == 12;
         }
 
         public double NormOutdoorTemp;
