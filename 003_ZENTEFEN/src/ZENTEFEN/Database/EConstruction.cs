@@ -1784,7 +1784,7 @@ public class EConstruction : EDBObject, Output.IEPrintable, IXmlExport
                     }
                 }
             }
-            specificWeight /= totalArea * 1e9;
+            specificWeight /= totalArea * 1000.0;
         }
         if (RvalueGefach == double.MaxValue) {
             RvalueGefach = 0;
@@ -1798,7 +1798,7 @@ public class EConstruction : EDBObject, Output.IEPrintable, IXmlExport
     /// <returns></returns>
     public IEnumerable<EConstructionLayer> GetLayerListWithoutIgnoredLayers()
     {
-        var layerListWithoutIgnored = new EList<EConstructionLayer>(layerList);
+        var layerListWithoutIgnored = new EList<EConstructionLayer>(layerList.Select(l => (EConstructionLayer)l.DeepClone()));
         layerListWithoutIgnored.RemoveAll(l => l.IgnoreForUValueCalculation);
         layerListWithoutIgnored.Sort(new SortEConstructionLayer());
 
@@ -2162,6 +2162,11 @@ public class EConstruction : EDBObject, Output.IEPrintable, IXmlExport
     public class AdditionalData {
         private           List<AdditionalDataEntry>   entries    = [];
         [NonSerialized] private Dictionary<int, AdditionalDataEntry> entryDict = [];
+
+        [OnDeserialized]
+        private void OnDeserializedAdditionalData(StreamingContext context) {
+            entryDict = [];
+        }
 
         /// <summary>
         ///     Initialisiert die Zuordnungsliste.
