@@ -2,7 +2,7 @@ namespace ZENTEFEN.Database
 {
     public static class EMath
     {
-        public static int lcm(int a, int b) { return (System.Math.Abs(a * b) / gcd(a, b)); }
+        public static int lcm(int a, int b) { return System.Math.Abs(a / gcd(a, b) * b); }
         public static int gcd(int a, int b)
         {
             int q, r;
