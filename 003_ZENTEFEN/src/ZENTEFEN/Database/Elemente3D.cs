@@ -81,8 +81,8 @@ public class Point3D {
     double theta
   ) {
     Point3D p2 = new Point3D(0,0,0);
-    float ct = (float)(-Math.Cos(theta));
-    float st = (float)(-Math.Sin(theta));
+    float ct = (float)(Math.Cos(theta));
+    float st = (float)(Math.Sin(theta));
 
     p2.X = (float)((ct + arrow.X * arrow.X * (1-ct))) * p.X;
     p2.X += (float)((arrow.X * arrow.Y * (1-ct) - arrow.Z * st)) * p.Y;
