@@ -106,9 +106,9 @@ namespace ZENTEFEN.Database {
 
 		// Neue Version anlegen
 		private void btnNewVersion_Click(object sender, EventArgs e) {
-			Version newVersion = new Version(maxVersion.Major, maxVersion.Minor, maxVersion.Build, maxVersion.Revision + 1);
+			Version newVersion = new Version(maxVersion.Major, maxVersion.Minor, Math.Max(maxVersion.Build, 0), maxVersion.Revision + 1);
 
-			DBVersionInfo newVersionInfo = new DBVersionInfo(newVersion, DateTime.Now, string.Empty, string.Empty);
+			this.newVersionInfo = new DBVersionInfo(newVersion, DateTime.Now, string.Empty, string.Empty);
 
 			this.maxVersion = newVersion;
 			this.versionList.Add(newVersionInfo);
