@@ -395,6 +395,8 @@ namespace ZENTEFEN.Tests.Database
         {
             var crafts = new List<string>();
             var craftsAfter = new List<string>();
+            // a craft named in English only: the editor shows it without a name
+            DatabaseTools.DBExecuteNonQuery(mainDB, new[] { "INSERT INTO Crafts (CraftsId) VALUES (5)", "INSERT INTO Crafts_Lang (CraftsId, LangId, Name) VALUES (5, 'en', 'Glazing')" });
             using (DBModule module = Open(Entities.Constructions))
             {
                 // admin mode: the tab "Bauteilzuweisung" of the construction page has the button for the editor
@@ -439,7 +441,7 @@ namespace ZENTEFEN.Tests.Database
                 craftsAfter.AddRange(pageTree.Nodes.Cast<TreeNode>().Select(n => n.Text));
             }
 
-            CollectionAssert.AreEquivalent(new[] { "Dachabdichtungsarbeiten: Flachdach", "Mauer- und WDVS-Arbeiten: Außenwand", "Zimmer- und Holzbauarbeiten: Außenwand" }, crafts);
+            CollectionAssert.AreEquivalent(new[] { "Dachabdichtungsarbeiten: Flachdach", "Mauer- und WDVS-Arbeiten: Außenwand", "Zimmer- und Holzbauarbeiten: Außenwand", ": " }, crafts);
             CollectionAssert.Contains(craftsAfter, "Trockenbauarbeiten");
             CollectionAssert.Contains(craftsAfter, "Dachdecker- und Abdichtungsarbeiten");
 

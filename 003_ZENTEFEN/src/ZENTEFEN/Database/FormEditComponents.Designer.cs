@@ -54,6 +54,7 @@ namespace ZENTEFEN.Database
         #region Fields
 
         private System.Data.DataTable tblCraftsLanguage;
+        private List<int> lstDeletedCraftIds = new List<int>();
 
         private SplitContainer splitContainer1;
         private TreeView tvwComp;
@@ -227,14 +228,14 @@ namespace ZENTEFEN.Database
             }
             foreach (Craft cg in dctCrafts.Values)
             {
-                TreeNode trnCraft = new TreeNode(cg.dctName[DBSettings.langId]);
+                TreeNode trnCraft = new TreeNode(cg.dctName.ContainsKey(DBSettings.langId) ? cg.dctName[DBSettings.langId] : "");
                 trnCraft.Tag = cg;
                 trnCraft.Name = cg.craftsId.ToString();
                 if (dctComponents.ContainsKey(cg.craftsId))
                 {
                     foreach (Component ct in dctComponents[cg.craftsId].Values)
                     {
-                        TreeNode trnComponents = new TreeNode(ct.dctName[DBSettings.langId]);
+                        TreeNode trnComponents = new TreeNode(ct.dctName.ContainsKey(DBSettings.langId) ? ct.dctName[DBSettings.langId] : "");
                         trnComponents.Tag = ct;
                         trnComponents.Name = ct.componentsId.ToString();
                         trnCraft.Nodes.Add(trnComponents);
@@ -265,6 +266,7 @@ namespace ZENTEFEN.Database
                 }
                 else if (tvwComp.SelectedNode.Tag is Component)
                 {
+                    btnNewComponent.Enabled = false;
                     grpbxComponentsDetails.Tag = tvwComp.SelectedNode.Tag;
                     grpbxComponentsDetails.Visible = true;
                     InitComponentsDetails();
@@ -725,7 +727,7 @@ namespace ZENTEFEN.Database
             cg.dctName[DBSettings.langId] = e.Node.Text;
             cg.inDevelopment = true;
             int idx = 1;
-            while (tvwComp.Nodes.ContainsKey(idx.ToString()))
+            while (tvwComp.Nodes.ContainsKey(idx.ToString()) || lstDeletedCraftIds.Contains(idx))
             {
                 idx++;
             }
@@ -782,6 +784,8 @@ namespace ZENTEFEN.Database
             }
             if (MessageBox.Show(msg, "Löschen bestätigen", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == System.Windows.Forms.DialogResult.Yes)
             {
+                if (tvwComp.SelectedNode.Tag is Craft)
+                    lstDeletedCraftIds.Add(((Craft)tvwComp.SelectedNode.Tag).craftsId);
                 tvwComp.Nodes.Remove(tvwComp.SelectedNode);
             }
         }
