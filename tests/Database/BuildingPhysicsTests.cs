@@ -113,8 +113,15 @@ namespace ZENTEFEN.Tests.Database
             {
                 Glaser.DrawFeuchteschutz(panel, data);
                 Assert.IsFalse(data.HasError);
-                Assert.AreEqual(0.0, CondensateInGramPerSquareMetre(data.EvaluationFeuchteschutz));
+                StringAssert.DoesNotContain("Tauwassermasse", data.EvaluationFeuchteschutz);
                 StringAssert.Contains("erfüllt die Anforderungen", data.EvaluationFeuchteschutz);
+
+                // DIN 4108-3:2018 with drying reserve: no condensation, the evaporation potential is reported
+                data.GlaserNorm = GlaserNorm.DIN_4108_3_2018;
+                data.WithDryingReserve = true;
+                Glaser.DrawFeuchteschutz(panel, data);
+                StringAssert.Contains("Es findet kein Tauwasserausfall statt.", data.EvaluationFeuchteschutz);
+                StringAssert.Contains("Verdunstungspotential (Tauperiode)", data.EvaluationFeuchteschutz);
             }
         }
 

@@ -431,7 +431,7 @@ namespace ZENTEFEN.Database
             SaturationVaporPressure(glaserData.Theta_iV, GlaserNorm.DIN_4108_3_2001)*
             glaserData.Phi_iV;
           double p_eV =
-            SaturationVaporPressure(glaserData.Theta_eV, GlaserNorm.DIN_4108_3_2001)*
+            SaturationVaporPressure(glaserData.Roof ? glaserData.Theta_eVS : glaserData.Theta_eV, GlaserNorm.DIN_4108_3_2001)*
             glaserData.Phi_eV;
 
           double p_iT =
@@ -1393,6 +1393,7 @@ namespace ZENTEFEN.Database
       bool emergency = false;
 
       sb.AppendLine("Fall " + glaserData.glaserCase.ToString());
+      int caseTextLength = sb.Length;
       if (pD.GetValue(minPFull) >= p_D.GetValue(minPFull) ||
           pD.GetValue(maxPFull) >= p_D.GetValue(maxPFull))
       {
@@ -1551,12 +1552,12 @@ namespace ZENTEFEN.Database
       }
       if (!emergency)
       {
-        if (sb.Length != 0 || glaserData.WithDryingReserve)
+        if (sb.Length != caseTextLength || glaserData.WithDryingReserve)
         {
 
           // Nach DIN 4108-3:2016-11-26, Abschnitt 5.2.7, steht, dass man im Falle einer Berechnung nach Abschnitt 5.2.2 (Normalfall für Leichtbau) zusätzlich berechnen muss: "trocknungsreserve <= 138 g/(m²a)" (Gleichung 10)
 
-          if (glaserData.WithDryingReserve && sb.Length == 0) // Kein Tauwasserausfall (ergänzt für DIN 4108-3:2016-11-26)
+          if (glaserData.WithDryingReserve && sb.Length == caseTextLength) // Kein Tauwasserausfall (ergänzt für DIN 4108-3:2016-11-26)
           {
             sb.Append("Es findet kein Tauwasserausfall statt.");
             sb.AppendLine();
