@@ -531,6 +531,11 @@ namespace ZENTEFEN.Tests.Database
             Assert.AreEqual(7, read.mueMax, 1e-9);
             Assert.AreEqual(11, Convert.ToInt32(Scalar(mainDB, "SELECT CatalogsId FROM Catalogs_Assignments WHERE EntitiesId = 1 AND DataId = " + material.dbId)));
 
+            // an ANSI file (Windows-1252) keeps its umlauts
+            string ansiFile = Path.Combine(dir, "Lehmputz.txt");
+            File.WriteAllText(ansiFile, "Name = Lehmputz für Innenräume\nRohdichte = 1700\n", Encoding.GetEncoding(1252));
+            Assert.AreEqual("Lehmputz für Innenräume", ((EMaterial)import.Invoke(null, new object[] { ansiFile, 11 })).name);
+
             // the folder: the same material is updated, the broken file is reported
             MethodInfo importFolder = typeof(WufiMaterialImport).GetMethod("ImportFolder", BindingFlags.Static | BindingFlags.NonPublic);
             var errors = new StringBuilder();

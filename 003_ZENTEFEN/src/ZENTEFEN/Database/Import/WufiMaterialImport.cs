@@ -130,7 +130,7 @@ namespace ZENTEFEN.Database.Import.Wufi
             int functionId = 0;
             int lineNo = 0;
             bool hasRho = false;
-            foreach (string rawLine in File.ReadAllLines(fileName, Encoding.UTF8))
+            foreach (string rawLine in File.ReadAllLines(fileName, DetectEncoding(fileName)))
             {
                 lineNo++;
                 string line = rawLine.Trim();
@@ -201,6 +201,19 @@ namespace ZENTEFEN.Database.Import.Wufi
             if (!hasRho)
                 throw new FormatException("Die Rohdichte des Baustoffs fehlt.");
             return material;
+        }
+
+        private static Encoding DetectEncoding(string fileName)
+        {
+            try
+            {
+                new UTF8Encoding(false, true).GetString(File.ReadAllBytes(fileName));
+                return Encoding.UTF8;
+            }
+            catch (DecoderFallbackException)
+            {
+                return Encoding.GetEncoding(1252); // ANSI (on Mono Encoding.Default is UTF-8)
+            }
         }
 
         private static double ParseNumber(string text, int lineNo)
