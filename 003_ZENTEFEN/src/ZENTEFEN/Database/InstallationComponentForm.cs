@@ -515,6 +515,10 @@ namespace ZENTEFEN.Database {
         try {
           doc.Load(fileName);
           var xmlNode = doc.SelectSingleNode("//*[local-name()='REC010']");
+          if (xmlNode == null) {
+            System.Windows.Forms.MessageBox.Show("Error while parsing XML file:" + fileName + ", message: REC010 not found");
+            return false;
+          }
           string content;
 
           // Typname: Ventilbezeichnung REC110
@@ -560,6 +564,7 @@ namespace ZENTEFEN.Database {
             j++;
           }
           eic.SetValue("k_V.count", new DataEntry(j.ToString(), false));
+          return true;
 
         } catch (XmlException ex) {
           System.Windows.Forms.MessageBox.Show("Error while parsing XML file:" + fileName + ", message:" + ex.Message +
@@ -567,7 +572,7 @@ namespace ZENTEFEN.Database {
           return false;
         }
       }
-      return true;
+      return false;
     }
 
     // Case insensitive content-Attribut holen
@@ -576,7 +581,7 @@ namespace ZENTEFEN.Database {
       if (xmlNode == null) {
         return null;
       }
-      return xmlNode.Attributes["content"].Value;
+      return xmlNode.Attributes["content"]?.Value;
     }
 
     // Mit der gegebenen Nummer den Teil des content-Attribut holen
@@ -599,7 +604,7 @@ namespace ZENTEFEN.Database {
     private static IEnumerable<string> GetContentAttributes(XmlNode topNode, string path) {
       XmlNodeList allChildNodes = topNode.SelectNodes("//*[local-name()='" + path + "']");
       foreach (XmlNode childNode in allChildNodes) {
-        yield return childNode.Attributes["content"].Value;
+        yield return childNode.Attributes["content"]?.Value;
       }
     }
 
