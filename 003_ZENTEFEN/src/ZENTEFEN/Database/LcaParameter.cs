@@ -220,6 +220,9 @@ namespace ZENTEFEN.Database
             // Fraction
             ZENTEFEN.PDM.EObject.SetFieldValueNonPublic(tNew, ret, "fraction", fraction);
 
+            // IgnoreMaterial
+            ZENTEFEN.PDM.EObject.SetFieldValueNonPublic(tNew, ret, "ignoreMaterial", ignoreMaterial);
+
             return ret;
         }
 
