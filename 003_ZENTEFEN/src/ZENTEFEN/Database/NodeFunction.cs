@@ -134,9 +134,13 @@ namespace ZENTEFEN.Database
             }
             else
             {
-                while (xList[nextIndex] < xStart)
+                while (nextIndex < xList.Count && xList[nextIndex] < xStart)
                 {
                     nextIndex++;
+                }
+                if (nextIndex >= xList.Count)
+                {
+                    return double.NaN;
                 }
             }
 
@@ -253,7 +257,7 @@ namespace ZENTEFEN.Database
                 double cy1_2 = GetValue(x2);
                 double cy2_2 = curve.GetValue(x2);
 
-                if (cy1 == cy2)
+                if (cy1 == cy2 && !intersects.Contains(x1))
                 {
                     intersects.Add(x1);
                 }
