@@ -357,7 +357,7 @@ namespace ZENTEFEN.Database.Tools
                 DataTable user = data.Clone();
                 user.TableName = table;
                 foreach (DataRow row in data.Rows)
-                    if (!(row[idColumn] is DBNull) && ConvertToInt32(row[idColumn]) >= update.firstUserId)
+                    if (!(row[idColumn] is DBNull) && ConvertToInt32(row[idColumn]) >= (idColumn == "CatalogsId" ? update.firstUserCatalogsId : update.firstUserId))
                         user.ImportRow(row);
                 WriteDataTableToDB(update.filenameNewDB, user);
                 log.WriteLine("  {0}: {1} rows", table, user.Rows.Count);
