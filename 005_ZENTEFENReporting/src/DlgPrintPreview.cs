@@ -187,7 +187,7 @@ namespace ZENTEFEN.Reporting
 
 		private void UpdatePageLabel()
 		{
-			pageLabel.Text = string.Format(ELoc.Get("DlgPrintPreview.Page", "Seite {0}"), previewControl.StartPage + 1 + StartPageOffset);
+			pageLabel.Text = string.Format(ELoc.Get("DlgPrintPreview.Page", "Seite {0}"), previewControl.StartPage + 1);
 		}
 
 		private void Print()
