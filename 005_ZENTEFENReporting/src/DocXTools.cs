@@ -44,9 +44,12 @@ namespace ZENTEFEN.Reporting {
         private static string FindMIMEType(string imageFileName) {
             Dictionary<string, string> map = new Dictionary<string, string>();
             map.Add(".jpg", "image/jpeg");
+            map.Add(".jpeg", "image/jpeg");
+            map.Add(".png", "image/png");
+            map.Add(".gif", "image/gif");
 
             foreach(string key in map.Keys) {
-                if(imageFileName.EndsWith(key))
+                if(imageFileName.EndsWith(key, StringComparison.OrdinalIgnoreCase))
                     return map[key];
             }
             throw new Exception("Can't map image file extension to mime type!");
