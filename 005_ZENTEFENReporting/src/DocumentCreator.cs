@@ -110,6 +110,11 @@ namespace ZENTEFEN.Reporting
 						templateDocument);
 				}
 
+				if (templateDocument != null)
+				{
+					templateDocument.Dispose();
+				}
+
 				AddFootnotesPart(outputDocument, partIdSupplier).Footnotes = new Footnotes();
 
 				if (config.MakeContent != null)
