@@ -373,6 +373,9 @@ namespace ZENTEFEN.Reporting
             if (subFormWord != null)
             {
                 subFormWord.RefreshBindingData();
+                wfsTemplate.UpdateTextboxFromProject();
+                wfsIntro.UpdateTextboxFromProject();
+                wfsOutro.UpdateTextboxFromProject();
             }
         }
 
