@@ -413,8 +413,9 @@ namespace ZENTEFEN.Reporting
                 {
                     DoConsultingReport(fileName);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    reportingFunctions.ShowMessageBox($"Beim Erstellen des Beratungsberichts ist ein Fehler aufgetreten: '{ex.Message}'");
                 }
             }
         }
