@@ -156,12 +156,11 @@ public static class MergeTools
 		if (clonedElement is Paragraph)
 		{
 			Paragraph paragraph = clonedElement as Paragraph;
-			if (paragraph.ParagraphProperties == null || paragraph.ParagraphProperties.ParagraphStyleId == null)
+			if (paragraph.ParagraphProperties != null && paragraph.ParagraphProperties.ParagraphStyleId != null)
 			{
-				return;
+				string text = (string)((StringType)paragraph.ParagraphProperties.ParagraphStyleId).Val;
+				CopyStyleIfNew(dicts, text, importDocument, outputDocument);
 			}
-			string text = (string)((StringType)paragraph.ParagraphProperties.ParagraphStyleId).Val;
-			CopyStyleIfNew(dicts, text, importDocument, outputDocument);
 			foreach (RunStyle item in ((OpenXmlElement)paragraph).Descendants<RunStyle>())
 			{
 				CopyStyleIfNew(dicts, (string)((String253Type)item).Val, importDocument, outputDocument);
