@@ -106,7 +106,7 @@ namespace ZENTEFEN.Reporting
                 if (charactersPainted < currText.Length)
                 {
                     printRange.minimum = lastCharacter;
-                    printRange.maximum = Text.Length - 1;
+                    printRange.maximum = Text.Length;
                 }
             }
         }
