@@ -763,7 +763,7 @@ namespace ZENTEFEN.Reporting
 
 			string leftIndentation =
 				(rpItemImage.LeftDistance != -99.0)
-					? rpItemImage.LeftDistance.ToString(System.Globalization.CultureInfo.InvariantCulture.NumberFormat)
+					? ConvertMmToRoundedTwentiethsPointsString(rpItemImage.LeftDistance)
 					: "0";
 
 			return new Paragraph(
@@ -1112,6 +1112,10 @@ namespace ZENTEFEN.Reporting
 			Bitmap bitmap = new Bitmap(width_px, height_px);
 			Graphics graphics = Graphics.FromImage(bitmap);
 			graphics.FillRectangle(Brushes.White, 0, 0, width_px, height_px);
+			if (rpContentImage.Image != null)
+			{
+				graphics.DrawImage(rpContentImage.Image, 0, 0, width_px - 6, height_px);
+			}
 
 			MemoryStream imageStream = new MemoryStream();
 			bitmap.Save(imageStream, System.Drawing.Imaging.ImageFormat.Jpeg);
