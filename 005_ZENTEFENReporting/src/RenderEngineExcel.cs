@@ -246,7 +246,8 @@ namespace ZENTEFEN.Reporting
                     if (rpItem is RpItemTable)
                     {
                         RenderTable(rpItem as RpItemTable);
-                        bgWorker.ReportProgress(n * 100 / numItems);
+                        if (bgWorker.WorkerReportsProgress)
+                            bgWorker.ReportProgress(n * 100 / numItems);
                         n++;
                     }
                 }
@@ -417,7 +418,7 @@ namespace ZENTEFEN.Reporting
                         if (cellContent.LabelFormat != null)
                         {
                             RpContentText rpContentText = new RpContentText(cellContent.Value.ToString(cellContent.LabelFormat), false);
-                            Excel.Range range = (Excel.Range)ws.Cells[iRow + 1, c + 1];
+                            Excel.Range range = (Excel.Range)ws.Cells[iRow + 1, excelCol + 1];
 
                             FillContentText(rpContentText, range, iRow < rpTable.NumHeaderRow || c < rpTable.NumHeaderCol);
 
