@@ -632,7 +632,7 @@ namespace ZENTEFEN.Reporting
                     float y2 = bounds.Top;
                     bool break2 = false;
 
-                    PrintPrintItem(_header, graphics, printableBounds, footerTopHeight + 1,
+                    PrintPrintItem(_header, graphics, printableBounds, headerBottomHeight + 1,
                         ref break2, ref y2, paint);
                 }
                 if (_footer != null && !_pagesWithoutFooter.Contains(_currentPageNumber))
@@ -732,7 +732,7 @@ namespace ZENTEFEN.Reporting
                             else
                             {
                                 pageBreak = true;
-                                continue;
+                                break;
                             }
                         }
                     }
