@@ -142,6 +142,7 @@ namespace ZENTEFEN.Reporting
 				printPreviewDialog.Width = 1024;
 				printPreviewDialog.Height = 768;
 			}
+			printPreviewDialog.Document = printDocument;
 
 			return printPreviewDialog.ShowDialog();
 		}
@@ -299,7 +300,8 @@ namespace ZENTEFEN.Reporting
 					}
 					if (flag)
 					{
-						printerName = document.PrinterSettings.PrinterName;
+						if (string.IsNullOrEmpty(RenderEnginePrinter.DefaultPreviewPrinter))
+							printerName = document.PrinterSettings.PrinterName;
 						PrinterSettings.StringCollection installedPrinters = GetInstalledPrinters();
 						if (installedPrinters == null)
 						{
