@@ -664,8 +664,8 @@ namespace ZENTEFEN.Reporting
 		{
 			border.LineStyle = (rpBorder == null ||
 									rpBorder.BorderStyle == RpBorderStyle.None)
-									? Word.WdLineStyle.wdLineStyleSingle
-									: Word.WdLineStyle.wdLineStyleNone;
+									? Word.WdLineStyle.wdLineStyleNone
+									: Word.WdLineStyle.wdLineStyleSingle;
 		}
 
 		private void RenderText(RpItemText rpItem)
