@@ -93,7 +93,7 @@ namespace ZENTEFEN.Reporting
 			if(text.IsPTF)
 			{
 				PTF ptf = PTF.FromString(text.Text,style);
-				ptf.DrawPTF(new PaintEventArgsF(e.Graphics, clip, false), e.ClipRectangle.Width, sf);
+				ptf.DrawPTF(new PaintEventArgsF(e.Graphics, clip, false), clip.Width, sf);
 			}
 			else
 			{
