@@ -45,7 +45,7 @@ namespace ZENTEFEN.Reporting {
 		/// Whether the headline has it's image, if any,
 		/// </summary>
 		public bool ShowHeadlineImage {
-			get { return showHeadlineImage ?? ((RpContentStyle)BaseStyle).ShowHeadlineImage; }
+			get { return showHeadlineImage ?? (BaseStyle != null && ((RpContentStyle)BaseStyle).ShowHeadlineImage); }
 			set { showHeadlineImage = value; }
 		}
 
