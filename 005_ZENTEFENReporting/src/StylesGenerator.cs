@@ -232,7 +232,7 @@ namespace ZENTEFEN.Reporting
 			TabStop tabStop1 = new TabStop()
 			{
 				Val = TabStopValues.Right,
-				Position = ((Int32Value)9072)
+				Position = this.TextWidthInTwips
 			};
 			((OpenXmlElement)tabs1).Append(new OpenXmlElement[1]
 			{
