@@ -143,11 +143,13 @@ namespace ZENTEFEN.Reporting
 
                 if( isClipped )
                 {
+                    Region oldClip = e.Graphics.Clip;
                     e.Graphics.Clip = new Region( clientRect );
                     e.Graphics.Clip = new Region( new RectangleF( x, y, w, h ) );
                     e.Graphics.TranslateTransform( ( float )( ( x - clipLeft ) * userDrawScaleX ), ( float )( ( y - clipTop ) * userDrawScaleY ) );
                     paint( new PaintEventArgsF( e.Graphics, new RectangleF( 0, 0, w, h ) ) );
                     e.Graphics.TranslateTransform( ( float )( -( x - clipLeft ) * userDrawScaleX ), ( float )( -( y - clipTop ) * userDrawScaleY ) );
+                    e.Graphics.Clip = oldClip;
                 }
                 else
                 {
@@ -193,7 +195,8 @@ namespace ZENTEFEN.Reporting
                     x = clientRect.Left + dw / 2f;
                 }
 
-                e.Graphics.DrawImage( image, new RectangleF( x, y, w, h ) );
+                if( image != null )
+                    e.Graphics.DrawImage( image, new RectangleF( x, y, w, h ) );
             }
             else if( content == TableFieldContent.Text && value is string )
             {
