@@ -367,6 +367,9 @@ namespace Tests.Reporting
             }
 
             // Update: the host's data changed; the tokens of the existing report are rendered anew
+            // (a content control of Word without a tag, as a table of contents, stays as it is)
+            using (WordprocessingDocument doc = WordprocessingDocument.Open(output, true))
+                doc.MainDocumentPart.Document.Body.PrependChild(new W.SdtBlock(new W.SdtProperties(), new W.SdtContentBlock(new W.Paragraph(new W.Run(new W.Text("Inhalt"))))));
             host.Project = "Musterhaus (saniert)";
             host.UValue = "0,18";
             result = null;

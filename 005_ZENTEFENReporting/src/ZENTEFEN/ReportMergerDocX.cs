@@ -553,7 +553,9 @@ namespace ZENTEFEN
 
             foreach (var sdtBlock in sdtBlocks)
             {
-              Tag tag = sdtBlock.SdtProperties.Elements<Tag>().First();
+              Tag tag = sdtBlock.SdtProperties?.Elements<Tag>().FirstOrDefault();
+              if (!IsMergerTag(tag))
+                continue;
 
               string errorMsg = CheckOneTokenForMergerConsistency(arguments, tag, false);
               if (errorMsg != null) return errorMsg;
@@ -561,7 +563,9 @@ namespace ZENTEFEN
 
             foreach (var sdtRun in sdtRuns)
             {
-              Tag tag = sdtRun.SdtProperties.Elements<Tag>().First();
+              Tag tag = sdtRun.SdtProperties?.Elements<Tag>().FirstOrDefault();
+              if (!IsMergerTag(tag))
+                continue;
 
               string errorMsg = CheckOneTokenForMergerConsistency(arguments, tag, true);
               if (errorMsg != null) return errorMsg;
@@ -664,7 +668,9 @@ namespace ZENTEFEN
 
             foreach (SdtBlock sdtBlock in list1)
             {
-              Tag tag = sdtBlock.SdtProperties.Elements<Tag>().First();
+              Tag tag = sdtBlock.SdtProperties?.Elements<Tag>().FirstOrDefault();
+              if (!IsMergerTag(tag))
+                continue;
               StringToToken(tag.Val.Value, out string prefix, out string parameter1, out string parameter2, out int index);
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
               sdtBlock.SdtContentBlock = new SdtContentBlock(RenderBlock(parameter1, parameter2, index, arguments.Config.WordReportSupplier, doc, arguments.Config.WordReportModules, uintIdSupplier, str1, printWidth));
@@ -675,7 +681,9 @@ namespace ZENTEFEN
 
             foreach (SdtRun sdtRun in list2)
             {
-              Tag tag = sdtRun.SdtProperties.Elements<Tag>().First();
+              Tag tag = sdtRun.SdtProperties?.Elements<Tag>().FirstOrDefault();
+              if (!IsMergerTag(tag))
+                continue;
               StringToToken(tag.Val.Value, out string prefix, out string parameter1, out string parameter2, out int index);
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
               sdtRun.SdtContentRun = new SdtContentRun(new OpenXmlElement[] { RenderRun(parameter1, parameter2, arguments.Config.WordReportSupplier, null) });
@@ -693,8 +701,9 @@ namespace ZENTEFEN
         {
           errorMessage = string.Format("Beim Verarbeiten von Textmodul '{0}' ist ein Fehler aufgetreten:\n{1}", exc.wordReportModule.DocPath, exc.Message);
         }
-        catch (InvalidTokenException)
+        catch (InvalidTokenException ex)
         {
+          errorMessage = "Beim Aktualisieren des Beratungsberichtes ist ein ungültiger Platzhalter aufgetreten: " + ex.Message;
         }
         catch (Exception ex)
         {
@@ -706,6 +715,14 @@ namespace ZENTEFEN
           MessageToShow = errorMessage,
           Filename = arguments.Filename
         };
+      }
+
+      private static bool IsMergerTag(Tag tag)
+      {
+        if (tag == null || tag.Val == null || tag.Val.Value == null)
+          return false;
+        string[] parts = tag.Val.Value.Split(new string[] { "|" }, StringSplitOptions.None);
+        return parts.Length == 4 && int.TryParse(parts[3], out _);
       }
 
       private static void ChangeHeaderAndFooter(WordprocessingDocument outputDocument, PageSize pageSize, PageMargin pageMargin, OpenXmlPart openXmlPart, object argument)
