@@ -237,10 +237,10 @@ namespace ZENTEFEN.Database
 
             if (ZENTEFENApplicationBase.InstanceValid)
             {
-                updateArgsMain = new DBUpdateArgs(DatabaseType.Main, ZENTEFENApplicationBase.InstanceBase.FaD.DBBuildingFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, Path.GetFileNameWithoutExtension("DB_main.mdb") + "_new" + ext), 1000000000, 1000000000);
-                updateArgsEPass = new DBUpdateArgs(DatabaseType.Epass, ZENTEFENApplicationBase.InstanceBase.FaD.DBEpassFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, "DB_epass_new" + ext), 1000000000, 1000000000);
-                updateArgsKF = new DBUpdateArgs(DatabaseType.KF, ZENTEFENApplicationBase.InstanceBase.FaD.DBKlimafaktorenFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, (Path.GetFileNameWithoutExtension("DB_kf.mdb") + "_new" + ext)), 1000000000, 1000000000);
-                updateArgsGeo = new DBUpdateArgs(DatabaseType.geo, ZENTEFENApplicationBase.InstanceBase.FaD.DBGeoFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, (Path.GetFileNameWithoutExtension("DB_geo.mdb") + "_new" + ext)), 1000000000, 1000000000);
+                updateArgsMain = new DBUpdateArgs(DatabaseType.Main, ZENTEFENApplicationBase.InstanceBase.FaD.DBBuildingFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, Path.GetFileNameWithoutExtension("DB_main.mdb") + "_new" + ext), DBSettings.minUserDataId, DBSettings.offsetUserCatalogs);
+                updateArgsEPass = new DBUpdateArgs(DatabaseType.Epass, ZENTEFENApplicationBase.InstanceBase.FaD.DBEpassFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, "DB_epass_new" + ext), DBSettings.minUserDataId, DBSettings.offsetUserCatalogs);
+                updateArgsKF = new DBUpdateArgs(DatabaseType.KF, ZENTEFENApplicationBase.InstanceBase.FaD.DBKlimafaktorenFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, (Path.GetFileNameWithoutExtension("DB_kf.mdb") + "_new" + ext)), DBSettings.minUserDataId, DBSettings.offsetUserCatalogs);
+                updateArgsGeo = new DBUpdateArgs(DatabaseType.geo, ZENTEFENApplicationBase.InstanceBase.FaD.DBGeoFile, Path.Combine(ZENTEFENApplicationBase.InstanceBase.FaD.DatabaseDir, (Path.GetFileNameWithoutExtension("DB_geo.mdb") + "_new" + ext)), DBSettings.minUserDataId, DBSettings.offsetUserCatalogs);
 
                 //Falls File vorhanden ist Update durchführen
                 if (File.Exists(updateArgsMain.filenameNewDB) || File.Exists(updateArgsEPass.filenameNewDB) || File.Exists(updateArgsKF.filenameNewDB) || File.Exists(updateArgsGeo.filenameNewDB))

@@ -286,7 +286,7 @@ namespace ZENTEFEN.Database
         private void InitColumnTable()
         {
             double tick = 6;
-            string weirdColumn = dbAdapter.GetSqlIfSyntax("E.DataId<" + 1000000000.ToString(), "'🔒'", "' '") + " AS TLocked";
+            string weirdColumn = dbAdapter.GetSqlIfSyntax("E.DataId<" + DBSettings.minUserDataId, "'🔒'", "' '") + " AS TLocked";
             columnTable[Entities.Materials] = new EntityColumn[] 
             { 
                 new EntityColumn(), 

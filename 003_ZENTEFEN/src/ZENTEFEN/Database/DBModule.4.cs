@@ -185,7 +185,7 @@ namespace ZENTEFEN.Database
 			else
 			{
 				//In der Datenbank kann die ID zwar 'verbraucht' sein, für das aktuelle Projekt aber noch frei sein.
-				return Math.Max(FindFreeCatalogsId(int.MaxValue, entity), 1000000000);
+				return Math.Max(FindFreeCatalogsId(int.MaxValue, entity), DBSettings.offsetUserCatalogs);
 			}
 		}
 		
@@ -273,7 +273,7 @@ namespace ZENTEFEN.Database
 			bool isProtectedEntity;
 			if(dataGridViewRowIsSelected)
 			{
-				isProtectedEntity = (Convert.ToInt32(dgvMain.SelectedRows[0].Cells["DataId"].Value) < 1000000000
+				isProtectedEntity = (Convert.ToInt32(dgvMain.SelectedRows[0].Cells["DataId"].Value) < DBSettings.minUserDataId
 				                     && !DBSettings.AdminMode);
 			}
 			else

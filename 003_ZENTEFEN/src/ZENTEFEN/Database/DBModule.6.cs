@@ -559,7 +559,7 @@ namespace ZENTEFEN.Database
                                              foreach (System.Data.DataRow dataRow in dataTable.Rows)
                                              {
                                                       int dataId = System.Convert.ToInt32(dataRow["DataId"]);
-                                                      if (dataId >= 1000000000 || DBSettings.AdminMode)
+                                                      if (dataId >= DBSettings.minUserDataId || DBSettings.AdminMode)
                                                       {
                                                                // Readonly entries may not be deleted by the user.
                                                                dataIdList.Add(dataId);

@@ -350,7 +350,7 @@ namespace ZENTEFEN.Database
 
         public void RefreshDataGrid(bool onlyUserCatalogs)
         {
-            if (onlyUserCatalogs && catalogsId < 1000000000)
+            if (onlyUserCatalogs && catalogsId < DBSettings.offsetUserCatalogs)
             {
                 return;
             }

@@ -440,7 +440,7 @@ namespace ZENTEFEN.Database
 				if ( nrChkNodes == 0 )
 				{
 					if ( ( EditMode != DetailsPageShowMode.AdminEditInPanel &&
-							eDBObjectWork.dbId >= 1000000000 ) ||
+							eDBObjectWork.dbId >= DBSettings.minUserDataId ) ||
 						 EditMode == DetailsPageShowMode.AdminEditInPanel )
 					{
 						this.page.subFormCatalogs.SetSelectedTab();

@@ -86,7 +86,7 @@ namespace ZENTEFEN.Database
 
         public bool IsUserEDBObject
         {
-            get { return dbId < 0 || dbId >= 1000000000; }
+            get { return dbId < 0 || dbId >= DBSettings.minUserDataId; }
         }
     }
 }
