@@ -56,9 +56,9 @@ namespace ZENTEFEN.Reporting
 		private static bool CheckPrinterAvailable(PrinterSettings.StringCollection installedPrinters)
 		{
 			PrinterSettings settings = new PrinterSettings();
-			foreach (string str5 in installedPrinters)
+			foreach (string printer in installedPrinters)
 			{
-				settings.PrinterName = str5;
+				settings.PrinterName = printer;
 				if (settings.IsValid)
 				{
 					return true;
@@ -291,14 +291,14 @@ namespace ZENTEFEN.Reporting
 			{
 				if (e.PrintAction == PrintAction.PrintToPreview)
 				{
-					bool flag = true;
+					bool previewPrinterInvalid = true;
 					if (!string.IsNullOrEmpty(RenderEnginePrinter.DefaultPreviewPrinter))
 					{
 						printerName = document.PrinterSettings.PrinterName;
 						document.PrinterSettings.PrinterName = RenderEnginePrinter.DefaultPreviewPrinter;
-						flag = !document.PrinterSettings.IsValid;
+						previewPrinterInvalid = !document.PrinterSettings.IsValid;
 					}
-					if (flag)
+					if (previewPrinterInvalid)
 					{
 						if (string.IsNullOrEmpty(RenderEnginePrinter.DefaultPreviewPrinter))
 							printerName = document.PrinterSettings.PrinterName;
@@ -316,25 +316,25 @@ namespace ZENTEFEN.Reporting
 							}
 						}
 					}
-					bool printValid = !document.PrinterSettings.IsValid;
-					if (printValid)
+					bool printerInvalid = !document.PrinterSettings.IsValid;
+					if (printerInvalid)
 					{
 						PrinterSettings.StringCollection installedPrinters2 = GetInstalledPrinters();
 						if (installedPrinters2 == null)
 						{
 							return;
 						}
-						foreach (string str3 in installedPrinters2)
+						foreach (string printer in installedPrinters2)
 						{
-							document.PrinterSettings.PrinterName = str3;
-							printValid = !document.PrinterSettings.IsValid;
-							if (!printValid)
+							document.PrinterSettings.PrinterName = printer;
+							printerInvalid = !document.PrinterSettings.IsValid;
+							if (!printerInvalid)
 							{
 								break;
 							}
 						}
 					}
-					if (printValid)
+					if (printerInvalid)
 					{
 						e.Cancel = true;
 						document.PrinterSettings.PrinterName = this.printerName;

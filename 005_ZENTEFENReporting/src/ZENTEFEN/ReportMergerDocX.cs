@@ -646,40 +646,40 @@ namespace ZENTEFEN
 
           using (WordprocessingDocument doc = WordprocessingDocument.Open(arguments.Config.OutputFilename, true))
           {
-            StringIdSupplier str1 = new StringIdSupplier();
-            uint num1 = 0;
+            StringIdSupplier partIdSupplier = new StringIdSupplier();
+            uint lastPartNumber = 0;
             if (doc.MainDocumentPart.Parts.Any())
-              num1 = doc.MainDocumentPart.Parts.Max((pair => uint.Parse(pair.RelationshipId.Substring(3))));
-            uint num2 = 0;
+              lastPartNumber = doc.MainDocumentPart.Parts.Max((pair => uint.Parse(pair.RelationshipId.Substring(3))));
+            uint lastHyperlinkNumber = 0;
             if (doc.MainDocumentPart.HyperlinkRelationships.Any())
-              num2 = doc.MainDocumentPart.HyperlinkRelationships.Max((relationship => uint.Parse(relationship.Id.Substring(3))));
-            uint counter = Math.Max(num1, num2) + 1U;
-            str1.SetCounter(doc.MainDocumentPart, counter);
+              lastHyperlinkNumber = doc.MainDocumentPart.HyperlinkRelationships.Max((relationship => uint.Parse(relationship.Id.Substring(3))));
+            uint counter = Math.Max(lastPartNumber, lastHyperlinkNumber) + 1U;
+            partIdSupplier.SetCounter(doc.MainDocumentPart, counter);
             UintIdSupplier uintIdSupplier = new UintIdSupplier();
-            uint num3 = 0;
+            uint lastDrawingId = 0;
             if (doc.MainDocumentPart.Document.Body.Descendants<DocProperties>().Any())
-              num3 = doc.MainDocumentPart.Document.Body.Descendants<DocProperties>().Max((properties => properties.Id.Value));
-            uintIdSupplier.SetCounter(num3 + 1U);
+              lastDrawingId = doc.MainDocumentPart.Document.Body.Descendants<DocProperties>().Max((properties => properties.Id.Value));
+            uintIdSupplier.SetCounter(lastDrawingId + 1U);
 
-            List<SdtBlock> list1 = new List<SdtBlock>(doc.MainDocumentPart.Document.Descendants<SdtBlock>());
-            int num4 = 0;
-            List<SdtRun> list2 = new List<SdtRun>(doc.MainDocumentPart.Document.Descendants<SdtRun>());
-            int num5 = 0;
+            List<SdtBlock> sdtBlocks = new List<SdtBlock>(doc.MainDocumentPart.Document.Descendants<SdtBlock>());
+            int blocksRendered = 0;
+            List<SdtRun> sdtRuns = new List<SdtRun>(doc.MainDocumentPart.Document.Descendants<SdtRun>());
+            int runsRendered = 0;
 
-            foreach (SdtBlock sdtBlock in list1)
+            foreach (SdtBlock sdtBlock in sdtBlocks)
             {
               Tag tag = sdtBlock.SdtProperties?.Elements<Tag>().FirstOrDefault();
               if (!IsMergerTag(tag))
                 continue;
               StringToToken(tag.Val.Value, out string prefix, out string parameter1, out string parameter2, out int index);
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
-              sdtBlock.SdtContentBlock = new SdtContentBlock(RenderBlock(parameter1, parameter2, index, arguments.Config.WordReportSupplier, doc, arguments.Config.WordReportModules, uintIdSupplier, str1, printWidth));
+              sdtBlock.SdtContentBlock = new SdtContentBlock(RenderBlock(parameter1, parameter2, index, arguments.Config.WordReportSupplier, doc, arguments.Config.WordReportModules, uintIdSupplier, partIdSupplier, printWidth));
 
-              ++num4;
-              arguments.EBackgroundWorker.ReportProgress((int)(100.0 * (num4) / (list1.Count + list2.Count)));
+              ++blocksRendered;
+              arguments.EBackgroundWorker.ReportProgress((int)(100.0 * (blocksRendered) / (sdtBlocks.Count + sdtRuns.Count)));
             }
 
-            foreach (SdtRun sdtRun in list2)
+            foreach (SdtRun sdtRun in sdtRuns)
             {
               Tag tag = sdtRun.SdtProperties?.Elements<Tag>().FirstOrDefault();
               if (!IsMergerTag(tag))
@@ -688,8 +688,8 @@ namespace ZENTEFEN
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
               sdtRun.SdtContentRun = new SdtContentRun(new OpenXmlElement[] { RenderRun(parameter1, parameter2, arguments.Config.WordReportSupplier, null) });
 
-              ++num5;
-              arguments.EBackgroundWorker.ReportProgress((int)(100.0 * (num4 + num5) / (list1.Count + list2.Count)));
+              ++runsRendered;
+              arguments.EBackgroundWorker.ReportProgress((int)(100.0 * (blocksRendered + runsRendered) / (sdtBlocks.Count + sdtRuns.Count)));
             }
           }
         }

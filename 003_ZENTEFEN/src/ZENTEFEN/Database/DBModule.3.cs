@@ -286,7 +286,7 @@ namespace ZENTEFEN.Database
         private void InitColumnTable()
         {
             double tick = 6;
-            string weirdColumn = dbAdapter.GetSqlIfSyntax("E.DataId<" + DBSettings.minUserDataId, "'🔒'", "' '") + " AS TLocked";
+            string lockedColumn = dbAdapter.GetSqlIfSyntax("E.DataId<" + DBSettings.minUserDataId, "'🔒'", "' '") + " AS TLocked";
             columnTable[Entities.Materials] = new EntityColumn[] 
             { 
                 new EntityColumn(), 
@@ -300,7 +300,7 @@ namespace ZENTEFEN.Database
             int i = 0;
             columnTable[Entities.Materials][i].HeaderText = "";
             columnTable[Entities.Materials][i].nameInTable = "TLocked";
-            columnTable[Entities.Materials][i].nameInSql = weirdColumn;
+            columnTable[Entities.Materials][i].nameInSql = lockedColumn;
             columnTable[Entities.Materials][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.Materials][i].data = true;
             columnTable[Entities.Materials][i].width = tick;
@@ -357,7 +357,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.Constructions][i].HeaderText = "";
             columnTable[Entities.Constructions][i].nameInTable = "TLocked";
-            columnTable[Entities.Constructions][i].nameInSql = weirdColumn;
+            columnTable[Entities.Constructions][i].nameInSql = lockedColumn;
             columnTable[Entities.Constructions][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.Constructions][i].data = true;
             columnTable[Entities.Constructions][i].width = tick;
@@ -401,7 +401,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.Windows][i].HeaderText = "";
             columnTable[Entities.Windows][i].nameInTable = "TLocked";
-            columnTable[Entities.Windows][i].nameInSql = weirdColumn;
+            columnTable[Entities.Windows][i].nameInSql = lockedColumn;
             columnTable[Entities.Windows][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.Windows][i].data = true;
             columnTable[Entities.Windows][i].width = tick;
@@ -454,7 +454,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.Climates][i].HeaderText = "";
             columnTable[Entities.Climates][i].nameInTable = "TLocked";
-            columnTable[Entities.Climates][i].nameInSql = weirdColumn;
+            columnTable[Entities.Climates][i].nameInSql = lockedColumn;
             columnTable[Entities.Climates][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.Climates][i].data = true;
             columnTable[Entities.Climates][i].width = tick;
@@ -511,7 +511,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.EnergySources][i].HeaderText = "";
             columnTable[Entities.EnergySources][i].nameInTable = "TLocked";
-            columnTable[Entities.EnergySources][i].nameInSql = weirdColumn;
+            columnTable[Entities.EnergySources][i].nameInSql = lockedColumn;
             columnTable[Entities.EnergySources][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.EnergySources][i].data = true;
             columnTable[Entities.EnergySources][i].width = tick;
@@ -562,7 +562,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.InstallationComponents][i].HeaderText = "";
             columnTable[Entities.InstallationComponents][i].nameInTable = "TLocked";
-            columnTable[Entities.InstallationComponents][i].nameInSql = weirdColumn;
+            columnTable[Entities.InstallationComponents][i].nameInSql = lockedColumn;
             columnTable[Entities.InstallationComponents][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.InstallationComponents][i].data = true;
             columnTable[Entities.InstallationComponents][i].width = tick;
@@ -591,7 +591,7 @@ namespace ZENTEFEN.Database
             i = 0;
             columnTable[Entities.Glazings][i].HeaderText = "";
             columnTable[Entities.Glazings][i].nameInTable = "TLocked";
-            columnTable[Entities.Glazings][i].nameInSql = weirdColumn;
+            columnTable[Entities.Glazings][i].nameInSql = lockedColumn;
             columnTable[Entities.Glazings][i].alignment = DataGridViewContentAlignment.MiddleRight;
             columnTable[Entities.Glazings][i].data = true;
             columnTable[Entities.Glazings][i].width = tick;

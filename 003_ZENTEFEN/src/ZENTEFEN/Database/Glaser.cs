@@ -1410,7 +1410,7 @@ namespace ZENTEFEN.Database
       }
       foreach (double curDouble in curves.tangentPoints.Keys)
       {
-        double xxx = Math.Round(curves.x_of_s.GetValue(curDouble), 2, MidpointRounding.AwayFromZero);
+        double xRounded = Math.Round(curves.x_of_s.GetValue(curDouble), 2, MidpointRounding.AwayFromZero);
         if (curves.tangentPoints[curDouble] == null)
         {
           
@@ -1459,7 +1459,7 @@ namespace ZENTEFEN.Database
               }
             }
             sb.Append(" (x = ");
-            sb.Append(xxx);
+            sb.Append(xRounded);
             sb.Append(" mm)");
             sb.AppendLine();
             System.Diagnostics.Debug.Assert(layers.Count == 1 || layers.Count == 2);
@@ -1512,14 +1512,14 @@ namespace ZENTEFEN.Database
             }
             else
             {
-              string hua = oigl.ContainsKey(toLayer + 1) ? oigl[toLayer + 1] : (toLayer + 1).ToString();
+              string nextLayer1 = oigl.ContainsKey(toLayer + 1) ? oigl[toLayer + 1] : (toLayer + 1).ToString();
               if (glaserData.glaserCase == GCurves.GlaserCases.c)
               {
-                string hua2 = oigl.ContainsKey(toLayer2 + 1) ? oigl[toLayer2 + 1] : (toLayer2 + 1).ToString();
+                string nextLayer2 = oigl.ContainsKey(toLayer2 + 1) ? oigl[toLayer2 + 1] : (toLayer2 + 1).ToString();
                 sb.Append(String.Format(
                   ELoc.Get("Glaser.Evaluation7",
                            "Tauwasserausfall zwischen den Schichten {0} und {1} und den Schichten {2} und {3}"
-                           ), layer1, hua, layer2, hua2));
+                           ), layer1, nextLayer1, layer2, nextLayer2));
               }
               else
               {
@@ -1527,21 +1527,21 @@ namespace ZENTEFEN.Database
                   sb.Append(String.Format(
                     ELoc.Get("Glaser.Evaluation7d",
                              "Tauwasserausfall in einem Bereich in Schicht {0}"
-                             ), hua));
+                             ), nextLayer1));
                 else
                   sb.Append(String.Format(
                     ELoc.Get("Glaser.Evaluation8d",
                              "Tauwasserausfall in einem Bereich in den Schichten {0} bis {1}"
-                             ), hua, layer2));
+                             ), nextLayer1, layer2));
               }
               glaserData.Result = GlaserResultTypes.TauwasserausfallInZweiSchichten;
 
             }
-            double xxx2 = Math.Round(curves.x_of_s.GetValue((double)curves.tangentPoints[curDouble]), 2, MidpointRounding.AwayFromZero);
+            double xTangentRounded = Math.Round(curves.x_of_s.GetValue((double)curves.tangentPoints[curDouble]), 2, MidpointRounding.AwayFromZero);
             if (glaserData.glaserCase == GCurves.GlaserCases.c)
-              sb.Append(" (x = " + xxx + " mm und x = " + xxx2 + " mm)");
+              sb.Append(" (x = " + xRounded + " mm und x = " + xTangentRounded + " mm)");
             else
-              sb.Append(" (x = " + xxx + " ... " + xxx2 + " mm)");
+              sb.Append(" (x = " + xRounded + " ... " + xTangentRounded + " mm)");
             sb.AppendLine();
             System.Diagnostics.Debug.Assert(toLayer <= toLayer2);
             System.Diagnostics.Debug.Assert(toLayer != 0 && toLayer2 != 0);
