@@ -16,7 +16,7 @@ namespace ZENTEFEN.Reporting
 			{
 				if (templateDocument == null || !copyStandardStylesFromTemplate)
 					return null;
-				Style style = ((Styles)((StylesPart)templateDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Elements<Style>().First(candidate => (string)candidate.StyleId == styleId);
+				Style style = templateDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>().First(candidate => candidate.StyleId == styleId);
 				if (style == null)
 					return null;
 				return (Style)style.Clone();
@@ -30,12 +30,11 @@ namespace ZENTEFEN.Reporting
 		public Styles GeneratePartContent (bool copyStandardStylesFromTemplate, WordprocessingDocument templateDocument)
 		{
 			Styles styles1 = new Styles();
-			((OpenXmlElement)styles1).MCAttributes = new MarkupCompatibilityAttributes()
+			styles1.MCAttributes = new MarkupCompatibilityAttributes()
 			{
-				Ignorable = ((StringValue)"w14")
+				Ignorable = "w14"
 			};
-			Styles styles2 = styles1;
-			StylesGenerator.AddNamespaceDeclarations(styles2);
+			StylesGenerator.AddNamespaceDeclarations(styles1);
 			DocDefaults docDefaults = this.MakeDocDefaults();
 			Style styleStandard = StylesGenerator.FetchStyleFromTemplate("Standard", copyStandardStylesFromTemplate, templateDocument);
 			if (styleStandard == null)
@@ -43,22 +42,16 @@ namespace ZENTEFEN.Reporting
 				styleStandard = new Style()
 				{
 					Type = StyleValues.Paragraph,
-					StyleId = ((StringValue)"Standard"),
-					Default = ((OnOffValue)true)
+					StyleId = "Standard",
+					Default = true
 				};
 				StyleName styleName1 = new StyleName()
 				{
-					Val = ((StringValue)"Normal")
+					Val = "Normal"
 				};
 				PrimaryStyle primaryStyle1 = new PrimaryStyle();
-				((OpenXmlElement)styleStandard).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) styleName1
-				});
-				((OpenXmlElement)styleStandard).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) primaryStyle1
-				});
+				styleStandard.Append(styleName1);
+				styleStandard.Append(primaryStyle1);
 			}
 			Style styleAbsatzStandardschriftart = StylesGenerator.FetchStyleFromTemplate("Absatz-Standardschriftart", copyStandardStylesFromTemplate, templateDocument);
 			if (styleAbsatzStandardschriftart == null)
@@ -66,167 +59,110 @@ namespace ZENTEFEN.Reporting
 				styleAbsatzStandardschriftart = new Style()
 				{
 					Type = StyleValues.Character,
-					StyleId = ((StringValue)"Absatz-Standardschriftart"),
-					Default = ((OnOffValue)true)
+					StyleId = "Absatz-Standardschriftart",
+					Default = true
 				};
 				StyleName styleName2 = new StyleName()
 				{
-					Val = ((StringValue)"Default Paragraph Font")
+					Val = "Default Paragraph Font"
 				};
 				UIPriority uiPriority1 = new UIPriority()
 				{
-					Val = ((Int32Value)1)
+					Val = 1
 				};
 				SemiHidden semiHidden1 = new SemiHidden();
 				UnhideWhenUsed unhideWhenUsed1 = new UnhideWhenUsed();
-				((OpenXmlElement)styleAbsatzStandardschriftart).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) styleName2
-				});
-				((OpenXmlElement)styleAbsatzStandardschriftart).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) uiPriority1
-				});
-				((OpenXmlElement)styleAbsatzStandardschriftart).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) semiHidden1
-				});
-				((OpenXmlElement)styleAbsatzStandardschriftart).Append(new OpenXmlElement[1]
-				{
-					(OpenXmlElement) unhideWhenUsed1
-				});
+				styleAbsatzStandardschriftart.Append(styleName2);
+				styleAbsatzStandardschriftart.Append(uiPriority1);
+				styleAbsatzStandardschriftart.Append(semiHidden1);
+				styleAbsatzStandardschriftart.Append(unhideWhenUsed1);
 			}
 			Style styleNormaleTabelle = new Style()
 			{
 				Type = StyleValues.Table,
-				StyleId = ((StringValue)"NormaleTabelle"),
-				Default = ((OnOffValue)true)
+				StyleId = "NormaleTabelle",
+				Default = true
 			};
 			StyleName styleName3 = new StyleName()
 			{
-				Val = ((StringValue)"Normal Table")
+				Val = "Normal Table"
 			};
 			UIPriority uiPriority2 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			SemiHidden semiHidden2 = new SemiHidden();
 			UnhideWhenUsed unhideWhenUsed2 = new UnhideWhenUsed();
 			StyleTableProperties styleTableProperties1 = new StyleTableProperties();
 			TableIndentation tableIndentation1 = new TableIndentation()
 			{
-				Width = ((Int32Value)0),
+				Width = 0,
 				Type = TableWidthUnitValues.Dxa
 			};
 			TableCellMarginDefault tableCellMarginDefault1 = new TableCellMarginDefault();
 			TopMargin topMargin = new TopMargin();
-			topMargin.Width = ((StringValue)"0");
+			topMargin.Width = "0";
 			topMargin.Type = TableWidthUnitValues.Dxa;
 			TableCellLeftMargin tableCellLeftMargin = new TableCellLeftMargin();
-			tableCellLeftMargin.Width = ((Int16Value)(short)108);
+			tableCellLeftMargin.Width = (short)108;
 			tableCellLeftMargin.Type = TableWidthValues.Dxa;
 			BottomMargin bottomMargin = new BottomMargin();
-			bottomMargin.Width = ((StringValue)"0");
+			bottomMargin.Width = "0";
 			bottomMargin.Type = TableWidthUnitValues.Dxa;
 			TableCellRightMargin tableCellRightMargin = new TableCellRightMargin();
-			tableCellRightMargin.Width = ((Int16Value)(short)108);
+			tableCellRightMargin.Width = (short)108;
 			tableCellRightMargin.Type = TableWidthValues.Dxa;
-			((OpenXmlElement)tableCellMarginDefault1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) topMargin
-			});
-			((OpenXmlElement)tableCellMarginDefault1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellLeftMargin
-			});
-			((OpenXmlElement)tableCellMarginDefault1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) bottomMargin
-			});
-			((OpenXmlElement)tableCellMarginDefault1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellRightMargin
-			});
-			((OpenXmlElement)styleTableProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableIndentation1
-			});
-			((OpenXmlElement)styleTableProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellMarginDefault1
-			});
-			((OpenXmlElement)styleNormaleTabelle).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName3
-			});
-			((OpenXmlElement)styleNormaleTabelle).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority2
-			});
-			((OpenXmlElement)styleNormaleTabelle).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) semiHidden2
-			});
-			((OpenXmlElement)styleNormaleTabelle).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) unhideWhenUsed2
-			});
-			((OpenXmlElement)styleNormaleTabelle).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleTableProperties1
-			});
+			tableCellMarginDefault1.Append(topMargin);
+			tableCellMarginDefault1.Append(tableCellLeftMargin);
+			tableCellMarginDefault1.Append(bottomMargin);
+			tableCellMarginDefault1.Append(tableCellRightMargin);
+			styleTableProperties1.Append(tableIndentation1);
+			styleTableProperties1.Append(tableCellMarginDefault1);
+			styleNormaleTabelle.Append(styleName3);
+			styleNormaleTabelle.Append(uiPriority2);
+			styleNormaleTabelle.Append(semiHidden2);
+			styleNormaleTabelle.Append(unhideWhenUsed2);
+			styleNormaleTabelle.Append(styleTableProperties1);
 			Style styleKeineListe = new Style()
 			{
 				Type = StyleValues.Numbering,
-				StyleId = ((StringValue)"KeineListe"),
-				Default = ((OnOffValue)true)
+				StyleId = "KeineListe",
+				Default = true
 			};
 			StyleName styleName4 = new StyleName()
 			{
-				Val = ((StringValue)"No List")
+				Val = "No List"
 			};
 			UIPriority uiPriority3 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			SemiHidden semiHidden3 = new SemiHidden();
 			UnhideWhenUsed unhideWhenUsed3 = new UnhideWhenUsed();
-			((OpenXmlElement)styleKeineListe).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName4
-			});
-			((OpenXmlElement)styleKeineListe).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority3
-			});
-			((OpenXmlElement)styleKeineListe).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) semiHidden3
-			});
-			((OpenXmlElement)styleKeineListe).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) unhideWhenUsed3
-			});
+			styleKeineListe.Append(styleName4);
+			styleKeineListe.Append(uiPriority3);
+			styleKeineListe.Append(semiHidden3);
+			styleKeineListe.Append(unhideWhenUsed3);
 			Style styleKopfzeile = new Style()
 			{
 				Type = StyleValues.Paragraph,
-				StyleId = ((StringValue)"Kopfzeile")
+				StyleId = "Kopfzeile"
 			};
 			StyleName styleName5 = new StyleName()
 			{
-				Val = ((StringValue)"header")
+				Val = "header"
 			};
 			BasedOn basedOn1 = new BasedOn();
-			((String253Type)basedOn1).Val = ((StringValue)"Standard");
+			basedOn1.Val = "Standard";
 			LinkedStyle linkedStyle1 = new LinkedStyle();
-			((String253Type)linkedStyle1).Val = ((StringValue)"KopfzeileZchn");
+			linkedStyle1.Val = "KopfzeileZchn";
 			UIPriority uiPriority4 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			UnhideWhenUsed unhideWhenUsed4 = new UnhideWhenUsed();
 			Rsid rsid1 = new Rsid();
-			((LongHexNumberType)rsid1).Val = ((HexBinaryValue)"00AD3190");
+			rsid1.Val = "00AD3190";
 			StyleParagraphProperties styleParagraphProperties1 = new StyleParagraphProperties();
 			Tabs tabs1 = new Tabs();
 			TabStop tabStop1 = new TabStop()
@@ -234,112 +170,67 @@ namespace ZENTEFEN.Reporting
 				Val = TabStopValues.Right,
 				Position = this.TextWidthInTwips
 			};
-			((OpenXmlElement)tabs1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tabStop1
-			});
+			tabs1.Append(tabStop1);
 			SpacingBetweenLines spacingBetweenLines1 = new SpacingBetweenLines()
 			{
-				After = ((StringValue)"0"),
-				Line = ((StringValue)"240"),
+				After = "0",
+				Line = "240",
 				LineRule = LineSpacingRuleValues.Auto
 			};
-			((OpenXmlElement)styleParagraphProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tabs1
-			});
-			((OpenXmlElement)styleParagraphProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) spacingBetweenLines1
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName5
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn1
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle1
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority4
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) unhideWhenUsed4
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid1
-			});
-			((OpenXmlElement)styleKopfzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleParagraphProperties1
-			});
+			styleParagraphProperties1.Append(tabs1);
+			styleParagraphProperties1.Append(spacingBetweenLines1);
+			styleKopfzeile.Append(styleName5);
+			styleKopfzeile.Append(basedOn1);
+			styleKopfzeile.Append(linkedStyle1);
+			styleKopfzeile.Append(uiPriority4);
+			styleKopfzeile.Append(unhideWhenUsed4);
+			styleKopfzeile.Append(rsid1);
+			styleKopfzeile.Append(styleParagraphProperties1);
 			Style styleKopfzeileZchn = new Style()
 			{
 				Type = StyleValues.Character,
-				StyleId = ((StringValue)"KopfzeileZchn"),
-				CustomStyle = ((OnOffValue)true)
+				StyleId = "KopfzeileZchn",
+				CustomStyle = true
 			};
 			StyleName styleName6 = new StyleName()
 			{
-				Val = ((StringValue)"Kopfzeile Zchn")
+				Val = "Kopfzeile Zchn"
 			};
 			BasedOn basedOn2 = new BasedOn();
-			((String253Type)basedOn2).Val = ((StringValue)"Absatz-Standardschriftart");
+			basedOn2.Val = "Absatz-Standardschriftart";
 			LinkedStyle linkedStyle2 = new LinkedStyle();
-			((String253Type)linkedStyle2).Val = ((StringValue)"Kopfzeile");
+			linkedStyle2.Val = "Kopfzeile";
 			UIPriority uiPriority5 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			Rsid rsid2 = new Rsid();
-			((LongHexNumberType)rsid2).Val = ((HexBinaryValue)"00AD3190");
-			((OpenXmlElement)styleKopfzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName6
-			});
-			((OpenXmlElement)styleKopfzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn2
-			});
-			((OpenXmlElement)styleKopfzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle2
-			});
-			((OpenXmlElement)styleKopfzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority5
-			});
-			((OpenXmlElement)styleKopfzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid2
-			});
+			rsid2.Val = "00AD3190";
+			styleKopfzeileZchn.Append(styleName6);
+			styleKopfzeileZchn.Append(basedOn2);
+			styleKopfzeileZchn.Append(linkedStyle2);
+			styleKopfzeileZchn.Append(uiPriority5);
+			styleKopfzeileZchn.Append(rsid2);
 			Style styleFuzeile = new Style()
 			{
 				Type = StyleValues.Paragraph,
-				StyleId = ((StringValue)"Fuzeile")
+				StyleId = "Fuzeile"
 			};
 			StyleName styleName7 = new StyleName()
 			{
-				Val = ((StringValue)"footer")
+				Val = "footer"
 			};
 			BasedOn basedOn3 = new BasedOn();
-			((String253Type)basedOn3).Val = ((StringValue)"Standard");
+			basedOn3.Val = "Standard";
 			LinkedStyle linkedStyle3 = new LinkedStyle();
-			((String253Type)linkedStyle3).Val = ((StringValue)"FuzeileZchn");
+			linkedStyle3.Val = "FuzeileZchn";
 			UIPriority uiPriority6 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			UnhideWhenUsed unhideWhenUsed5 = new UnhideWhenUsed();
 			Rsid rsid3 = new Rsid();
-			((LongHexNumberType)rsid3).Val = ((HexBinaryValue)"00AD3190");
+			rsid3.Val = "00AD3190";
 			StyleParagraphProperties styleParagraphProperties2 = new StyleParagraphProperties();
 			Tabs tabs2 = new Tabs();
 			TabStop tabStop2 = new TabStop()
@@ -347,470 +238,260 @@ namespace ZENTEFEN.Reporting
 				Val = TabStopValues.Right,
 				Position = this.TextWidthInTwips
 			};
-			((OpenXmlElement)tabs2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tabStop2
-			});
+			tabs2.Append(tabStop2);
 			SpacingBetweenLines spacingBetweenLines2 = new SpacingBetweenLines()
 			{
-				After = ((StringValue)"0"),
-				Line = ((StringValue)"240"),
+				After = "0",
+				Line = "240",
 				LineRule = LineSpacingRuleValues.Auto
 			};
-			((OpenXmlElement)styleParagraphProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tabs2
-			});
-			((OpenXmlElement)styleParagraphProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) spacingBetweenLines2
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName7
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn3
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle3
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority6
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) unhideWhenUsed5
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid3
-			});
-			((OpenXmlElement)styleFuzeile).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleParagraphProperties2
-			});
+			styleParagraphProperties2.Append(tabs2);
+			styleParagraphProperties2.Append(spacingBetweenLines2);
+			styleFuzeile.Append(styleName7);
+			styleFuzeile.Append(basedOn3);
+			styleFuzeile.Append(linkedStyle3);
+			styleFuzeile.Append(uiPriority6);
+			styleFuzeile.Append(unhideWhenUsed5);
+			styleFuzeile.Append(rsid3);
+			styleFuzeile.Append(styleParagraphProperties2);
 			Style styleFuzeileZchn = new Style()
 			{
 				Type = StyleValues.Character,
-				StyleId = ((StringValue)"FuzeileZchn"),
-				CustomStyle = ((OnOffValue)true)
+				StyleId = "FuzeileZchn",
+				CustomStyle = true
 			};
 			StyleName styleName8 = new StyleName()
 			{
-				Val = ((StringValue)"Fußzeile Zchn")
+				Val = "Fußzeile Zchn"
 			};
 			BasedOn basedOn4 = new BasedOn();
-			((String253Type)basedOn4).Val = ((StringValue)"Absatz-Standardschriftart");
+			basedOn4.Val = "Absatz-Standardschriftart";
 			LinkedStyle linkedStyle4 = new LinkedStyle();
-			((String253Type)linkedStyle4).Val = ((StringValue)"Fuzeile");
+			linkedStyle4.Val = "Fuzeile";
 			UIPriority uiPriority7 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			Rsid rsid4 = new Rsid();
-			((LongHexNumberType)rsid4).Val = ((HexBinaryValue)"00AD3190");
-			((OpenXmlElement)styleFuzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName8
-			});
-			((OpenXmlElement)styleFuzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn4
-			});
-			((OpenXmlElement)styleFuzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle4
-			});
-			((OpenXmlElement)styleFuzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority7
-			});
-			((OpenXmlElement)styleFuzeileZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid4
-			});
+			rsid4.Val = "00AD3190";
+			styleFuzeileZchn.Append(styleName8);
+			styleFuzeileZchn.Append(basedOn4);
+			styleFuzeileZchn.Append(linkedStyle4);
+			styleFuzeileZchn.Append(uiPriority7);
+			styleFuzeileZchn.Append(rsid4);
 			Style styleSprechblasentext = new Style()
 			{
 				Type = StyleValues.Paragraph,
-				StyleId = ((StringValue)"Sprechblasentext")
+				StyleId = "Sprechblasentext"
 			};
 			StyleName styleName9 = new StyleName()
 			{
-				Val = ((StringValue)"Balloon Text")
+				Val = "Balloon Text"
 			};
 			BasedOn basedOn5 = new BasedOn();
-			((String253Type)basedOn5).Val = ((StringValue)"Standard");
+			basedOn5.Val = "Standard";
 			LinkedStyle linkedStyle5 = new LinkedStyle();
-			((String253Type)linkedStyle5).Val = ((StringValue)"SprechblasentextZchn");
+			linkedStyle5.Val = "SprechblasentextZchn";
 			UIPriority uiPriority8 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			SemiHidden semiHidden4 = new SemiHidden();
 			UnhideWhenUsed unhideWhenUsed6 = new UnhideWhenUsed();
 			Rsid rsid5 = new Rsid();
-			((LongHexNumberType)rsid5).Val = ((HexBinaryValue)"00AD3190");
+			rsid5.Val = "00AD3190";
 			StyleParagraphProperties styleParagraphProperties3 = new StyleParagraphProperties();
 			SpacingBetweenLines spacingBetweenLines3 = new SpacingBetweenLines()
 			{
-				After = ((StringValue)"0"),
-				Line = ((StringValue)"240"),
+				After = "0",
+				Line = "240",
 				LineRule = LineSpacingRuleValues.Auto
 			};
-			((OpenXmlElement)styleParagraphProperties3).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) spacingBetweenLines3
-			});
+			styleParagraphProperties3.Append(spacingBetweenLines3);
 			StyleRunProperties styleRunProperties1 = new StyleRunProperties();
 			RunFonts runFonts1 = new RunFonts()
 			{
-				Ascii = ((StringValue)"Tahoma"),
-				HighAnsi = ((StringValue)"Tahoma"),
-				ComplexScript = ((StringValue)"Tahoma")
+				Ascii = "Tahoma",
+				HighAnsi = "Tahoma",
+				ComplexScript = "Tahoma"
 			};
 			FontSize fontSize1 = new FontSize();
-			((HpsMeasureType)fontSize1).Val = ((StringValue)"16");
+			fontSize1.Val = "16";
 			FontSizeComplexScript fontSizeComplexScript1 = new FontSizeComplexScript();
-			((HpsMeasureType)fontSizeComplexScript1).Val = ((StringValue)"16");
-			((OpenXmlElement)styleRunProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) runFonts1
-			});
-			((OpenXmlElement)styleRunProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) fontSize1
-			});
-			((OpenXmlElement)styleRunProperties1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) fontSizeComplexScript1
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName9
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn5
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle5
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority8
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) semiHidden4
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) unhideWhenUsed6
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid5
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleParagraphProperties3
-			});
-			((OpenXmlElement)styleSprechblasentext).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleRunProperties1
-			});
+			fontSizeComplexScript1.Val = "16";
+			styleRunProperties1.Append(runFonts1);
+			styleRunProperties1.Append(fontSize1);
+			styleRunProperties1.Append(fontSizeComplexScript1);
+			styleSprechblasentext.Append(styleName9);
+			styleSprechblasentext.Append(basedOn5);
+			styleSprechblasentext.Append(linkedStyle5);
+			styleSprechblasentext.Append(uiPriority8);
+			styleSprechblasentext.Append(semiHidden4);
+			styleSprechblasentext.Append(unhideWhenUsed6);
+			styleSprechblasentext.Append(rsid5);
+			styleSprechblasentext.Append(styleParagraphProperties3);
+			styleSprechblasentext.Append(styleRunProperties1);
 			Style styleSprechblasentextZchn = new Style()
 			{
 				Type = StyleValues.Character,
-				StyleId = ((StringValue)"SprechblasentextZchn"),
-				CustomStyle = ((OnOffValue)true)
+				StyleId = "SprechblasentextZchn",
+				CustomStyle = true
 			};
 			StyleName styleName10 = new StyleName()
 			{
-				Val = ((StringValue)"Sprechblasentext Zchn")
+				Val = "Sprechblasentext Zchn"
 			};
 			BasedOn basedOn6 = new BasedOn();
-			((String253Type)basedOn6).Val = ((StringValue)"Absatz-Standardschriftart");
+			basedOn6.Val = "Absatz-Standardschriftart";
 			LinkedStyle linkedStyle6 = new LinkedStyle();
-			((String253Type)linkedStyle6).Val = ((StringValue)"Sprechblasentext");
+			linkedStyle6.Val = "Sprechblasentext";
 			UIPriority uiPriority9 = new UIPriority()
 			{
-				Val = ((Int32Value)99)
+				Val = 99
 			};
 			SemiHidden semiHidden5 = new SemiHidden();
 			Rsid rsid6 = new Rsid();
-			((LongHexNumberType)rsid6).Val = ((HexBinaryValue)"00AD3190");
+			rsid6.Val = "00AD3190";
 			StyleRunProperties styleRunProperties2 = new StyleRunProperties();
 			RunFonts runFonts2 = new RunFonts()
 			{
-				Ascii = ((StringValue)"Tahoma"),
-				HighAnsi = ((StringValue)"Tahoma"),
-				ComplexScript = ((StringValue)"Tahoma")
+				Ascii = "Tahoma",
+				HighAnsi = "Tahoma",
+				ComplexScript = "Tahoma"
 			};
 			FontSize fontSize2 = new FontSize();
-			((HpsMeasureType)fontSize2).Val = ((StringValue)"16");
+			fontSize2.Val = "16";
 			FontSizeComplexScript fontSizeComplexScript2 = new FontSizeComplexScript();
-			((HpsMeasureType)fontSizeComplexScript2).Val = ((StringValue)"16");
-			((OpenXmlElement)styleRunProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) runFonts2
-			});
-			((OpenXmlElement)styleRunProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) fontSize2
-			});
-			((OpenXmlElement)styleRunProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) fontSizeComplexScript2
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName10
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn6
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) linkedStyle6
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority9
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) semiHidden5
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid6
-			});
-			((OpenXmlElement)styleSprechblasentextZchn).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleRunProperties2
-			});
+			fontSizeComplexScript2.Val = "16";
+			styleRunProperties2.Append(runFonts2);
+			styleRunProperties2.Append(fontSize2);
+			styleRunProperties2.Append(fontSizeComplexScript2);
+			styleSprechblasentextZchn.Append(styleName10);
+			styleSprechblasentextZchn.Append(basedOn6);
+			styleSprechblasentextZchn.Append(linkedStyle6);
+			styleSprechblasentextZchn.Append(uiPriority9);
+			styleSprechblasentextZchn.Append(semiHidden5);
+			styleSprechblasentextZchn.Append(rsid6);
+			styleSprechblasentextZchn.Append(styleRunProperties2);
 			Style styleTabellenraster = new Style()
 			{
 				Type = StyleValues.Table,
-				StyleId = ((StringValue)"Tabellenraster")
+				StyleId = "Tabellenraster"
 			};
 			StyleName styleName11 = new StyleName()
 			{
-				Val = ((StringValue)"Table Grid")
+				Val = "Table Grid"
 			};
 			BasedOn basedOn7 = new BasedOn();
-			((String253Type)basedOn7).Val = ((StringValue)"NormaleTabelle");
+			basedOn7.Val = "NormaleTabelle";
 			UIPriority uiPriority10 = new UIPriority()
 			{
-				Val = ((Int32Value)59)
+				Val = 59
 			};
 			Rsid rsid7 = new Rsid();
-			((LongHexNumberType)rsid7).Val = ((HexBinaryValue)"00AD3190");
+			rsid7.Val = "00AD3190";
 			StyleParagraphProperties styleParagraphProperties4 = new StyleParagraphProperties();
 			SpacingBetweenLines spacingBetweenLines4 = new SpacingBetweenLines()
 			{
-				After = ((StringValue)"0"),
-				Line = ((StringValue)"240"),
+				After = "0",
+				Line = "240",
 				LineRule = LineSpacingRuleValues.Auto
 			};
-			((OpenXmlElement)styleParagraphProperties4).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) spacingBetweenLines4
-			});
+			styleParagraphProperties4.Append(spacingBetweenLines4);
 			StyleTableProperties styleTableProperties2 = new StyleTableProperties();
 			TableIndentation tableIndentation2 = new TableIndentation()
 			{
-				Width = ((Int32Value)0),
+				Width = 0,
 				Type = TableWidthUnitValues.Dxa
 			};
 			TableBorders tableBorders1 = new TableBorders();
 			TopBorder topBorder1 = new TopBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
 			LeftBorder leftBorder1 = new LeftBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
 			BottomBorder bottomBorder1 = new BottomBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
 			RightBorder rightBorder1 = new RightBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
 			InsideHorizontalBorder insideHorizontalBorder1 = new InsideHorizontalBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
 			InsideVerticalBorder insideVerticalBorder1 = new InsideVerticalBorder()
 			{
 				Val = BorderValues.Single,
-				Color = ((StringValue)"auto"),
-				Size = ((UInt32Value)4U),
-				Space = ((UInt32Value)0U)
+				Color = "auto",
+				Size = 4U,
+				Space = 0U
 			};
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) topBorder1
-			});
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) leftBorder1
-			});
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) bottomBorder1
-			});
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rightBorder1
-			});
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) insideHorizontalBorder1
-			});
-			((OpenXmlElement)tableBorders1).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) insideVerticalBorder1
-			});
+			tableBorders1.Append(topBorder1);
+			tableBorders1.Append(leftBorder1);
+			tableBorders1.Append(bottomBorder1);
+			tableBorders1.Append(rightBorder1);
+			tableBorders1.Append(insideHorizontalBorder1);
+			tableBorders1.Append(insideVerticalBorder1);
 			TableCellMarginDefault tableCellMarginDefault2 = new TableCellMarginDefault();
 			TopMargin topMargin1 = new TopMargin();
-			topMargin1.Width = ((StringValue)"0");
+			topMargin1.Width = "0";
 			topMargin1.Type = TableWidthUnitValues.Dxa;
 			TableCellLeftMargin tableCellLeftMargin1 = new TableCellLeftMargin();
-			tableCellLeftMargin1.Width = ((Int16Value)(short)108);
+			tableCellLeftMargin1.Width = (short)108;
 			tableCellLeftMargin1.Type = TableWidthValues.Dxa;
 			BottomMargin bottomMargin1 = new BottomMargin();
-			bottomMargin1.Width = ((StringValue)"0");
+			bottomMargin1.Width = "0";
 			bottomMargin1.Type = TableWidthUnitValues.Dxa;
 			TableCellRightMargin tableCellRightMargin1 = new TableCellRightMargin();
-			tableCellRightMargin1.Width = ((Int16Value)(short)108);
+			tableCellRightMargin1.Width = (short)108;
 			tableCellRightMargin1.Type = TableWidthValues.Dxa;
-			((OpenXmlElement)tableCellMarginDefault2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) topMargin1
-			});
-			((OpenXmlElement)tableCellMarginDefault2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellLeftMargin1
-			});
-			((OpenXmlElement)tableCellMarginDefault2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) bottomMargin1
-			});
-			((OpenXmlElement)tableCellMarginDefault2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellRightMargin1
-			});
-			((OpenXmlElement)styleTableProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableIndentation2
-			});
-			((OpenXmlElement)styleTableProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableBorders1
-			});
-			((OpenXmlElement)styleTableProperties2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) tableCellMarginDefault2
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleName11
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) basedOn7
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) uiPriority10
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) rsid7
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleParagraphProperties4
-			});
-			((OpenXmlElement)styleTabellenraster).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleTableProperties2
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) docDefaults
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleStandard
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleAbsatzStandardschriftart
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleNormaleTabelle
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleKeineListe
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleKopfzeile
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleKopfzeileZchn
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleFuzeile
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleFuzeileZchn
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleSprechblasentext
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleSprechblasentextZchn
-			});
-			((OpenXmlElement)styles2).Append(new OpenXmlElement[1]
-			{
-				(OpenXmlElement) styleTabellenraster
-			});
-			return styles2;
+			tableCellMarginDefault2.Append(topMargin1);
+			tableCellMarginDefault2.Append(tableCellLeftMargin1);
+			tableCellMarginDefault2.Append(bottomMargin1);
+			tableCellMarginDefault2.Append(tableCellRightMargin1);
+			styleTableProperties2.Append(tableIndentation2);
+			styleTableProperties2.Append(tableBorders1);
+			styleTableProperties2.Append(tableCellMarginDefault2);
+			styleTabellenraster.Append(styleName11);
+			styleTabellenraster.Append(basedOn7);
+			styleTabellenraster.Append(uiPriority10);
+			styleTabellenraster.Append(rsid7);
+			styleTabellenraster.Append(styleParagraphProperties4);
+			styleTabellenraster.Append(styleTableProperties2);
+			styles1.Append(docDefaults);
+			styles1.Append(styleStandard);
+			styles1.Append(styleAbsatzStandardschriftart);
+			styles1.Append(styleNormaleTabelle);
+			styles1.Append(styleKeineListe);
+			styles1.Append(styleKopfzeile);
+			styles1.Append(styleKopfzeileZchn);
+			styles1.Append(styleFuzeile);
+			styles1.Append(styleFuzeileZchn);
+			styles1.Append(styleSprechblasentext);
+			styles1.Append(styleSprechblasentextZchn);
+			styles1.Append(styleTabellenraster);
+			return styles1;
 		}
 
 		private DocDefaults MakeDocDefaults ()
@@ -853,10 +534,10 @@ namespace ZENTEFEN.Reporting
 
 		private static void AddNamespaceDeclarations (Styles styles1)
 		{
-			((OpenXmlElement)styles1).AddNamespaceDeclaration("mc", "http://schemas.openxmlformats.org/markup-compatibility/2006");
-			((OpenXmlElement)styles1).AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
-			((OpenXmlElement)styles1).AddNamespaceDeclaration("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
-			((OpenXmlElement)styles1).AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
+			styles1.AddNamespaceDeclaration("mc", "http://schemas.openxmlformats.org/markup-compatibility/2006");
+			styles1.AddNamespaceDeclaration("r", "http://schemas.openxmlformats.org/officeDocument/2006/relationships");
+			styles1.AddNamespaceDeclaration("w", "http://schemas.openxmlformats.org/wordprocessingml/2006/main");
+			styles1.AddNamespaceDeclaration("w14", "http://schemas.microsoft.com/office/word/2010/wordml");
 		}
 	}
 }
