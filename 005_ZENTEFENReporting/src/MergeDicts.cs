@@ -32,16 +32,16 @@ public sealed class MergeDicts
 	public MergeDicts(WordprocessingDocument outputDocument)
 	{
 		MaxNumberingInstanceIdInOutputDocument = 1;
-		foreach (NumberingInstance item in ((OpenXmlElement)outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).Elements<NumberingInstance>())
+		foreach (NumberingInstance numberingInstance in outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<NumberingInstance>())
 		{
-			MaxNumberingInstanceIdInOutputDocument = Math.Max(MaxNumberingInstanceIdInOutputDocument, ((OpenXmlSimpleValue<int>)(object)item.NumberID).Value);
+			MaxNumberingInstanceIdInOutputDocument = Math.Max(MaxNumberingInstanceIdInOutputDocument, numberingInstance.NumberID.Value);
 		}
 		MaxAbstractNumberingIdInOutputDocument = 0;
-		foreach (AbstractNum item2 in ((OpenXmlElement)outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).Elements<AbstractNum>())
+		foreach (AbstractNum abstractNum in outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<AbstractNum>())
 		{
-			MaxAbstractNumberingIdInOutputDocument = Math.Max(MaxAbstractNumberingIdInOutputDocument, ((OpenXmlSimpleValue<int>)(object)item2.AbstractNumberId).Value);
+			MaxAbstractNumberingIdInOutputDocument = Math.Max(MaxAbstractNumberingIdInOutputDocument, abstractNum.AbstractNumberId.Value);
 		}
-		new List<Style>(((OpenXmlElement)((StylesPart)(object)outputDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Elements<Style>()).ForEach(delegate(Style style)
+		new List<Style>(outputDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>()).ForEach(delegate(Style style)
 		{
 			StyleMap[style.StyleId.Value] = true;
 		});

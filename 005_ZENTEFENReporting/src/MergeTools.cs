@@ -33,33 +33,29 @@ public static class MergeTools
 
 	public static void CopyImages(WordprocessingDocument template, OpenXmlElement clonedElement, StringIdSupplier partIdSupplier, UintIdSupplier imageIdSupplier, WordprocessingDocument _outputDocument)
 	{
-		foreach (OpenXmlElement item in new List<OpenXmlElement>((IEnumerable<OpenXmlElement>)clonedElement.ChildElements))
+		foreach (OpenXmlElement item in new List<OpenXmlElement>(clonedElement.ChildElements))
 		{
 			if (item is Blip)
 			{
 				Blip blip = item as Blip;
-				string text = (string)blip.Embed;
 				string newId = partIdSupplier.NewId(_outputDocument.MainDocumentPart);
-				OpenXmlPart partById = ((OpenXmlPartContainer)template.MainDocumentPart).GetPartById(text);
-				((OpenXmlPartContainer)_outputDocument.MainDocumentPart).AddPart<OpenXmlPart>(partById, newId);
-				blip.Embed = (StringValue)newId;
+				_outputDocument.MainDocumentPart.AddPart(template.MainDocumentPart.GetPartById(blip.Embed), newId);
+				blip.Embed = newId;
 			}
 			else if (item is DocProperties)
 			{
-				(item as DocProperties).Id = (UInt32Value)imageIdSupplier.NewId();
+				(item as DocProperties).Id = imageIdSupplier.NewId();
 			}
 			else if (item is Shape)
 			{
-				(item as Shape).Id = (StringValue)("Grafik " + imageIdSupplier.NewId());
+				(item as Shape).Id = "Grafik " + imageIdSupplier.NewId();
 			}
 			else if (item is ImageData)
 			{
 				ImageData imageData = item as ImageData;
-				string text2 = (string)imageData.RelationshipId;
-				string newId2 = partIdSupplier.NewId(_outputDocument.MainDocumentPart);
-				OpenXmlPart partById2 = ((OpenXmlPartContainer)template.MainDocumentPart).GetPartById(text2);
-				((OpenXmlPartContainer)_outputDocument.MainDocumentPart).AddPart<OpenXmlPart>(partById2, newId2);
-				imageData.RelationshipId = (StringValue)newId2;
+				string newId = partIdSupplier.NewId(_outputDocument.MainDocumentPart);
+				_outputDocument.MainDocumentPart.AddPart(template.MainDocumentPart.GetPartById(imageData.RelationshipId), newId);
+				imageData.RelationshipId = newId;
 			}
 			CopyImages(template, item, partIdSupplier, imageIdSupplier, _outputDocument);
 		}
@@ -75,10 +71,10 @@ public static class MergeTools
 			}
 			try
 			{
-				HyperlinkRelationship hyperlinkRelationship = Enumerable.First<HyperlinkRelationship>(((OpenXmlPartContainer)importDocument.MainDocumentPart).HyperlinkRelationships, (HyperlinkRelationship relationship) => relationship.Id == (string)hyperlink.Id);
+				HyperlinkRelationship hyperlinkRelationship = importDocument.MainDocumentPart.HyperlinkRelationships.First(relationship => relationship.Id == hyperlink.Id);
 				string newId = partIdSuppplier.NewId(outputDocument.MainDocumentPart);
-				((OpenXmlPartContainer)outputDocument.MainDocumentPart).AddHyperlinkRelationship(((ReferenceRelationship)hyperlinkRelationship).Uri, ((ReferenceRelationship)hyperlinkRelationship).IsExternal, newId);
-				hyperlink.Id = (StringValue)newId;
+				outputDocument.MainDocumentPart.AddHyperlinkRelationship(hyperlinkRelationship.Uri, hyperlinkRelationship.IsExternal, newId);
+				hyperlink.Id = newId;
 			}
 			catch (InvalidOperationException)
 			{
@@ -93,7 +89,7 @@ public static class MergeTools
 		{
 			list.Add(openXmlElement);
 		}
-		list.AddRange((IEnumerable<OpenXmlElement>)openXmlElement.Descendants<Hyperlink>());
+		list.AddRange(openXmlElement.Descendants<Hyperlink>());
 		return list;
 	}
 
@@ -104,25 +100,23 @@ public static class MergeTools
 			if (item is BookmarkStart)
 			{
 				BookmarkStart bookmarkStart = item as BookmarkStart;
-				uint key = uint.Parse((string)bookmarkStart.Id);
-				string key2 = (string)bookmarkStart.Name;
-				uint num = dicts.BookmarkIdSupplier.NewId();
-				string text = "bookmarkName" + dicts.BookmarkNameSupplier.NewId();
-				dicts.BookmarkIdMap[key] = num;
-				dicts.BookmarkNameMap[key2] = text;
-				bookmarkStart.Id = (StringValue)num.ToString();
-				bookmarkStart.Name = (StringValue)text;
+				uint newId = dicts.BookmarkIdSupplier.NewId();
+				string newName = "bookmarkName" + dicts.BookmarkNameSupplier.NewId();
+				dicts.BookmarkIdMap[uint.Parse(bookmarkStart.Id)] = newId;
+				dicts.BookmarkNameMap[bookmarkStart.Name] = newName;
+				bookmarkStart.Id = newId.ToString();
+				bookmarkStart.Name = newName;
 				continue;
 			}
 			if (!(item is BookmarkEnd))
 			{
 				continue;
 			}
-			BookmarkEnd obj = item as BookmarkEnd;
-			uint key3 = uint.Parse((string)((MarkupRangeType)obj).Id);
-			if (dicts.BookmarkIdMap.ContainsKey(key3))
+			BookmarkEnd bookmarkEnd = item as BookmarkEnd;
+			uint oldId = uint.Parse(bookmarkEnd.Id);
+			if (dicts.BookmarkIdMap.ContainsKey(oldId))
 			{
-				((MarkupRangeType)obj).Id = (StringValue)dicts.BookmarkIdMap[key3].ToString();
+				bookmarkEnd.Id = dicts.BookmarkIdMap[oldId].ToString();
 			}
 		}
 	}
@@ -138,17 +132,14 @@ public static class MergeTools
 		{
 			list.Add(openXmlElement);
 		}
-		list.AddRange((IEnumerable<OpenXmlElement>)openXmlElement.Descendants<BookmarkStart>());
-		list.AddRange((IEnumerable<OpenXmlElement>)openXmlElement.Descendants<BookmarkEnd>());
+		list.AddRange(openXmlElement.Descendants<BookmarkStart>());
+		list.AddRange(openXmlElement.Descendants<BookmarkEnd>());
 		return list;
 	}
 
 	public static void AdjustSectionProperties(OpenXmlElement clonedElement)
 	{
-		Enumerable.ToList<HeaderFooterReferenceType>(clonedElement.Descendants<HeaderFooterReferenceType>()).ForEach(delegate(HeaderFooterReferenceType type)
-		{
-			((OpenXmlElement)(object)type).Remove();
-		});
+		clonedElement.Descendants<HeaderFooterReferenceType>().ToList().ForEach(type => type.Remove());
 	}
 
 	public static void CopyUsedStyles(WordprocessingDocument importDocument, OpenXmlElement clonedElement, MergeDicts dicts, WordprocessingDocument outputDocument)
@@ -158,30 +149,26 @@ public static class MergeTools
 			Paragraph paragraph = clonedElement as Paragraph;
 			if (paragraph.ParagraphProperties != null && paragraph.ParagraphProperties.ParagraphStyleId != null)
 			{
-				string text = (string)((StringType)paragraph.ParagraphProperties.ParagraphStyleId).Val;
-				CopyStyleIfNew(dicts, text, importDocument, outputDocument);
+				CopyStyleIfNew(dicts, paragraph.ParagraphProperties.ParagraphStyleId.Val, importDocument, outputDocument);
 			}
-			foreach (RunStyle item in ((OpenXmlElement)paragraph).Descendants<RunStyle>())
+			foreach (RunStyle runStyle in paragraph.Descendants<RunStyle>())
 			{
-				CopyStyleIfNew(dicts, (string)((String253Type)item).Val, importDocument, outputDocument);
+				CopyStyleIfNew(dicts, runStyle.Val, importDocument, outputDocument);
 			}
+			foreach (ParagraphStyleId paragraphStyleId in paragraph.Descendants<ParagraphStyleId>())
 			{
-				foreach (ParagraphStyleId item2 in ((OpenXmlElement)paragraph).Descendants<ParagraphStyleId>())
-				{
-					CopyStyleIfNew(dicts, (string)((StringType)item2).Val, importDocument, outputDocument);
-				}
-				return;
+				CopyStyleIfNew(dicts, paragraphStyleId.Val, importDocument, outputDocument);
 			}
+			return;
 		}
 		if (!(clonedElement is Table))
 		{
 			return;
 		}
-		TableProperties val = Enumerable.First<TableProperties>(((OpenXmlElement)(clonedElement as Table)).Elements<TableProperties>());
-		if (val != null && val.TableStyle != null && (object)((String253Type)val.TableStyle).Val != null)
+		TableProperties tableProperties = (clonedElement as Table).Elements<TableProperties>().First();
+		if (tableProperties != null && tableProperties.TableStyle != null && tableProperties.TableStyle.Val != null)
 		{
-			string value = ((String253Type)val.TableStyle).Val.Value;
-			CopyStyleIfNew(dicts, value, importDocument, outputDocument);
+			CopyStyleIfNew(dicts, tableProperties.TableStyle.Val.Value, importDocument, outputDocument);
 		}
 	}
 
@@ -193,16 +180,16 @@ public static class MergeTools
 		}
 		try
 		{
-			Style copiedStyle = (Style)(object)((OpenXmlElement)Enumerable.First<Style>(((OpenXmlElement)((StylesPart)importDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Elements<Style>(), (Style style) => (string)style.StyleId == styleId)).Clone();
-			((OpenXmlElement)((StylesPart)outputDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Append(new OpenXmlElement[1] { copiedStyle });
+			Style copiedStyle = (Style)importDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>().First(style => style.StyleId == styleId).Clone();
+			outputDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Append(copiedStyle);
 			dicts.StyleMap[styleId] = true;
-			if (copiedStyle.LinkedStyle != null && (object)((String253Type)copiedStyle.LinkedStyle).Val != null)
+			if (copiedStyle.LinkedStyle != null && copiedStyle.LinkedStyle.Val != null)
 			{
-				string linkedStyleId = (string)((String253Type)copiedStyle.LinkedStyle).Val;
+				string linkedStyleId = copiedStyle.LinkedStyle.Val;
 				if (!dicts.StyleMap.ContainsKey(linkedStyleId))
 				{
-					Style linkedStyle = (Style)(object)((OpenXmlElement)Enumerable.First<Style>(((OpenXmlElement)((StylesPart)importDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Elements<Style>(), (Style style) => (string)style.StyleId == linkedStyleId)).Clone();
-					((OpenXmlElement)((StylesPart)outputDocument.MainDocumentPart.StyleDefinitionsPart).Styles).Append(new OpenXmlElement[1] { linkedStyle });
+					Style linkedStyle = (Style)importDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Elements<Style>().First(style => style.StyleId == linkedStyleId).Clone();
+					outputDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Append(linkedStyle);
 					dicts.StyleMap[linkedStyleId] = true;
 				}
 			}
@@ -219,15 +206,15 @@ public static class MergeTools
 		{
 			return;
 		}
-		int value = ((OpenXmlSimpleValue<int>)(object)((NonNegativeDecimalNumberType)paragraph.ParagraphProperties.NumberingProperties.NumberingId).Val).Value;
-		if (value == 0)
+		int numberingId = paragraph.ParagraphProperties.NumberingProperties.NumberingId.Val.Value;
+		if (numberingId == 0)
 		{
 			return;
 		}
 		NumberingInstance numberingInstance = null;
-		foreach (NumberingInstance item in ((OpenXmlElement)importDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).Elements<NumberingInstance>())
+		foreach (NumberingInstance item in importDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<NumberingInstance>())
 		{
-			if (((OpenXmlSimpleValue<int>)(object)item.NumberID).Value == value)
+			if (item.NumberID.Value == numberingId)
 			{
 				numberingInstance = item;
 			}
@@ -236,62 +223,62 @@ public static class MergeTools
 		{
 			return;
 		}
-		if (!dicts.NumberingInstanceMap.ContainsKey(value))
+		if (!dicts.NumberingInstanceMap.ContainsKey(numberingId))
 		{
-			NumberingInstance numberingInstance2 = (NumberingInstance)(object)((OpenXmlElement)numberingInstance).Clone();
-			int num2 = ++dicts.MaxNumberingInstanceIdInOutputDocument;
-			numberingInstance2.NumberID = num2;
-			dicts.NumberingInstanceMap[value] = num2;
-			int value2 = ((OpenXmlSimpleValue<int>)(object)((NonNegativeDecimalNumberType)numberingInstance2.AbstractNumId).Val).Value;
-			AbstractNum val = null;
-			foreach (AbstractNum item2 in ((OpenXmlElement)importDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).Elements<AbstractNum>())
+			NumberingInstance copiedNumberingInstance = (NumberingInstance)numberingInstance.Clone();
+			int newNumberingId = ++dicts.MaxNumberingInstanceIdInOutputDocument;
+			copiedNumberingInstance.NumberID = newNumberingId;
+			dicts.NumberingInstanceMap[numberingId] = newNumberingId;
+			int oldAbstractNumberId = copiedNumberingInstance.AbstractNumId.Val.Value;
+			AbstractNum oldAbstractNum = null;
+			foreach (AbstractNum item in importDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<AbstractNum>())
 			{
-				if (value2 == ((OpenXmlSimpleValue<int>)(object)item2.AbstractNumberId).Value)
+				if (oldAbstractNumberId == item.AbstractNumberId.Value)
 				{
-					val = item2;
+					oldAbstractNum = item;
 				}
 			}
-			if (val == null)
+			if (oldAbstractNum == null)
 			{
 				return;
 			}
-			AbstractNum abstractNum = (AbstractNum)(object)((OpenXmlElement)val).Clone();
+			AbstractNum abstractNum = (AbstractNum)oldAbstractNum.Clone();
 			int abstractNumberId = ++dicts.MaxAbstractNumberingIdInOutputDocument;
 			abstractNum.AbstractNumberId = abstractNumberId;
-			dicts.AbstractNumberingMap[value2] = abstractNumberId;
-			((NonNegativeDecimalNumberType)numberingInstance2.AbstractNumId).Val = abstractNumberId;
+			dicts.AbstractNumberingMap[oldAbstractNumberId] = abstractNumberId;
+			copiedNumberingInstance.AbstractNumId.Val = abstractNumberId;
 			try
 			{
-				NumberingInstance refNode = Enumerable.First<NumberingInstance>(((OpenXmlElement)_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).Elements<NumberingInstance>());
-				((OpenXmlElement)_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).InsertBefore<AbstractNum>(abstractNum, refNode);
+				NumberingInstance refNode = _outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.Elements<NumberingInstance>().First();
+				_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.InsertBefore(abstractNum, refNode);
 			}
 			catch (InvalidOperationException)
 			{
-				((OpenXmlElement)_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).InsertAt<AbstractNum>(abstractNum, 0);
+				_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.InsertAt(abstractNum, 0);
 			}
-			((OpenXmlElement)_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering).AppendChild<NumberingInstance>(numberingInstance2);
+			_outputDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering.AppendChild(copiedNumberingInstance);
 		}
-		((NonNegativeDecimalNumberType)paragraph.ParagraphProperties.NumberingProperties.NumberingId).Val = dicts.NumberingInstanceMap[value];
+		paragraph.ParagraphProperties.NumberingProperties.NumberingId.Val = dicts.NumberingInstanceMap[numberingId];
 	}
 
 	public static void CopyFootnotes(WordprocessingDocument importDocument, OpenXmlElement clonedElement, MergeDicts dicts, WordprocessingDocument outputDocument)
 	{
-		foreach (FootnoteReference item in Enumerable.ToList<FootnoteReference>(clonedElement.Descendants<FootnoteReference>()))
+		foreach (FootnoteReference footnoteReference in clonedElement.Descendants<FootnoteReference>().ToList())
 		{
-			long oldId = ((OpenXmlSimpleValue<long>)(object)((FootnoteEndnoteReferenceType)item).Id).Value;
-			Footnote footnote = (Footnote)(object)((OpenXmlElement)Enumerable.First<Footnote>(((OpenXmlElement)importDocument.MainDocumentPart.FootnotesPart.Footnotes).Elements<Footnote>(), (Footnote f) => ((OpenXmlSimpleValue<long>)(object)((FootnoteEndnoteType)f).Id).Value == oldId)).Clone();
-			foreach (ParagraphStyleId item2 in ((OpenXmlElement)footnote).Descendants<ParagraphStyleId>())
+			long oldId = footnoteReference.Id.Value;
+			Footnote footnote = (Footnote)importDocument.MainDocumentPart.FootnotesPart.Footnotes.Elements<Footnote>().First(f => f.Id.Value == oldId).Clone();
+			foreach (ParagraphStyleId paragraphStyleId in footnote.Descendants<ParagraphStyleId>())
 			{
-				CopyStyleIfNew(dicts, (string)((StringType)item2).Val, importDocument, outputDocument);
+				CopyStyleIfNew(dicts, paragraphStyleId.Val, importDocument, outputDocument);
 			}
-			foreach (RunStyle item3 in ((OpenXmlElement)footnote).Descendants<RunStyle>())
+			foreach (RunStyle runStyle in footnote.Descendants<RunStyle>())
 			{
-				CopyStyleIfNew(dicts, (string)((String253Type)item3).Val, importDocument, outputDocument);
+				CopyStyleIfNew(dicts, runStyle.Val, importDocument, outputDocument);
 			}
-			long num = dicts.FootnoteIdSupplier.NewId();
-			((FootnoteEndnoteType)footnote).Id = num;
-			((FootnoteEndnoteReferenceType)item).Id = num;
-			((OpenXmlElement)outputDocument.MainDocumentPart.FootnotesPart.Footnotes).Append(new OpenXmlElement[1] { footnote });
+			long newId = dicts.FootnoteIdSupplier.NewId();
+			footnote.Id = newId;
+			footnoteReference.Id = newId;
+			outputDocument.MainDocumentPart.FootnotesPart.Footnotes.Append(footnote);
 		}
 	}
 }
