@@ -303,7 +303,7 @@ namespace ZENTEFEN
               if (child is RunProperties)
                 runProperties = child as RunProperties;
               else
-                newRuns.Add(new Run((OpenXmlElement)child.Clone()) { RunProperties = runProperties == null ? (RunProperties)null : (RunProperties)runProperties.Clone() });
+                newRuns.Add(new Run((OpenXmlElement)child.Clone()) { RunProperties = runProperties == null ? null : (RunProperties)runProperties.Clone() });
             }
 
             if (run.Parent != null)
@@ -771,21 +771,19 @@ namespace ZENTEFEN
       {
         try
         {
-          if (!(textElement.Parent is Run run1))
+          if (!(textElement.Parent is Run run))
             return;
 
           RunProperties properties = null;
-          if (run1.RunProperties != null)
-            properties = (RunProperties)run1.RunProperties.Clone();
+          if (run.RunProperties != null)
+            properties = (RunProperties)run.RunProperties.Clone();
 
-          SdtRun element = new SdtRun();
-          SdtRun sdtRun = element;
+          SdtRun sdtRun = new SdtRun();
           sdtRun.SdtProperties = new SdtProperties(new Lock { Val = GetLockingValue(lockTokensForUpdate, prefix, parameter1) }, new Tag { Val = TokenToString(prefix, parameter1, parameter2, wordmoduleIndex) });
           sdtRun.SdtContentRun = new SdtContentRun(RenderRun(parameter1, parameter2, wordReportSupplier, properties));
-          SdtRun sdtRun1 = element;
 
           if (textElement.Parent != null && textElement.Parent.Parent != null)
-            textElement.Parent.Parent.ReplaceChild(sdtRun1, run1);
+            textElement.Parent.Parent.ReplaceChild(sdtRun, run);
         }
         catch (InvalidTokenException ex)
         {
@@ -809,19 +807,18 @@ namespace ZENTEFEN
         {
           List<OpenXmlElement> content = new List<OpenXmlElement>(RenderBlock(parameter1, parameter2, wordmoduleIndex, wordReportSupplier, outputDocument, wordReportModules, imageIdSupplier, partIdSupplier, printWidth));
 
-          OpenXmlElement wordpArrProblem = FindParagraphParent(textElement);
-          if (wordpArrProblem == null)
+          OpenXmlElement paragraph = FindParagraphParent(textElement);
+          if (paragraph == null)
             return;
 
-          OpenXmlElement parent = wordpArrProblem.Parent;
+          OpenXmlElement parent = paragraph.Parent;
           if (parent == null)
             return;
 
-          SdtBlock element = new SdtBlock(new SdtContentBlock(content)) { SdtProperties = new SdtProperties(new Lock { Val = GetLockingValue(lockTokensForUpdate, prefix, parameter1) }, new Tag { Val = TokenToString(prefix, parameter1, parameter2, wordmoduleIndex) }) };
-          SdtBlock newChild = element;
+          SdtBlock sdtBlock = new SdtBlock(new SdtContentBlock(content)) { SdtProperties = new SdtProperties(new Lock { Val = GetLockingValue(lockTokensForUpdate, prefix, parameter1) }, new Tag { Val = TokenToString(prefix, parameter1, parameter2, wordmoduleIndex) }) };
 
-          parent.InsertBefore(newChild, wordpArrProblem);
-          wordpArrProblem.Remove();
+          parent.InsertBefore(sdtBlock, paragraph);
+          paragraph.Remove();
         }
         catch (Exception ex)
         {
