@@ -5,7 +5,7 @@ namespace ZENTEFEN.Database
 {
     /// <summary>
     /// Die statischen Einstellungen des DBModuls, die auch das Datenmodell (EConstruction, GlaserData, Glaser) und
-    /// DBTools ohne das Fenster verwenden. Aus DBModule.cs und DBModule.2.cs hierher verschoben, damit das Datenmodell
+    /// DBTools ohne das Fenster verwenden. Aus DBModule.cs und DBModule.Initialization.cs hierher verschoben, damit das Datenmodell
     /// ohne das Fenster übersetzt werden kann.
     /// </summary>
     public partial class DBModule

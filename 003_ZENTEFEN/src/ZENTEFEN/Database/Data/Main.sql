@@ -32,7 +32,7 @@ CREATE TABLE DB_Version (
 INSERT INTO DB_Version (ID, Version, [Date], Author, Comment)
 VALUES (1, '1.0.0.68', 1796947200, 'dbdata', 'Beispieldatenbank (Schema + Testdaten) aus Main.sql');
 
--- Programs and catalogue visibility (DBModule.6, DBModuleXmlIO.ReadCatalogs; names as DBModule.2 uses them).
+-- Programs and catalogue visibility (DBModule.CatalogsInDatabase, DBModuleXmlIO.ReadCatalogs; names as DBModule.Initialization uses them).
 CREATE TABLE Programs (
     ProgramsId INTEGER PRIMARY KEY,
     Name       TEXT NOT NULL
@@ -141,8 +141,8 @@ INSERT INTO Colors (ColorId, Red, Green, Blue) VALUES
     (11,  45,  45,  45);  -- Bitumen
 
 -- ---------------------------------------------------------------------------------------------------------
--- Materials (EMaterial). Grid columns HeatConductivity, SpecificHeatCapacity, RawDensity, TypeId (DBModule.3);
--- CategoryId (DBModule.5), IsCompoundMaterial (DBModule.cs/.6); the rest named after EMaterial fields.
+-- Materials (EMaterial). Grid columns HeatConductivity, SpecificHeatCapacity, RawDensity, TypeId (DBModule.DatabaseAndColumns);
+-- CategoryId (DBModule.CatalogTree), IsCompoundMaterial (DBModule.cs/.CatalogsInDatabase); the rest named after EMaterial fields.
 -- HatchId: Hatches enum (0 Plain, 2 Insulation, 3 Sealant, 4 Wood, 8 ConcreteArmoured, 10 Brick, 11 Plaster,
 -- -1 None). Ventilation: AirLayerVentilation (0 None, 1 Weak, 2 Strong). Sd_gueltig = 1: Sd_Wert is used
 -- instead of MuMin/MuMax.
@@ -178,7 +178,7 @@ CREATE TABLE Materials_Thickness (
     Thickness REAL NOT NULL,
     PRIMARY KEY (DataId, Thickness)
 );
--- layers of a compound material (DBModule.8), empty
+-- layers of a compound material (DBModule.EntryButtons), empty
 CREATE TABLE Compound_Material_Layers (
     DataId     INTEGER NOT NULL,
     LayerId    INTEGER NOT NULL,
@@ -186,7 +186,7 @@ CREATE TABLE Compound_Material_Layers (
     Thickness  REAL NOT NULL,
     PRIMARY KEY (DataId, LayerId)
 );
--- Esther (WUFI) material functions (DBModule.8, read only with DBModuleSettings.WithEstherData): a material
+-- Esther (WUFI) material functions (DBModule.EntryButtons, read only with DBModuleSettings.WithEstherData): a material
 -- with functions is a WUFI material (EMaterial.isWufi; the Esther API reads only those)
 CREATE TABLE Esther_Material_Materialfunction (
     MaterialId INTEGER NOT NULL,
@@ -265,7 +265,7 @@ INSERT INTO Esther_Material_Materialfunction (MaterialId, FunctionId, XValue, YV
     (107, 4, 0, 1.0), (107, 4, 210, 1.6);
 
 -- ---------------------------------------------------------------------------------------------------------
--- Constructions (EConstruction). Grid columns k_Wert (U [W/(m2K)]) and R_Wert (R_T [m2K/W]) (DBModule.3),
+-- Constructions (EConstruction). Grid columns k_Wert (U [W/(m2K)]) and R_Wert (R_T [m2K/W]) (DBModule.DatabaseAndColumns),
 -- [Partial] (DBModule.cs); UValueAddition (.55), ExternalId (.56), ShortName and Color (ARGB, .68) from the
 -- fields uValueAddition, externalId, shortName, Color.
 CREATE TABLE Constructions (
@@ -344,7 +344,7 @@ INSERT INTO Catalogs_Assignments (CatalogsId, EntitiesId, DataId) VALUES
     (22, 2, 201), (22, 2, 202), (23, 2, 203);
 
 -- ---------------------------------------------------------------------------------------------------------
--- Crafts and components (FormEditComponents, DBModuleChangeCurrentEntity.ReadCrafts, DBModule.2/.cs).
+-- Crafts and components (FormEditComponents, DBModuleChangeCurrentEntity.ReadCrafts, DBModule.Initialization/.cs).
 -- Crafts: one flag per program (Helena = shown in this program's craft filter); BuildingType 1 Hochbau,
 -- 2 Industriehalle.
 CREATE TABLE Crafts (
@@ -413,7 +413,7 @@ INSERT INTO Components_Constructions_Assignments (DataId, CraftsId, ComponentsId
 
 -- ---------------------------------------------------------------------------------------------------------
 -- Climates (EClimateData). Grid columns NormOutdoorTemperature, HeightAboveSeaLevel, Latitude, Longitude
--- (DBModule.3); Region and IsReferenceClimate from the fields.
+-- (DBModule.DatabaseAndColumns); Region and IsReferenceClimate from the fields.
 CREATE TABLE Helena_Climates (
     DataId                 INTEGER PRIMARY KEY,
     NormOutdoorTemperature REAL NOT NULL DEFAULT 0,
@@ -474,7 +474,7 @@ FROM r, o;
 INSERT INTO Catalogs_Assignments (CatalogsId, EntitiesId, DataId) VALUES (30, 3, 301);
 
 -- ---------------------------------------------------------------------------------------------------------
--- Windows (EWindow). Grid columns U_Wert (Uw), gFactor, Rahmenanteil [%] (DBModule.3); the rest named after
+-- Windows (EWindow). Grid columns U_Wert (Uw), gFactor, Rahmenanteil [%] (DBModule.DatabaseAndColumns); the rest named after
 -- the fields: areas Ag (glass), Af (frame), Ap (panel) [m2], Ug, Uf, Up [W/(m2K)], lengths Lg, Lp [m],
 -- Psig, Psip [W/(mK)], TauD65 (light transmittance, 0..1), gCorrection.
 CREATE TABLE Helena_Windows (
@@ -513,7 +513,7 @@ INSERT INTO Catalogs_Assignments (CatalogsId, EntitiesId, DataId) VALUES (40, 4,
 
 -- ---------------------------------------------------------------------------------------------------------
 -- Energy sources (EEnergySource). Grid columns Hu [kWh/unit], CO2 [g/kWh], Cost [EUR/unit] from the main table
--- and Unit from the _Lang table (DBModule.3 marks Unit as a language column); TypeEpH (DBModule.cs filter);
+-- and Unit from the _Lang table (DBModule.DatabaseAndColumns marks Unit as a language column); TypeEpH (DBModule.cs filter);
 -- the rest named after the fields.
 CREATE TABLE Helena_EnergySources (
     DataId         INTEGER PRIMARY KEY,
@@ -558,7 +558,7 @@ INSERT INTO Helena_EnergySources_TypesEpH (TypeEpH, LangId, Name) VALUES
     (5, 'de', 'Fern- und Nahwärme'),   (5, 'en', 'District heating');
 
 -- ---------------------------------------------------------------------------------------------------------
--- Glazings (EGlazing). Grid columns GValue, UValueGlass (DBModule.3); the rest named after the fields:
+-- Glazings (EGlazing). Grid columns GValue, UValueGlass (DBModule.DatabaseAndColumns); the rest named after the fields:
 -- pane i (1..5) with Lambda_i [W/(mK)], D_i [m], AlphaE_i (solar absorptance); TauGes (solar transmittance).
 CREATE TABLE Helena_Glazings (
     DataId        INTEGER PRIMARY KEY,
