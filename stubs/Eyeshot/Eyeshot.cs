@@ -1,5 +1,5 @@
 // Stand-in for devDept Eyeshot (a CAD system, not served by any package registry): only the types and members
-// that 004_part/src/Module1.cs calls. The readers read no files; the entities only hold what Module1 reads.
+// that part/src/Module1.cs calls. The readers read no files; the entities only hold what Module1 reads.
 using System.Collections.Generic;
 using System.Drawing;
 using devDept.Eyeshot.Entities;

@@ -1,7 +1,7 @@
 // STAND-IN for GlacialComponents' GlacialTreeList, a third-party WinForms tree-list control (no package registry
 // serves it). This is not that control: it is a plain WinForms TreeView with the members the project's files call
-// (002_ZENTEFEN/src/GlacialTreeListExt.cs, 002_ZENTEFEN/src/UI/Frontend/NaviTreeNode.cs,
-// 005_ZENTEFENReporting/src/ReportingApi.cs): AllNodes, the static IconSize, and GTLTreeNode with ParentNode.
+// (ZENTEFEN/src/GlacialTreeListExt.cs, ZENTEFEN/src/UI/Frontend/NaviTreeNode.cs,
+// ZENTEFEN/src/Reporting/ReportingApi.cs): AllNodes, the static IconSize, and GTLTreeNode with ParentNode.
 using System.Collections.Generic;
 using System.Windows.Forms;
 

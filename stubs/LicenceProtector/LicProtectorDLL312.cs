@@ -1,7 +1,7 @@
 // STAND-IN for the Licence Protector 3.12 licence DLL (a licensing product; no package registry serves it).
 // This is not that DLL and it ALWAYS REFUSES: no method ever returns lpLicencePassed (0) or lpLicenceDemoMode (1),
 // whatever file, key, module, setting or date is given. Nothing in the project calls the DLL directly (only its
-// interop enums LPStatusDLL312 and LPCopyProtectDLL312 are in 002_ZENTEFEN/src/LicProtector, in the ZENTEFEN
+// interop enums LPStatusDLL312 and LPCopyProtectDLL312 are in ZENTEFEN/src/LicProtector, in the ZENTEFEN
 // assembly, which this assembly cannot reference); this is the smallest surface that a licence check written from
 // ELicenseInfo's fields (licenseFileName, readKey, moduleId, moduleIdForDemoVersion, DaysLeft) would call. Statuses
 // are ints holding LPStatusDLL312 values, for the caller to cast: (LPStatusDLL312)lp.Validate(moduleId).

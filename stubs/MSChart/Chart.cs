@@ -5,7 +5,7 @@
 // the axes with their value range (taken from the points, or Minimum/Maximum where set) and labelled ticks, one column
 // per point with the series side by side (StackedColumn stacked, Bar horizontal), pie and doughnut as slices.
 // 3D settings are kept but drawn flat. SaveImage writes a PNG, or for EmfDual an EMF file that holds the chart's bitmap
-// (libgdiplus records no metafile). Only the types and members the project's files call (005_ZENTEFENReporting/src/
+// (libgdiplus records no metafile). Only the types and members the project's files call (ZENTEFEN/src/Reporting/
 // RenderEngineTools.cs, RenderEngineGDI.cs, RenderEnginePdf.cs, RenderEngineDocX.cs, RenderEngineWord.Items.cs).
 using System.Collections.Generic;
 using System.Drawing;

@@ -3,7 +3,7 @@
 // their cells (formula text as set, number format, merged areas) in memory, and Workbook.SaveAs writes them to a
 // readable UTF-8 text file: one "[sheet name]" block per worksheet, one line per row, cells separated by tabs,
 // formulas kept as text. Alignment and font settings are accepted and kept on the cells, but not written.
-// Only the members the project's files call (005_ZENTEFENReporting/src/RenderEngineExcel.cs).
+// Only the members the project's files call (ZENTEFEN/src/Reporting/RenderEngineExcel.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;

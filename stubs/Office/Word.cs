@@ -5,7 +5,7 @@
 // tables as "| a | b |" lines, pictures copied next to the file. Documents.Open/Add and Range.InsertFile read such
 // a file, a plain text file or the text of a .docx. Character formatting, borders, shading and page setup are kept
 // on the objects they are set on, but not written. Only the members the project's files call
-// (005_ZENTEFENReporting: RenderEngineWord.cs, WordHelper.cs), plus a few that RenderEngineWord's missing half needs.
+// (ZENTEFEN/src/Reporting: RenderEngineWord.cs, WordHelper.cs), plus a few that RenderEngineWord's missing half needs.
 using System;
 using System.Collections;
 using System.Collections.Generic;

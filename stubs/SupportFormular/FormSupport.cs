@@ -1,7 +1,7 @@
 // STAND-IN for SupportFormular's FormSupport and FormSupportConfig, a support-request form library (not the
 // product's own code: its source is not here and no package registry serves it). This is not that form: a plain
 // dialog that shows the subject, the user's text and the system information, and offers a mailto link (with no
-// recipient: the user fills it in) or closes. Caller: 002_ZENTEFEN/src/ErrorForm.cs.
+// recipient: the user fills it in) or closes. Caller: ZENTEFEN/src/ErrorForm.cs.
 using System;
 using System.Drawing;
 using System.Windows.Forms;

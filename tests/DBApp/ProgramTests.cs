@@ -64,7 +64,7 @@ namespace DBApp.Tests
         }
 
         /// <summary>
-        /// The settings of the launcher (001_DBApp/src/Program.cs). The program's files (about.rtf, DocXTemplate.docx) lie
+        /// The settings of the launcher (DBApp/src/Program.cs). The program's files (about.rtf, DocXTemplate.docx) lie
         /// beside DBApp.exe, here the test folder; in-process Application.StartupPath is the test host's folder.
         /// </summary>
         void LauncherSettings(string localeId)

@@ -1,2 +1,0 @@
-// the tests reach internal classes such as ReportMergerDocX (as 004_part does for Module1)
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
