@@ -17,7 +17,7 @@ using ZENTEFEN.UI.Tools;
 namespace DBApp.Tests
 {
     /// <summary>
-    /// The energy-saving project (issue 10): crafts with old and new construction, heating system, economics,
+    /// The energy-saving project: crafts with old and new construction, heating system, economics,
     /// .eedb files and the output dialog; on a copy of the shipped database, numbers in German notation.
     /// </summary>
     [TestFixture]

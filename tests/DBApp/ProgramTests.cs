@@ -22,7 +22,7 @@ using static ZENTEFEN.Tests.Database.DBModuleTests;
 namespace DBApp.Tests
 {
     /// <summary>
-    /// The program DBApp (issue 9), started in-process as the launcher DBAppProduct starts it, with the splash
+    /// The program DBApp, started in-process as the launcher DBAppProduct starts it, with the splash
     /// starter's argument for a child process; driven from a WinForms timer (tool bar items clicked, modal dialogs
     /// answered), then its main window is closed so Application.Run returns. Each test on a copy of the shipped database.
     /// </summary>
@@ -573,7 +573,7 @@ namespace DBApp.Tests
         [Test]
         public void StartingWithAnEedbFileOpensThatProject()
         {
-            // issue 10: a project saved by the energy-saving module
+            // a project saved by the energy-saving module
             string file = Path.Combine(dir, "Altbau.eedb");
             EEM project = new EEM();
             TabPagePanel wall = project.GetTabPagePanels().Single(t => t.Craft == Crafts.ExternalWall);
@@ -599,12 +599,12 @@ namespace DBApp.Tests
                 // the project's output (a button; the construction output is a split button and hidden here)
                 Assert.IsTrue(Shows(DBApplication.toolStrip.Items.OfType<ToolStripButton>().Single(i => i.Text == "Ausgabe")), "the project has a craft with both constructions to print");
                 Assert.IsFalse(Shows(DBApplication.toolStrip.Items.OfType<ToolStripSplitButton>().Single(i => i.Text == "Ausgabe")));
-                // issue 27: the hint of the project's report names the program as the start names it
+                // the hint of the project's report names the program as the start names it
                 ZENTEFEN.Reporting.Reporting report = new ZENTEFEN.Reporting.Reporting();
                 new PrintDB().DoPrint(report, eem, false, false, true);
                 StringAssert.StartsWith("|Hinweis:|B\nDer ZENTEFEN DBApp ist eine Beratungssoftware", report.Items.OfType<ZENTEFEN.Reporting.RpItemText>().Last().Text.Text);
 
-                // issue 26: the catalogue tabs of the database window laid out while hidden fill its left panel
+                // the catalogue tabs of the database window laid out while hidden fill its left panel
                 Item("Konstruktionen").PerformClick();
                 DoEvents();
                 TabControl catalogTabs = Field<TabControl>(main, "tabControl1");

@@ -21,7 +21,7 @@ using static ZENTEFEN.Tests.Database.DBModuleTests;
 namespace ZENTEFEN.Tests.Database
 {
     /// <summary>
-    /// The admin and import forms of the DBModule window (issue 11), under Xvfb, each test on a copy of the shipped
+    /// The admin and import forms of the DBModule window, under Xvfb, each test on a copy of the shipped
     /// databases. Admin mode is switched on as the admin tool does it (DBSettings.SetFullAdminMode); the window then
     /// reads DBAdminTool.conf beside the program and asks for the main database once at start-up (answered here).
     /// Modal dialogs (forms, message boxes, the file dialog) are answered from a timer.

@@ -13,7 +13,7 @@ using ZENTEFEN.UI;
 namespace ZENTEFEN.Tests.Database
 {
     /// <summary>
-    /// The detail pages of DBTools (issue 7) on a copy of the shipped database: a material page shows its values,
+    /// The detail pages of DBTools on a copy of the shipped database: a material page shows its values,
     /// a construction page its layers, U-value, drawing, moisture protection (Glaser) and WTA 6-4 traffic light,
     /// the minimum-insulation rules, and a material edited on its page is saved to the database.
     /// </summary>
