@@ -553,8 +553,8 @@ namespace ZENTEFEN
 
             foreach (var sdtBlock in sdtBlocks)
             {
-              Tag tag = sdtBlock.SdtProperties?.Elements<Tag>().FirstOrDefault();
-              if (!IsMergerTag(tag))
+              Tag tag = GetMergerTag(sdtBlock.SdtProperties);
+              if (tag == null)
                 continue;
 
               string errorMsg = CheckOneTokenForMergerConsistency(arguments, tag, false);
@@ -563,8 +563,8 @@ namespace ZENTEFEN
 
             foreach (var sdtRun in sdtRuns)
             {
-              Tag tag = sdtRun.SdtProperties?.Elements<Tag>().FirstOrDefault();
-              if (!IsMergerTag(tag))
+              Tag tag = GetMergerTag(sdtRun.SdtProperties);
+              if (tag == null)
                 continue;
 
               string errorMsg = CheckOneTokenForMergerConsistency(arguments, tag, true);
@@ -668,8 +668,8 @@ namespace ZENTEFEN
 
             foreach (SdtBlock sdtBlock in sdtBlocks)
             {
-              Tag tag = sdtBlock.SdtProperties?.Elements<Tag>().FirstOrDefault();
-              if (!IsMergerTag(tag))
+              Tag tag = GetMergerTag(sdtBlock.SdtProperties);
+              if (tag == null)
                 continue;
               StringToToken(tag.Val.Value, out string prefix, out string parameter1, out string parameter2, out int index);
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
@@ -681,8 +681,8 @@ namespace ZENTEFEN
 
             foreach (SdtRun sdtRun in sdtRuns)
             {
-              Tag tag = sdtRun.SdtProperties?.Elements<Tag>().FirstOrDefault();
-              if (!IsMergerTag(tag))
+              Tag tag = GetMergerTag(sdtRun.SdtProperties);
+              if (tag == null)
                 continue;
               StringToToken(tag.Val.Value, out string prefix, out string parameter1, out string parameter2, out int index);
               arguments.Config.WordReportSupplier.SetCurrentModule(arguments.Config.WordReportModules[index]);
@@ -717,12 +717,16 @@ namespace ZENTEFEN
         };
       }
 
-      private static bool IsMergerTag(Tag tag)
+      /// <summary>
+      /// the tag prefix|parameter1|parameter2|module of a content control made by the merger; null for other controls (as Word's table of contents)
+      /// </summary>
+      private static Tag GetMergerTag(SdtProperties sdtProperties)
       {
+        Tag tag = sdtProperties?.Elements<Tag>().FirstOrDefault();
         if (tag == null || tag.Val == null || tag.Val.Value == null)
-          return false;
+          return null;
         string[] parts = tag.Val.Value.Split(new string[] { "|" }, StringSplitOptions.None);
-        return parts.Length == 4 && int.TryParse(parts[3], out _);
+        return parts.Length == 4 && int.TryParse(parts[3], out _) ? tag : null;
       }
 
       private static void ChangeHeaderAndFooter(WordprocessingDocument outputDocument, PageSize pageSize, PageMargin pageMargin, OpenXmlPart openXmlPart, object argument)
