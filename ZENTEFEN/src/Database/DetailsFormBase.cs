@@ -50,7 +50,6 @@ namespace ZENTEFEN.Database
 		protected string AssignToCatalogTextButton;
 
 		private bool questionOverwriteOrCopyHasBeenAsked = false;
-		private bool pickCancelled = false;
 		/// <summary>
 		/// prevents exiting without saving if set to true
 		/// </summary>
@@ -530,9 +529,9 @@ namespace ZENTEFEN.Database
 		/// <summary>
 		/// Method void to pick. Takes over the working copy and asks how to handle changes against the DB version
 		/// </summary>
-		protected void Pick()
+		/// <returns>false if the user cancelled or the update of the database failed</returns>
+		protected bool Pick()
 		{
-			pickCancelled = false;
 			eDBObject = eDBObjectWork;
 
 			eDBObject.CopyEDBObjectData( eDBObjectWork, false );
@@ -573,15 +572,15 @@ namespace ZENTEFEN.Database
 					}
 					else
 					{
-						pickCancelled = true;
+						return false;
 					}
 				}
 				else
 				{
-					pickCancelled = true;
+					return false;
 				}
 			}
-
+			return true;
 		}
 
 		/// <summary>
@@ -603,8 +602,7 @@ namespace ZENTEFEN.Database
 
 		protected void PickAndExit( object sender, EventArgs e )
 		{
-			Pick();
-			if ( !pickCancelled )
+			if ( Pick() )
 				DialogResult = DialogResult.OK;
 		}
 	}
