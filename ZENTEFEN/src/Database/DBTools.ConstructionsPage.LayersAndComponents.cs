@@ -93,24 +93,19 @@ namespace ZENTEFEN.Database
     /// Hakt im Gewerk-Bauteil-Baum die Bauteile an, denen die Konstruktion dataId zugeordnet ist
     /// (Components_Constructions_Assignments).
     /// </summary>
-    static void CheckTreeViewComponents(int dataId, TreeView tvw)
+    /// <returns>false, wenn die Zuordnungen nicht gelesen werden konnten</returns>
+    static bool CheckTreeViewComponents(int dataId, TreeView tvw)
     {
       HashSet<string> assigned = new HashSet<string>();
-      DatabaseTools.DatabaseException readError = null;
+      bool read = true;
       if (dataId >= 0 && !string.IsNullOrEmpty(DBSettings.strDatabaseMain))
       {
-        try
-        {
-          DataTable dt = DatabaseTools.GetDataTable(DBSettings.strDatabaseMain,
-            "SELECT CraftsId, ComponentsId FROM Components_Constructions_Assignments WHERE DataId = " + DatabaseTools.ConvertToDBString(dataId), true);
-          if (dt != null)
-            foreach (DataRow row in dt.Rows)
-              assigned.Add(Convert.ToInt32(row["CraftsId"]) + "|" + Convert.ToInt32(row["ComponentsId"]));
-        }
-        catch (DatabaseTools.DatabaseException ex)
-        {
-          readError = ex;
-        }
+        DataTable dt = DatabaseTools.GetDataTable(DBSettings.strDatabaseMain,
+          "SELECT CraftsId, ComponentsId FROM Components_Constructions_Assignments WHERE DataId = " + DatabaseTools.ConvertToDBString(dataId), true);
+        read = dt != null; // null bei einem Lesefehler
+        if (dt != null)
+          foreach (DataRow row in dt.Rows)
+            assigned.Add(Convert.ToInt32(row["CraftsId"]) + "|" + Convert.ToInt32(row["ComponentsId"]));
       }
       foreach (TreeNode node in GetAllTreeNodes(tvw.Nodes))
       {
@@ -119,8 +114,7 @@ namespace ZENTEFEN.Database
       }
       foreach (TreeNode craftNode in tvw.Nodes)
         craftNode.Checked = craftNode.Nodes.Cast<TreeNode>().Any(n => n.Checked);
-      if (readError != null)
-        throw readError;
+      return read;
     }
 
     #endregion
@@ -488,13 +482,7 @@ namespace ZENTEFEN.Database
         fillingComponentsTree = true;
         try
         {
-          DBTools.CheckTreeViewComponents(dataId, tvw);
-          componentsReadFailed = false;
-          componentsModified = false;
-        }
-        catch (DatabaseTools.DatabaseException)
-        {
-          componentsReadFailed = true;
+          componentsReadFailed = !DBTools.CheckTreeViewComponents(dataId, tvw);
           componentsModified = false;
         }
         finally
