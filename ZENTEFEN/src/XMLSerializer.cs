@@ -345,14 +345,10 @@ namespace ZENTEFEN
             }
             if(currType == null)
             {
-                int nullTypeRefId;
-                object refObj;
-                if(GetIntAttribute(xmlNode, "ref_id", out nullTypeRefId))
-                {
-                    if(!this.deserialDict.TryGetValue(nullTypeRefId, out refObj))
-                    { throw new EBaseException("unable to find object with ref_id:" + nullTypeRefId.ToString()); }
-                    return refObj;
-                }
+                // an object already read is referenced without its type (as an item of a non-generic list)
+                int refId;
+                if(GetIntAttribute(xmlNode, "ref_id", out refId))
+                { return this.GetReferencedObject(refId); }
                 throw new EBaseException("DeserializeObject: type missing");
             }
 
@@ -376,10 +372,7 @@ namespace ZENTEFEN
                 bool hasRefId = GetIntAttribute(xmlNode, "ref_id", out refId);
                 if(hasRefId)
                 { 
-                    if(!this.deserialDict.TryGetValue(refId, out newObj))
-                    {
-                        throw new EBaseException("unable to find object with ref_id:" + refId.ToString());
-                    }
+                    newObj = this.GetReferencedObject(refId);
                 }//end if(hasRefId)
                 else if(currType.IsArray)
                 {
@@ -509,6 +502,16 @@ namespace ZENTEFEN
             }//end else if(currType.IsValueType)
             return newObj;
         }//end DeserializeObject
+
+        private object GetReferencedObject(int refId)
+        {
+            object refObj;
+            if(!this.deserialDict.TryGetValue(refId, out refObj))
+            {
+                throw new EBaseException("unable to find object with ref_id:" + refId.ToString());
+            }
+            return refObj;
+        }
 
         private void AddToDeserialDict(object currObj, int objId, bool hasObjId)
         {
