@@ -304,7 +304,7 @@ namespace DBApp
             try
             {
                 using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    projectFile = new BinaryFormatter().Deserialize(stream) as ProjectFile;
+                    projectFile = new BinaryFormatter { Binder = new ZENTEFEN.PDM.ESerializationBinder() }.Deserialize(stream) as ProjectFile;
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is SerializationException || ex is ArgumentException || ex is NotSupportedException || ex is InvalidCastException)
             {

@@ -341,6 +341,8 @@ namespace ZENTEFEN
             if(!string.IsNullOrEmpty(typeValue))
             { 
                 currType = System.Type.GetType(typeValue);
+                if(currType != null && !ZENTEFEN.PDM.ESerializationBinder.IsAllowed(currType))
+                { throw new EBaseException("DeserializeObject: type not allowed: " + typeValue); }
                 foundTypeAttr = true;
             }
             if(currType == null)

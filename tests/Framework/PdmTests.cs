@@ -5,6 +5,7 @@ using System.IO;
 using NUnit.Framework;
 
 using ZENTEFEN.PDM;
+using ZENTEFEN.PDM.XmlFormatter;
 using ZENTEFEN.UI.Frontend;
 using ZENTEFEN.UI.Tools;
 
@@ -25,6 +26,7 @@ namespace ZENTEFEN.Tests.Framework
         public TestLayer inner;
         public DayOfWeek day;
         public Dictionary<string, int> counts = new Dictionary<string, int>();
+        public object tag;
     }
 
     [TestFixture]
@@ -116,6 +118,12 @@ namespace ZENTEFEN.Tests.Framework
                 Assert.AreEqual(2, read.layers.Count);
                 Assert.AreEqual(240, read.layers[1].thickness);
                 Assert.AreSame(read.layers[0], read.inner);
+
+                // a file that holds a type which the program's files never hold is refused
+                TestWall foreign = NewWall();
+                foreign.tag = new System.Collections.ArrayList();
+                ESerializeContext.SerializeWrappedEObject(foreign, file);
+                Assert.Throws<EBaseException>(() => ESerializeContext.DeserializeWrappedEObject(file, null));
             }
             finally
             {
@@ -138,11 +146,36 @@ namespace ZENTEFEN.Tests.Framework
                 Assert.AreEqual("Ziegel", read.layers[1].name);
                 Assert.AreSame(read.layers[0], read.inner);
                 Assert.AreEqual(1, read.counts["a"]);
+
+                TestWall foreign = NewWall();
+                foreign.tag = new System.Collections.ArrayList();
+                XMLSerializer.SerializeFile(file, foreign);
+                Assert.Throws<EBaseException>(() => XMLSerializer.DeserializeFile(file));
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        [Test]
+        public void XmlFormatterWritesAnObjectGraphAndReadsItBack()
+        {
+            XmlFormatterGenerics.RegisterAssembly(typeof(TestWall).Assembly);
+            XmlFormatterGenerics formatter = new XmlFormatterGenerics(true);
+            MemoryStream stream = new MemoryStream();
+            formatter.Serialize(stream, NewWall());
+            TestWall read = (TestWall)formatter.Deserialize(new MemoryStream(stream.ToArray()));
+            Assert.AreEqual("Wand", read.name);
+            Assert.AreEqual(240, read.layers[1].thickness);
+            Assert.AreEqual(1, read.counts["a"]);
+
+            // a type that the program's files never hold is not resolved
+            TestWall foreign = NewWall();
+            foreign.tag = new System.Collections.ArrayList();
+            stream = new MemoryStream();
+            formatter.Serialize(stream, foreign);
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => new XmlFormatterGenerics(true).Deserialize(new MemoryStream(stream.ToArray())));
         }
 
         [Test]

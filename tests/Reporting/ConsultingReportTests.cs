@@ -267,7 +267,7 @@ namespace Tests.Reporting
             }
         }
 
-        /// <summary>template: A4, styles, a header with the project token</summary>
+        /// <summary>template: A4, styles, a header with the project token, a footer with a section token</summary>
         private static void MakeTemplate(string file)
         {
             using (WordprocessingDocument doc = WordprocessingDocument.Create(file, WordprocessingDocumentType.Document))
@@ -284,10 +284,13 @@ namespace Tests.Reporting
                 main.AddNewPart<StyleDefinitionsPart>().Styles = styles;
                 HeaderPart header = main.AddNewPart<HeaderPart>();
                 header.Header = new W.Header(Para(null, "Energieberatung – Projekt {ept:projekt}"));
+                FooterPart footer = main.AddNewPart<FooterPart>();
+                footer.Footer = new W.Footer(Para(null, "{eps:bauteile:Wand}"));
                 main.Document = new W.Document(new W.Body(
                     new W.Paragraph(),
                     new W.SectionProperties(
                         new W.HeaderReference { Type = W.HeaderFooterValues.Default, Id = main.GetIdOfPart(header) },
+                        new W.FooterReference { Type = W.HeaderFooterValues.Default, Id = main.GetIdOfPart(footer) },
                         new W.PageSize { Width = 11906, Height = 16838 },
                         new W.PageMargin { Top = 1134, Bottom = 1134, Left = 1418, Right = 1134, Header = 567, Footer = 567 })));
             }
@@ -364,6 +367,8 @@ namespace Tests.Reporting
                 // the module's own style was copied, the header token replaced
                 Assert.IsTrue(main.StyleDefinitionsPart.Styles.Elements<W.Style>().Any(s => s.StyleId == "Zitat"));
                 StringAssert.Contains("Projekt Musterhaus", string.Join(" ", main.HeaderParts.Select(h => h.Header.InnerText)));
+                // a section token in the footer belongs to no module
+                StringAssert.Contains("Außenwand", string.Join(" ", main.FooterParts.Select(f => f.Footer.InnerText)));
             }
 
             // Update: the host's data changed; the tokens of the existing report are rendered anew

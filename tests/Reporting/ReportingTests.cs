@@ -193,6 +193,24 @@ namespace Tests.Reporting
                 Assert.GreaterOrEqual(doc.MainDocumentPart.ImageParts.Count(), 2);
                 Assert.IsTrue(doc.MainDocumentPart.ImageParts.Any(p => p.ContentType == "image/x-emf"), "chart as EMF");
             }
+
+            // the chart's data file reads back
+            RpChart chart = rep.Items.OfType<RpChart>().Single();
+            string chartFile = Path.Combine(dir, "chart.dat");
+            Assert.IsTrue(chart.ToFile(chartFile));
+            RpChart read = RpChart.FromFile(chartFile);
+            Assert.AreEqual(2, read.Series.Count);
+            Assert.AreEqual(Color.Red.ToArgb(), read.Series[0].Color.ToArgb());
+        }
+
+        [Test]
+        public void WordSettingsFromTheProgramSettingsTakeTheirHeaderText()
+        {
+            var settings = new ReportingSettings<ZENTEFEN.PDM.EObject> { wordHeaderUseHeaderRTF = true, headerRTF = @"{\rtf1\ansi Kopf aus RTF}" };
+            settings.persistencySettings.wordHeaderText = "Energieberatung Muster";
+            settings.CopyPersistencySettingsToProjectSettings(true);
+            Assert.IsFalse(settings.wordHeaderUseHeaderRTF);
+            Assert.AreEqual("Energieberatung Muster", settings.wordHeaderText);
         }
     }
 }

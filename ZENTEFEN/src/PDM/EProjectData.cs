@@ -791,6 +791,7 @@ namespace ZENTEFEN.PDM
       IFormatter formatter;
 
       bFormatter = new BinaryFormatter();
+      bFormatter.Binder = new ESerializationBinder();
       formatter = bFormatter;
       return formatter;
     }

@@ -326,7 +326,7 @@ namespace ZENTEFEN.Reporting
         public static RpChart FromFile(String fileName)
         {
             RpChart ret;
-            IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new ZENTEFEN.PDM.ESerializationBinder() };
             FileStream stream = null;
             try
             {

@@ -734,7 +734,7 @@ namespace ZENTEFEN
         if (!(argument is DocumentCreatorArgument arg))
           return;
 
-        FindTokens(openXmlPart.RootElement, MatchTokenAndReplace, -1, null, null, ref arg.Conditional, arg.WordReportSupplier, arg.LockTokensForUpdate, outputDocument, arg.WordReportModules, (uint)pageSize.Width - (uint)pageMargin.Left - (uint)pageMargin.Right, null);
+        FindTokens(openXmlPart.RootElement, MatchTokenAndReplace, -1, null, null, ref arg.Conditional, arg.WordReportSupplier, arg.LockTokensForUpdate, outputDocument, arg.WordReportModules, 0.017638888888888888 * ((uint)pageSize.Width - (uint)pageMargin.Left - (uint)pageMargin.Right), null);
       }
 
       private static bool CurrentConditionValid(string _conditional, IWordReportSupplier WordReportSupplier)
@@ -762,7 +762,8 @@ namespace ZENTEFEN
         };
 
         bool stop = false;
-        wordReportSupplier.SetCurrentModule(wordReportModules[wordmoduleIndex]);
+        // a token of the header or footer (module index -1) belongs to no module
+        wordReportSupplier.SetCurrentModule(wordmoduleIndex < 0 ? null : wordReportModules[wordmoduleIndex]);
         List<RpItemBase> items = wordReportSupplier.GetItems(parameter1, parameter2, ref stop);
         List<OpenXmlElement> result = new List<OpenXmlElement>();
         foreach (RpItemBase item in items)
@@ -797,7 +798,7 @@ namespace ZENTEFEN
         {
           bool saveDocFile = false;
           bool terminateLoop = false;
-          string moduleName = wordReportModules[wordmoduleIndex].DocPath;
+          string moduleName = wordmoduleIndex < 0 ? "Kopfzeile" : wordReportModules[wordmoduleIndex].DocPath;
           string pattern = TokenToString(prefix, parameter1, parameter2);
           HandleExceptionInProcessNextToken(ex, ref saveDocFile, ref terminateLoop, moduleName, pattern);
           if (terminateLoop && eBackgroundWorker != null)
@@ -828,7 +829,7 @@ namespace ZENTEFEN
         {
           bool saveDocFile = false;
           bool terminateLoop = false;
-          string moduleName = wordReportModules[wordmoduleIndex].DocPath;
+          string moduleName = wordmoduleIndex < 0 ? "Kopfzeile" : wordReportModules[wordmoduleIndex].DocPath;
           string pattern = TokenToString(prefix, parameter1, parameter2);
           HandleExceptionInProcessNextToken(ex, ref saveDocFile, ref terminateLoop, moduleName, pattern);
           if (terminateLoop && eBackgroundWorker != null)

@@ -122,7 +122,7 @@ namespace ZENTEFEN.Reporting
             wordIntroFile = persistencySettings.wordIntroFile;
             wordOutroFile = persistencySettings.wordOutroFile;
             wordHeaderAndFooterFromTemplate = persistencySettings.wordHeaderAndFooterFromTemplate;
-            wordHeaderText = persistencySettings.wordHeaderText;
+            wordHeaderTextInternal = persistencySettings.wordHeaderText;
             wordHeaderUseHeaderRTF = persistencySettings.wordHeaderUseHeaderRTF;
             wordHeaderUseLogo = persistencySettings.wordHeaderUseLogo;
             wordHeaderFontName = persistencySettings.wordHeaderFontName;

@@ -482,7 +482,7 @@ namespace ZENTEFEN.PDM.XmlFormatter
                         }
                     }
 
-                    string arrayElementName = info.Type.GetElementType().Name;
+                    string arrayElementName = XmlConvert.EncodeLocalName(info.Type.GetElementType().Name);
 
                     foreach (object item in array)
                     {
@@ -847,11 +847,15 @@ namespace ZENTEFEN.PDM.XmlFormatter
 
                     SerializationInfo info = DeserializeSerializationInfo(reader, converter, deserializedType);
 
-                    ConstructorInfo serConstructor = deserializedType.GetConstructor(new Type[] { typeof(SerializationInfo), typeof(StreamingContext) });
+                    ConstructorInfo serConstructor = deserializedType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new Type[] { typeof(SerializationInfo), typeof(StreamingContext) }, null);
 
                     if (serConstructor != null)
                     {
                         deserializedObject = serConstructor.Invoke(new Object[] { info, Context });
+                    }
+                    if (deserializedObject is IDeserializationCallback)
+                    {
+                        DeserializationCallBackList.Add((IDeserializationCallback)deserializedObject);
                     }
 
                     SaveCurrentObj(deserializedObject, currObjId);
@@ -1107,6 +1111,10 @@ namespace ZENTEFEN.PDM.XmlFormatter
             }
 
             result = Binder.BindToType(xmlNamespace, xmlType);
+            if (result != null && !ESerializationBinder.IsAllowed(result))
+            {
+                result = null;
+            }
 
             _resolvedTypes.Add((xmlType + "@" + xmlNamespace).ToLower(), result);
 
